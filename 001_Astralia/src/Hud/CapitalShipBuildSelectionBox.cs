@@ -1,0 +1,59 @@
+using System;
+using Astralia.Ai;
+using Astralia.Gleed2D;
+using Astralia.Misc;
+
+namespace Astralia.Hud
+{
+    public sealed class CapitalShipBuildSelectionBox : HorizontalItemSelectionBox
+    {
+        protected override void Initialize(Layer layer)
+        {
+            base.Initialize(layer);
+
+            // Subscribed after the base has loaded the selections.
+            SelectionChanged += YardBuildSelectionChanged;
+        }
+
+        private void YardBuildSelectionChanged(object sender, EventArgs e)
+        {
+            var productionAware = (IProductionLineAware) BuilderItem.Controller;
+
+            string selectedValue = CurrentSelectedValue;
+            switch (selectedValue)
+            {
+                case "Stop":
+                    // Stopping returns the materia held for the stopped item to the player.
+                    float stashedMateria = productionAware.StopProduction();
+                    ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount += stashedMateria;
+                    Gameplay.AudioManager.PlayCue("uiClick");
+                    break;
+                default:
+                    // Only one item at a time: if anything is waiting or in production, the choice
+                    // is refused with the error cue.
+                    if (productionAware.AvailableItem == null && productionAware.ProductionLine.CurrentPrototype == null)
+                    {
+                        Layer.Level.Gameplay.AudioManager.PlayCue("uiClick");
+
+                        // The selection value must be a key of ProductionLinePrototypes.
+                        Layer producerLayer = productionAware.ProductionLinePrototypes[CurrentSelectedValue];
+                        var proto = producerLayer.GetCustomProperty<float>("MateriaCost");
+
+                        // Take materia from player.
+                        if (((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount >= proto)
+                        {
+                            ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount -= proto;
+                            ((IMateriaAware)BuilderItem.Controller).MateriaAttribute.Amount += proto;
+
+                            productionAware.AddToProductionLine(CurrentSelectedValue);
+                        }
+                    }
+                    else
+                    {
+                        Gameplay.AudioManager.PlayCue("uiError");
+                    }
+                    break;
+            }
+        }
+    }
+}

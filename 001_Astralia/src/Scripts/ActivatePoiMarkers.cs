@@ -1,0 +1,59 @@
+namespace Astralia.Scripts
+{
+    using System.Collections.Generic;
+
+    using Astralia.Gleed2D;
+    using Astralia.Physics;
+    using Astralia.Scripting;
+
+    /// <summary>
+    /// Every time it runs, adds the PoiMarker0, PoiMarker1, ... items to the gameplay markers; the
+    /// list ends at the first missing index.
+    /// </summary>
+    public sealed class ActivatePoiMarkers : Script
+    {
+        private List<Item> pois;
+
+        protected override void Initialize(Item item)
+        {
+            base.Initialize(item);
+
+            this.pois = new List<Item>(16);
+
+            // Indices have to be contiguous; a gap hides every marker after it.
+            for (int i = 0; true; ++i)
+            {
+                string elementName = "PoiMarker" + i;
+                if (!this.Item.CustomProperties.ContainsKey(elementName))
+                {
+                    break;
+                }
+
+                var arrayElement = item.GetCustomProperty<Item>(elementName);
+
+                // Hide my inner markers
+                CircleItem circle = arrayElement as CircleItem;
+                if (circle != null)
+                {
+                    circle.Visible = false;
+                }
+
+                this.pois.Add(arrayElement);
+            }
+        }
+
+        public override void Run(float elapsedTime)
+        {
+            if (this.Item.Layer == null)
+            {
+                return;
+            }
+
+            for (int i = 0; i < this.pois.Count; i++)
+            {
+                Item poi = this.pois[i];
+                this.Item.Gameplay.PoiMarkers.Add(poi);
+            }
+        }
+    }
+}
