@@ -7,7 +7,6 @@ using Toolkit;
 using EasyStorage;
 using Toolkit.GameStates;
 using Toolkit.Controls;
-using Toolkit.Audio;
 using Astralia.Particles;
 using Astralia.Gleed2D;
 using Astralia.Screens;

@@ -15,7 +15,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Toolkit;
-using Toolkit.Controllers;
 using Toolkit.GameStates;
 using Toolkit.PostProcess;
 using Timer = Toolkit.Timer;
@@ -269,7 +268,7 @@ namespace Astralia
             losingConditions = level.GetItemByName("LosingConditions");
             // In mouse mode the cursor is placed on the player's on-screen position, converted
             // from screen to virtual coordinates.
-            if (Options.Data.ControllerMode == ControllerMode.Mouse)
+            if (Options.Data.ControllerMode == ControllerMode.MouseAndKeyboard)
             {
                 Matrix cameraTransform = Camera.GetTransformationMatrix();
                 Vector2 point = Vector2.Transform(Player.Position, cameraTransform);
@@ -426,10 +425,10 @@ namespace Astralia
             // blend state.
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null,
                               cameraTransform);
-            ParticleEffectManager.Draw(spriteBatch, SpriteBlendMode.AlphaBlend);
+            ParticleEffectManager.Draw(spriteBatch, BlendState.NonPremultiplied);
             spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, null, cameraTransform);
-            ParticleEffectManager.Draw(spriteBatch, SpriteBlendMode.Additive);
+            ParticleEffectManager.Draw(spriteBatch, BlendState.Additive);
             spriteBatch.End();
         }
 

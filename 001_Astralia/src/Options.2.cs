@@ -7,8 +7,6 @@ namespace Astralia
 
     using Toolkit;
     using Toolkit.GameStates;
-    using Toolkit.Helpers;
-    using Toolkit.Storage;
 
     /// <summary>
     /// Gameplay options including Bloom, Vibration, etc

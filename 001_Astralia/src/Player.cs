@@ -156,10 +156,10 @@ namespace Astralia
 			formations = new Dictionary<String, Formation>
 				         {
 					         { "Circle", new CircleFormation(radius, startingFighterCount, true) },
-					         { "Line", new CenteredLineFormation(Formation.Orientation.Horizonal, spacing) },
+					         { "Line", new CenteredLineFormation(Formation.Orientation.Horizontal, spacing) },
 					         { "Delta", new VFormation(-spacing, spacing, false) },
 					         { "Claw", new VFormation(spacing, spacing, false) },
-					         { "Tail", new LineFormation(Formation.Orientation.Horizonal, spacing) },
+					         { "Tail", new LineFormation(Formation.Orientation.Horizontal, spacing) },
 				         };
 
 			SelectionBox formation = (SelectionBox) gameplay.Hud.GetLayerByName("Formations").Controller;
@@ -592,7 +592,7 @@ namespace Astralia
 			{
 				if (engineCue == null)
 				{
-					Item.Gameplay.AudioManager.PlayCue("engine", out engineCue);
+					Item.Gameplay.AudioManager.PlayCue("engine", ref engineCue);
 				}
 			}
 			else if (engineCue != null)

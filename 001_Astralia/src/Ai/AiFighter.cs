@@ -6,14 +6,12 @@ using Astralia.Debugging;
 using Astralia.Formations;
 using Astralia.Fsm;
 using Astralia.Gleed2D;
-using Astralia.Gleed2D.Input;
 using Astralia.Misc;
 using Astralia.Physics;
 using Astralia.Steering;
 using Astralia.Weapons;
 using Microsoft.Xna.Framework;
 using Toolkit;
-using Toolkit.Interfaces;
 
 namespace Astralia.Ai
 {

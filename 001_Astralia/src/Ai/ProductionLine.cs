@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Astralia.Attributes;
 using Astralia.Controllers;
 using Astralia.Gleed2D;
-using Astralia.Gleed2D.Model;
 using Astralia.Misc;
 using Toolkit;
 

@@ -1,5 +1,4 @@
 #if WINDOWS_PHONE
-using Microsoft.Xna.Framework.Phone;
 #endif
 using System;
 using Toolkit;

@@ -9,7 +9,7 @@ namespace Astralia.Fsm
 	/// </summary>
 	public class State <T>
 	{
-		public State (string name, T tag, Action onEnter, Action onExit)
+		public State (string name, T tag = default(T), Action onEnter = null, Action onExit = null)
 		{
 			OnEnter = onEnter;
 			OnExit = onExit;

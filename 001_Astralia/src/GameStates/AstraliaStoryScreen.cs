@@ -1,5 +1,4 @@
 using Astralia.Gleed2D;
-using Astralia.Gleed2D.Model;
 using Astralia.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -35,13 +34,13 @@ namespace Astralia.GameStates
         {
             base.LoadContent();
 
-            var config = ScreenManager.Game.Services.Get<Config>();
+            var prototypes = ScreenManager.Game.Services.Get<Level>();
             var content = ScreenManager.Game.Content;
             var spriteSheet = content.Load<SpriteSheet>("SpriteSheet");
 
             // The level is loaded here so the title and story come from its custom properties, and
             // the same instance is handed to gameplay.
-            this.level = Level.FromFile(levelFile, content, spriteSheet, config);
+            this.level = Level.FromFile(levelFile, content, spriteSheet, prototypes);
             menuTitle = this.level.CustomProperties.GetCustomProperty<string>("Title");
 
             string text = this.level.GetCustomProperty<string>("Story");

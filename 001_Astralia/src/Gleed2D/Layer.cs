@@ -5,6 +5,7 @@ using Astralia.Controllers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Toolkit;
+using Toolkit.GameStates;
 
 namespace Astralia.Gleed2D
 {

@@ -1,6 +1,5 @@
 using Astralia.Controllers;
 using Astralia.Gleed2D;
-using Astralia.Gleed2D.Model;
 using Astralia.Misc;
 using Astralia.Physics;
 using Astralia.Screens;

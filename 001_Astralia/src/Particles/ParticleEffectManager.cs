@@ -77,7 +77,7 @@ namespace Astralia.Particles
 			activeParticleEffects.Clear();
 		}
 
-		public virtual void Draw(SpriteBatch spriteBatch, SpriteBlendMode blendMode)
+		public virtual void Draw(SpriteBatch spriteBatch, BlendState blendMode)
 		{
 			int actualCount = activeParticleEffects.Count;
 

@@ -13,7 +13,6 @@ namespace Astralia.Screens
     using Microsoft.Xna.Framework.Input;
     using Toolkit;
     using Toolkit.GameStates;
-    using Toolkit.Graphics;
 
     #region Option Menu Screen
 
@@ -175,11 +174,11 @@ namespace Astralia.Screens
         /// </summary>
         private void DifficultyMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            // Cycles through the difficulty values and wraps from Tough back to Normal, which
-            // assumes Tough is the last value and Normal the first.
+            // Cycles through the difficulty values and wraps from Hard, the last value, back to
+            // Normal, the first.
             options.Data.Difficulty++;
 
-            if (options.Data.Difficulty > DifficultyMode.Tough)
+            if (options.Data.Difficulty > DifficultyMode.Hard)
                 options.Data.Difficulty = DifficultyMode.Normal;
         }
 

@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 
 using Astralia.Controllers;
 using Astralia.Gleed2D;
-using Astralia.Environment;
 using Microsoft.Xna.Framework;
 using Toolkit.GameStates;
 using Astralia.Misc;

@@ -1,6 +1,5 @@
 using Astralia.Controllers;
 using Astralia.Gleed2D;
-using Astralia.Environment;
 using Microsoft.Xna.Framework;
 using Toolkit.GameStates;
 using Astralia.Misc;

@@ -1,6 +1,5 @@
 using Astralia.Ai;
 using Astralia.Controllers;
-using Astralia.Environment;
 using Astralia.Gleed2D;
 using Astralia.Physics;
 using Microsoft.Xna.Framework;

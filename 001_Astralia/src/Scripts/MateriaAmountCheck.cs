@@ -1,5 +1,4 @@
 using Astralia.Controllers;
-using Astralia.Environment;
 using Astralia.Gleed2D;
 using Astralia.Physics;
 using Microsoft.Xna.Framework;

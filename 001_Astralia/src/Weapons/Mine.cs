@@ -10,7 +10,6 @@ using Toolkit;
 
 
 #if WINDOWS_PHONE
-using Microsoft.Xna.Framework.Phone;
 #endif
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -191,10 +191,10 @@ namespace Astralia.Weapons
             }
 
 
-            if (input.IsNewButtonPress(Buttons.X, controllingPlayer, ref playerIndex) ||
+            if (input.IsNewButtonPress(Buttons.X, controllingPlayer, out playerIndex) ||
                 input.IsNewRightMouseClick() ||
-                input.IsNewKeyPress(Keys.RightShift, controllingPlayer, ref playerIndex) ||
-                input.IsNewKeyPress(Keys.LeftShift, controllingPlayer, ref playerIndex))
+                input.IsNewKeyPress(Keys.RightShift, controllingPlayer, out playerIndex) ||
+                input.IsNewKeyPress(Keys.LeftShift, controllingPlayer, out playerIndex))
             {
                 currentTarget = null;
                 slowTimeSelectionMode = !slowTimeSelectionMode;

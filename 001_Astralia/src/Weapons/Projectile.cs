@@ -3,6 +3,7 @@ namespace Astralia.Weapons
     using System;
 
     using Astralia.Ai;
+    using Astralia.Gleed2D;
     using Astralia.Attributes;
     using Astralia.Misc;
     using Astralia.Physics;

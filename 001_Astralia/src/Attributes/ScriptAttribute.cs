@@ -1,0 +1,9 @@
+using System;
+
+namespace Astralia.Attributes
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ScriptAttribute : Attribute
+    {
+    }
+}

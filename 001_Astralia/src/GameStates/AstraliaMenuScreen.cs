@@ -1,0 +1,9 @@
+using Toolkit.GameStates;
+
+namespace Astralia.GameStates
+{
+    public abstract class AstraliaMenuScreen : MenuScreen
+    {
+        protected AstraliaMenuScreen(string menuTitle) : base(menuTitle) { }
+    }
+}

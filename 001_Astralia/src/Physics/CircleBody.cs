@@ -1,0 +1,6 @@
+namespace Astralia.Physics
+{
+    public class CircleBody : RigidBody
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Astralia.Physics
+{
+    [Flags]
+    public enum CollisionCategory
+    {
+        None = 0,
+    }
+}

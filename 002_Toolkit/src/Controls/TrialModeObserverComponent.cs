@@ -1,0 +1,12 @@
+using Microsoft.Xna.Framework;
+
+namespace Toolkit.Controls
+{
+    public class TrialModeObserverComponent : GameComponent
+    {
+        public TrialModeObserverComponent(Game game)
+            : base(game)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace Toolkit.GameStates
+{
+    public class PlayerIndexEventArgs : EventArgs
+    {
+        public PlayerIndex PlayerIndex { get { throw new NotImplementedException(); } }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Toolkit.GameStates
+{
+    public enum ScreenState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+    }
+}

@@ -1,0 +1,6 @@
+namespace Toolkit
+{
+    public interface IAudioEmitter
+    {
+    }
+}

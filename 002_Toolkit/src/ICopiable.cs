@@ -1,0 +1,7 @@
+namespace Toolkit
+{
+    public interface ICopiable
+    {
+        object Copy();
+    }
+}

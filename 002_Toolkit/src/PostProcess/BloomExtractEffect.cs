@@ -1,0 +1,7 @@
+namespace Toolkit.PostProcess
+{
+    public class BloomExtractEffect : PostProcessEffect
+    {
+        public BloomExtractEffect(PostProcessComponent component, string name) { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Toolkit.PostProcess
+{
+    public class MonochromeEffect : PostProcessEffect
+    {
+        public MonochromeEffect(PostProcessComponent component) { }
+    }
+}

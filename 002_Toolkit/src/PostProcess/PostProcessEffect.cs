@@ -1,0 +1,6 @@
+namespace Toolkit.PostProcess
+{
+    public abstract class PostProcessEffect
+    {
+    }
+}
