@@ -254,7 +254,7 @@ namespace Astralia.Ai
 
                 turretAi.ArmorAttribute.Armor["ArmorBulletProtection"] = 1f;
                 turretAi.ArmorAttribute.Armor["ArmorRocketProtection"] = 1f;
-                turretAi.ArmorAttribute.Armor["ArmorBeamProtection"] = 1f;
+                turretAi.ArmorAttribute.Armor["ArmorRayProtection"] = 1f;
                 turretAi.ArmorAttribute.Armor["ArmorMineProtection"] = 1f;
 
                 turretAi.MountPoint = mountPoint;

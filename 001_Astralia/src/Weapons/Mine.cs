@@ -136,7 +136,7 @@ namespace Astralia.Weapons
                 pursuitBehavior.TargetBody = null;
                 tempListAllNeighbours.Clear();
                 ((IWorldPhysics)Item.Gameplay.World.Controller).GetNeighbours(Item.Position, fovRange, neighboursFilter, tempListAllNeighbours);
-                pursuitBehavior.TargetBody = tempListAllNeighbours.Count == 0 ? null : tempListAllNeighbours[RandomMath.Random.Next(tempListAllNeighbours.Count - 1)];
+                pursuitBehavior.TargetBody = tempListAllNeighbours.Count == 0 ? null : tempListAllNeighbours[RandomMath.Random.Next(tempListAllNeighbours.Count)];
                 thinkTimer.Restart();
             }
 

@@ -207,9 +207,7 @@ namespace Astralia.Weapons
                 }
                 else if (slowTimeSelectionMode && player.MateriaAttribute.Amount >= slowTimeMateriaUse)
                 {
-                    // Deducts slowTimeDuration (5), not the threshold slowTimeMateriaUse (10) that
-                    // was checked.
-                    player.MateriaAttribute.Amount -= slowTimeDuration;
+                    player.MateriaAttribute.Amount -= slowTimeMateriaUse;
                     currentTargetingFovRange = manualTargetingFovRange;
                     currentTargetingFovAngle = manualTargetingFovAngle;
                     gameplay.StartSlowTime(slowTimeDuration);
