@@ -27,7 +27,7 @@ namespace Astralia.Formations
 
         /// <summary>
         /// Places positions alternately on each side of the centre, one step further out each time,
-        /// starting with the positive side. With spacing 10: (0,10), (0,-10), (0,20), (0,-20). With
+        /// starting with the negative side. With spacing 10: (0,-10), (0,10), (0,-20), (0,20). With
         /// includeCenter, the origin comes first.
         /// </summary>
         public override FormationPositionInfo NextPosition()

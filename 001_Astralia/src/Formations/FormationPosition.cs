@@ -21,9 +21,11 @@ namespace Astralia.Formations
     public enum FormationType
     {
         /// <summary>
-        /// Line is zero, so it is the default type.
+        /// Line is zero, the enum's default value; Formation.CreateFormation uses V when an item
+        /// names no type.
         /// </summary>
         Line,
         Circle,
+        V,
     }
 }

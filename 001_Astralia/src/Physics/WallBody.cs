@@ -14,6 +14,14 @@ namespace Astralia.Physics
     public class WallBody : RigidBody
     {
         /// <summary>
+        /// By default a Wall that collides with everything but walls, since a wall-wall pair
+        /// throws below.
+        /// </summary>
+        public WallBody() : base(CollisionCategory.Wall, CollisionCategory.All & ~CollisionCategory.Wall)
+        {
+        }
+
+        /// <summary>
         /// Adds one contact per path segment the circle touches, so a circle near a corner can get
         /// two contacts from the same wall.
         /// </summary>
