@@ -21,12 +21,6 @@ namespace Astralia.Formations
             this.radius = radius;
             this.includeCenter = includeCenter;
             Count = count;
-            // Without the centre, one fewer member is placed on the ring.
-            if (!includeCenter)
-            {
-                Count--;
-            }
-
             Reset();
         }
 
@@ -50,9 +44,13 @@ namespace Astralia.Formations
 
         public sealed override void Reset()
         {
+            // When includeCenter is false, one of the Count members (the leader) stays at the
+            // centre, so one fewer is placed on the ring.
+            int ringCount = includeCenter ? Count : Count - 1;
+
             // With fewer than 3 slots the first member starts straight down the Y axis (pi/2)
             // rather than at angle 0.
-            if (Count < 3)
+            if (ringCount < 3)
             {
                 currentAngle = MathHelper.PiOver2;
             }
@@ -61,9 +59,9 @@ namespace Astralia.Formations
                 currentAngle = 0f;
             }
 
-            // Even spacing round the full circle, e.g. Count 4 gives steps of pi/2. Count 0 makes
-            // the step infinite.
-            step = MathHelper.TwoPi/Count;
+            // Even spacing round the full circle, e.g. 4 ring slots give steps of pi/2. No ring
+            // slot makes the step infinite.
+            step = MathHelper.TwoPi/ringCount;
         }
 
         #endregion

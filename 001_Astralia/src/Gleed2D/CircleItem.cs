@@ -11,9 +11,13 @@ namespace Astralia.Gleed2D
     {
         #region Properties
         /// <summary>
-        /// The Radius of this circle.
+        /// The Radius of this circle; it is the item's Radius, so bounds and bodies use it too.
         /// </summary>
-        public float Radius { get; set; }
+        public new float Radius
+        {
+            get { return base.Radius; }
+            set { base.Radius = value; }
+        }
         #endregion
 
         #region Fields
@@ -46,8 +50,6 @@ namespace Astralia.Gleed2D
         {
             get
             {
-                // Uses base.Radius, not the Radius property declared here, so the bounds can
-                // differ from the drawn circle.
                 _r.X = (int)(Position.X - base.Radius);
                 _r.Y = (int)(Position.Y - base.Radius);
                 _r.Width = (int)(base.Radius * 2);

@@ -236,12 +236,12 @@ namespace Astralia.Physics
                 }
                 else if (circle1 != null && circle2 != null)
                 {
-                    // Between two circles the full correction goes to each body in opposite
-                    // directions.
+                    // Between two circles each body takes half the overlap, in opposite
+                    // directions, so the pair ends just touching.
                     Vector2 correction = Vector2.Zero;
 
-                    correction.X = normal.X * distance;
-                    correction.Y = normal.Y * distance;
+                    correction.X = normal.X * distance * 0.5f;
+                    correction.Y = normal.Y * distance * 0.5f;
 
                     body1.Correction.X += correction.X;
                     body1.Correction.Y += correction.Y;
