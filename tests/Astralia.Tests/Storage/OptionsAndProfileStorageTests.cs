@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using EasyStorage;
+using Microsoft.Xna.Framework;
+using Toolkit.GameStates;
+using Xunit;
+
+namespace Astralia.Tests.Storage
+{
+    /// <summary>
+    /// The save device keeps its files under the user's local data folder, which these tests move
+    /// to a temporary folder through XDG_DATA_HOME.
+    /// </summary>
+    public sealed class OptionsAndProfileStorageTests : IDisposable
+    {
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        private readonly string previousDataFolder = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+
+        public OptionsAndProfileStorageTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", previousDataFolder);
+            if (Directory.Exists(dataFolder))
+            {
+                Directory.Delete(dataFolder, true);
+            }
+        }
+
+        /// <summary>
+        /// What AstraliaGame's constructor does: queue the device prompt, attach the handler that
+        /// registers the device and the loaded Options and Profile, then pump the device once.
+        /// </summary>
+        private static GameServiceContainer StartGame()
+        {
+            var services = new GameServiceContainer();
+            EasyStorageSettings.SetSupportedLanguages(Language.English);
+            SharedSaveDevice shareSaveDevice = new SharedSaveDevice();
+            shareSaveDevice.PromptForDevice();
+            shareSaveDevice.DeviceSelected += (s, e) =>
+            {
+                SaveDevice saveDevice = (SaveDevice)s;
+                services.Add(saveDevice);
+                Options options = new Options();
+                options.Load(saveDevice);
+                services.Add(options);
+                Profile profile = new Profile();
+                profile.Load(saveDevice);
+                services.Add(profile);
+            };
+            shareSaveDevice.Update(null);
+            return services;
+        }
+
+        [Fact]
+        public void TheNextStartLoadsTheSavedOptionsAndProfile()
+        {
+            GameServiceContainer firstRun = StartGame();
+            var device = firstRun.Get<SaveDevice>();
+            var options = firstRun.Get<Options>();
+            options.Data.MusicToggle = false;
+            options.Data.FullScreenToggle = false;
+            options.Data.ControllerMode = ControllerMode.GamePad;
+            options.Data.Difficulty = DifficultyMode.Hard;
+            options.Save(device);
+            var profile = firstRun.Get<Profile>();
+            var date = new DateTime(2012, 3, 4, 5, 6, 7);
+            profile.Data.CurrentLevel = 3;
+            profile.Data.PlayingHistory.Put(2, new HistoryEntry(date, "B", true));
+            profile.Data.PlayingHistory.Put(1, new HistoryEntry(date, "C", false));
+            profile.Data.PlayingHistory.Put(1, new HistoryEntry(date, "A", true));
+            profile.Save(device);
+
+            Assert.True(File.Exists(Path.Combine(dataFolder, "Astralia", "AstraliaData", "Options")));
+            GameServiceContainer nextRun = StartGame();
+            Assert.Equal(options.Data, nextRun.Get<Options>().Data);
+            var loaded = nextRun.Get<Profile>();
+            Assert.Equal(3, loaded.Data.CurrentLevel);
+            Assert.Equal(new[] { 1, 2 }, loaded.Data.PlayingHistory.Keys);
+            Assert.Equal(new HistoryEntry(date, "A", true), loaded.Data.PlayingHistory[1]);
+            Assert.Equal(new HistoryEntry(date, "B", true), loaded.Data.PlayingHistory[2]);
+        }
+
+        [Fact]
+        public void WithoutSavedFilesTheDefaultsHoldAndAnEmptyHistoryStaysUsable()
+        {
+            GameServiceContainer firstRun = StartGame();
+            OptionsData options = firstRun.Get<Options>().Data;
+            Assert.True(options.BloomToggle && options.MusicToggle && options.FullScreenToggle);
+            Assert.Equal(ControllerMode.MouseAndKeyboard, options.ControllerMode);
+            Profile profile = firstRun.Get<Profile>();
+            Assert.Empty(profile.Data.PlayingHistory);
+
+            profile.Data.CurrentLevel = 2;
+            profile.Save(firstRun.Get<SaveDevice>());
+            Profile loaded = StartGame().Get<Profile>();
+            Assert.Equal(2, loaded.Data.CurrentLevel);
+            Assert.Empty(loaded.Data.PlayingHistory);
+        }
+    }
+}
