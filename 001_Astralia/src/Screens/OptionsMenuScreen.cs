@@ -124,11 +124,11 @@ namespace Astralia.Screens
         /// </summary>
         private void ChangeControllerMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            // Steps to the next controller mode but clamps at MouseAndKeyboard rather than
-            // wrapping, so once that mode is reached, selecting again leaves it unchanged.
+            // Steps to the next controller mode and wraps from GamePad, the last value, back to
+            // MouseAndKeyboard, the first.
             options.Data.ControllerMode++;
 
-            if (options.Data.ControllerMode > ControllerMode.MouseAndKeyboard)
+            if (options.Data.ControllerMode > ControllerMode.GamePad)
             {
                 options.Data.ControllerMode = ControllerMode.MouseAndKeyboard;
             }
