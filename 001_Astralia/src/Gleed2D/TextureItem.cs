@@ -27,6 +27,7 @@ namespace Astralia.Gleed2D
         /// <summary>
         /// The Texture2D that this Item will be drawn with.
         /// </summary>
+        [XmlIgnore]
         public Texture2D texture;
 
         /// <summary>
