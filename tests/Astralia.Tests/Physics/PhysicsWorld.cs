@@ -1,0 +1,82 @@
+using System;
+using System.Reflection;
+using Astralia.Gleed2D;
+using Microsoft.Xna.Framework;
+
+namespace Astralia.Tests.Physics
+{
+    /// <summary>
+    /// A level built in code with the game's "World" and "Bullets" layers and their physics
+    /// controllers; items name their controllers through custom properties, as level data does.
+    /// </summary>
+    internal sealed class PhysicsWorld
+    {
+        public const string RecordingBodyController = "Tests.Physics.RecordingBody, Astralia.Tests";
+
+        public readonly Level Level = new Level();
+        public readonly Layer World = NewLayer("World", "Physics.WorldPhysics");
+        public readonly Layer Bullets = NewLayer("Bullets", "Physics.BulletPhysics");
+
+        public PhysicsWorld()
+        {
+            Level.Layers.Add(World);
+            Level.Layers.Add(Bullets);
+            var gameplay = DispatchProxy.Create<IGameplay, GameplayLayers>();
+            ((GameplayLayers) (object) gameplay).World = World;
+            Level.Gameplay = gameplay;
+        }
+
+        private static Layer NewLayer(string name, string controller)
+        {
+            var layer = new Layer { Name = name, Visible = true };
+            layer.CustomProperties.SetCustomProperty("Controller", controller);
+            return layer;
+        }
+
+        /// <summary>
+        /// Adds a circle item; properties come in name, value pairs.
+        /// </summary>
+        public CircleItem AddCircle(Layer layer, float x, float y, float radius, params object[] properties)
+        {
+            var item = new CircleItem { Name = "Circle" + layer.Items.Count, Position = new Vector2(x, y), Radius = radius };
+            item.CustomProperties.SetCustomProperty("Controller", RecordingBodyController);
+            for (int i = 0; i < properties.Length; i += 2)
+                item.CustomProperties.SetCustomProperty((string) properties[i], properties[i + 1]);
+            layer.Items.Add(item);
+            return item;
+        }
+
+        public PathItem AddWall(params Vector2[] points)
+        {
+            var item = new PathItem { Name = "Wall" + World.Items.Count, WorldPoints = points, LocalPoints = points };
+            item.CustomProperties.SetCustomProperty("Controller", "Physics.WallBody");
+            World.Items.Add(item);
+            return item;
+        }
+
+        public void Start()
+        {
+            Level.Initialize();
+        }
+
+        public void Step(float elapsedTime)
+        {
+            Level.Update(elapsedTime);
+        }
+
+        /// <summary>
+        /// The gameplay as BulletPhysics sees it: only its World layer.
+        /// </summary>
+        public class GameplayLayers : DispatchProxy
+        {
+            public Layer World;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == "get_World")
+                    return World;
+                throw new NotSupportedException(targetMethod.Name);
+            }
+        }
+    }
+}
