@@ -1,21 +1,49 @@
-using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Toolkit
 {
+    /// <summary>
+    /// Markup laid out once by <see cref="MarkupTextEngine.Compile"/>; drawing only places the
+    /// finished words, images and videos.
+    /// </summary>
     public class CompiledMarkup
     {
-        public Vector2 Size { get { throw new NotImplementedException(); } }
+        private readonly List<MarkupRun> runs;
 
-        public void Draw(SpriteBatch spriteBatch, Vector2 position)
+        internal CompiledMarkup(List<MarkupRun> runs, Vector2 size)
         {
-            throw new NotImplementedException();
+            this.runs = runs;
+            Size = size;
         }
 
+        /// <summary>
+        /// Width of the widest line and height of all lines together.
+        /// </summary>
+        public Vector2 Size { get; private set; }
+
+        /// <summary>
+        /// Draws inside the caller's SpriteBatch Begin/End, with the markup's top left corner at
+        /// the given position.
+        /// </summary>
+        public void Draw(SpriteBatch spriteBatch, Vector2 position)
+        {
+            for (int i = 0; i < runs.Count; i++)
+            {
+                runs[i].Draw(spriteBatch, position);
+            }
+        }
+
+        /// <summary>
+        /// Stops the videos the markup plays.
+        /// </summary>
         public void Stop()
         {
-            throw new NotImplementedException();
+            for (int i = 0; i < runs.Count; i++)
+            {
+                runs[i].Stop();
+            }
         }
     }
 }
