@@ -36,7 +36,7 @@ namespace Toolkit
         }
 
         /// <summary>
-        /// Stops the videos the markup plays.
+        /// Stops the videos the markup plays; later draws leave their places empty.
         /// </summary>
         public void Stop()
         {

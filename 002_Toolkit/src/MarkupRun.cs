@@ -17,6 +17,7 @@ namespace Toolkit
         private readonly Texture2D texture;
         private readonly Video video;
         private readonly VideoPlayer player;
+        private bool stopped;
 
         public MarkupRun(SpriteFont font, string text, Color color)
         {
@@ -65,18 +66,14 @@ namespace Toolkit
             {
                 spriteBatch.Draw(texture, position, Color.White);
             }
-            else
+            else if (!stopped)
             {
-                // The video starts with the first draw, and again after Stop if it is drawn again.
+                // The video starts with the first draw; once stopped, its place stays empty.
                 if (player.State == MediaState.Stopped)
                 {
                     player.Play(video);
                 }
-                var frame = player.GetTexture();
-                if (frame != null)
-                {
-                    spriteBatch.Draw(frame, new Rectangle((int)position.X, (int)position.Y, (int)Width, (int)Height), Color.White);
-                }
+                spriteBatch.Draw(player.GetTexture(), new Rectangle((int)position.X, (int)position.Y, (int)Width, (int)Height), Color.White);
             }
         }
 
@@ -85,6 +82,7 @@ namespace Toolkit
             if (player != null)
             {
                 player.Stop();
+                stopped = true;
             }
         }
     }

@@ -12,18 +12,27 @@ namespace Astralia.Tests.Markup
 {
     public class MarkupTextEngineTests
     {
+        /// <summary>
+        /// Fonts and videos come from the built content. The program's Video stand-in takes
+        /// MonoGame's place, so the tests reach it without naming its type.
+        /// </summary>
         private static MarkupTextEngine Engine(ContentManager content, Dictionary<string, Texture2D> images, Dictionary<string, bool> conditions)
         {
-            return new MarkupTextEngine(f => content.Load<SpriteFont>("Fonts/" + f), n => images[n], c => conditions[c], v => throw new KeyNotFoundException(v));
+            return new MarkupTextEngine(f => content.Load<SpriteFont>("Fonts/" + f), n => images[n], c => conditions[c], v => (dynamic)content.Load<object>("Video/" + v));
         }
 
         private static Color[] Render(GraphicsDevice device, CompiledMarkup markup, int width, int height)
+        {
+            return Render(device, markup, width, height, Color.Black);
+        }
+
+        private static Color[] Render(GraphicsDevice device, CompiledMarkup markup, int width, int height, Color background)
         {
             using (var target = new RenderTarget2D(device, width, height))
             using (var spriteBatch = new SpriteBatch(device))
             {
                 device.SetRenderTarget(target);
-                device.Clear(Color.Black);
+                device.Clear(background);
                 spriteBatch.Begin();
                 markup.Draw(spriteBatch, Vector2.Zero);
                 spriteBatch.End();
@@ -189,24 +198,69 @@ namespace Astralia.Tests.Markup
         }
 
         [Fact]
-        public void CreditsCompileWithTheGameNames()
+        public void VideoPlaysInItsPlaceUntilStopped()
         {
             GameThread.Run(game =>
             {
                 using (var content = new ContentManager(game.Services, "Content"))
-                using (var texture = new Texture2D(game.GraphicsDevice, 32, 32))
                 {
-                    var images = new Dictionary<string, Texture2D>();
-                    foreach (string name in new[] { "LogoT", "A", "B", "X", "Y", "LeftStick", "RightStick", "RightTrigger", "LeftTrigger", "LeftShoulder", "RightShoulder", "DPad", "Start", "Materia", "TargetingFov", "Repair", "BuildDrone", "RecycleDrone", "Stop" })
-                    {
-                        images.Add(name, texture);
-                    }
-                    var conditions = new Dictionary<string, bool> { { "IsWindows", true }, { "IsXbox", false } };
-                    var engine = Engine(content, images, conditions);
+                    var engine = Engine(content, null, null);
+                    var hud = content.Load<SpriteFont>("Fonts/HudFont");
+                    dynamic video = content.Load<object>("Video/InstructionsVideo");
+                    int videoWidth = video.Width, videoHeight = video.Height;
 
-                    var credits = engine.Compile(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "Credits.xml")), 1080);
-                    Assert.InRange(credits.Size.X, 1, 1080);
-                    Assert.True(credits.Size.Y > 10 * content.Load<SpriteFont>("Fonts/StoryFont").LineSpacing);
+                    var markup = engine.Compile("<text font='HudFont'>movie<br/><video src='InstructionsVideo'/></text>", 1080);
+                    Assert.Equal(new Vector2(videoWidth, hud.LineSpacing + videoHeight), markup.Size);
+                    int width = videoWidth + 20, height = hud.LineSpacing + videoHeight + 20;
+                    int centre = (hud.LineSpacing + videoHeight / 2) * width + videoWidth / 2;
+                    int below = (hud.LineSpacing + videoHeight + 5) * width + videoWidth / 2;
+
+                    // The player's frames are blank (black): they cover the blue where the video sits.
+                    var pixels = Render(game.GraphicsDevice, markup, width, height, Color.Blue);
+                    Assert.Equal(Color.Black, pixels[centre]);
+                    Assert.Equal(Color.Blue, pixels[below]);
+
+                    markup.Stop();
+                    pixels = Render(game.GraphicsDevice, markup, width, height, Color.Blue);
+                    Assert.Equal(Color.Blue, pixels[centre]);
+                }
+            });
+        }
+
+        [Fact]
+        public void InstructionsAndCreditsCompileWithTheGameNames()
+        {
+            GameThread.Run(game =>
+            {
+                using (var content = new ContentManager(game.Services, "Content"))
+                {
+                    // The names and assets AstraliaGame registers.
+                    var images = new Dictionary<string, Texture2D> { { "LogoT", content.Load<Texture2D>("LogoT") } };
+                    foreach (string name in new[] { "A", "B", "X", "Y" })
+                    {
+                        images.Add(name, content.Load<Texture2D>("Textures/MarkupXboxControllerButton" + name));
+                    }
+                    foreach (string name in new[] { "LeftThumbstick", "RightThumbstick", "RightTrigger", "LeftTrigger", "LeftShoulder", "RightShoulder", "DPad", "Start" })
+                    {
+                        images.Add(name.Replace("Thumbstick", "Stick"), content.Load<Texture2D>("Textures/MarkupXboxController" + name));
+                    }
+                    foreach (string name in new[] { "Materia", "TargetingFov", "HudIconRepair", "HudIconBuildDrone", "HudIconRecycleDrone", "HudIconStop" })
+                    {
+                        images.Add(name.Replace("HudIcon", ""), content.Load<Texture2D>("Textures/Markup" + name));
+                    }
+                    var story = content.Load<SpriteFont>("Fonts/StoryFont");
+
+                    foreach (bool isWindows in new[] { true, false })
+                    {
+                        var engine = Engine(content, images, new Dictionary<string, bool> { { "IsWindows", isWindows }, { "IsXbox", !isWindows } });
+                        foreach (string file in new[] { "Instructions.xml", "Credits.xml" })
+                        {
+                            var markup = engine.Compile(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", file)), 1080);
+                            Assert.InRange(markup.Size.X, 1, 1080);
+                            Assert.True(markup.Size.Y > 10 * story.LineSpacing, file);
+                            markup.Stop();
+                        }
+                    }
                 }
             });
         }
