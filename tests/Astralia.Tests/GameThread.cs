@@ -1,19 +1,27 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using EasyStorage;
 using Microsoft.Xna.Framework;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Astralia.Tests
 {
     /// <summary>
     /// MonoGame only accepts graphics calls on the thread that made the game, so every test that
-    /// draws hands its work to this one thread, which owns a 1280x720 game window (under Xvfb).
+    /// draws hands its work to this one thread. It owns the program itself, an AstraliaGame
+    /// started as Program starts it and run for one frame, in a 1280x720 window (under Xvfb).
+    /// Its saves go to a new temporary folder, where the options start windowed: under Xvfb
+    /// there is no window manager to make a window full screen.
     /// </summary>
     public static class GameThread
     {
         private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
-        private static Game game;
+        private static AstraliaGame game;
 
         static GameThread()
         {
@@ -29,7 +37,7 @@ namespace Astralia.Tests
             }
         }
 
-        public static void Run(Action<Game> action)
+        public static void Run(Action<AstraliaGame> action)
         {
             Exception failure = null;
             using (var done = new ManualResetEventSlim())
@@ -40,9 +48,7 @@ namespace Astralia.Tests
                     {
                         if (game == null)
                         {
-                            game = new Game();
-                            new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 1280, PreferredBackBufferHeight = 720 };
-                            game.RunOneFrame();
+                            StartGame();
                         }
                         action(game);
                     }
@@ -58,6 +64,20 @@ namespace Astralia.Tests
             {
                 ExceptionDispatchInfo.Capture(failure).Throw();
             }
+        }
+
+        private static void StartGame()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            var saveDevice = new SharedSaveDevice();
+            saveDevice.PromptForDevice();
+            saveDevice.Update(null);
+            var options = new Options();
+            options.Data.FullScreenToggle = false;
+            options.Save(saveDevice);
+
+            game = new AstraliaGame();
+            game.RunOneFrame();
         }
     }
 }
