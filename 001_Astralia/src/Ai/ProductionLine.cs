@@ -93,10 +93,9 @@ namespace Astralia.Ai
                 }
             }
 
-            // When the item could not be afforded this still runs on an idle timer; IsReady then
-            // creates from a null prototype.
+            // When the item could not be afforded nothing is made; the idle timer only runs on.
             productionTimer.Update(elapsedTime);
-            if (productionTimer.IsReady)
+            if (productionTimer.IsReady && currentProductionPrototype != null)
             {
                 var item = CreateItem(currentProductionPrototype);
 

@@ -59,7 +59,7 @@ namespace Astralia.Hud
                 hpPercentage = 0f;
 
             // Below 20% the alarm starts once. A non-null cue field keeps it from being restarted
-            // every frame.
+            // every frame; back above 20% it is stopped and cleared, so the next fall sounds it.
             if (hpPercentage < .2)
             {
                 if (lowHpAlarmCue == null)
@@ -69,6 +69,7 @@ namespace Astralia.Hud
             {
                 if (lowHpAlarmCue != null)
                     lowHpAlarmCue.Stop(AudioStopOptions.AsAuthored);
+                lowHpAlarmCue = null;
             }
 
             // At exactly zero HP the alarm stops, even though zero is also below 20%.

@@ -9,8 +9,8 @@ using Microsoft.Xna.Framework;
 namespace Astralia.Physics
 {
     /// <summary>
-    /// In contrast to a normal PhysicsSystem, the BulletPhysicsSystem skips any Layer and Item processing other than updating
-    /// the item, and only checks if the bullet touches anything.
+    /// In contrast to a normal PhysicsSystem, the BulletPhysicsSystem skips any Layer and Item processing (the layer updates
+    /// the items once), and only moves each bullet and checks if it touches anything.
     /// <para>This is to minimize update processing from all the bullets that are firing, since they use pools and the pools
     /// are fetch/release based on usage.</para>
     /// </summary>
@@ -26,8 +26,6 @@ namespace Astralia.Physics
                 // Every item on this layer must have a CircleBody controller, or the cast throws.
                 CircleBody body = (CircleBody)Layer.Items[i].Controller;
                 Item item = body.Item;
-
-                item.Update(elapsedTime);
 
                 //movement has to come before detection, since the bodies are updated in-frame
                 item.Position.X += body.Velocity.X*elapsedTime;

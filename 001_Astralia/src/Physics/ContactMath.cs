@@ -30,7 +30,8 @@ namespace Astralia.Physics
 
             if (collideAmount <= 0)
             {
-                toCenter.Normalize();
+                // Circles on one centre (a drone made where its ship is) part along x.
+                toCenter = distance > 0 ? toCenter / distance : Vector2.UnitX;
                 result.Add(new Contact(c1, c2, toCenter, Math.Abs(collideAmount)));
             }
         }

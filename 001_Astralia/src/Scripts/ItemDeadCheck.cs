@@ -22,7 +22,7 @@ namespace Astralia.Scripts
         protected override void Initialize(Item item)
         {
             base.Initialize(item);
-            checkItem = Item.GetCustomProperty<CircleItem>("CheckItem");
+            checkItem = Item.GetCustomProperty<Item>("CheckItem");
         }
 
         public override void Run(float elapsedTime)

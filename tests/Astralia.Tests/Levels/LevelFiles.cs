@@ -22,6 +22,8 @@ namespace Astralia.Tests.Levels
             { "Mine", new Point(32, 32) }, { "Superbomb", new Point(48, 48) }, { "Waypoint", new Point(32, 32) },
             { "MultiWaypoint", new Point(32, 32) }, { "Orb", new Point(24, 24) }, { "TargetingFov", new Point(256, 128) },
             { "TargetMarker", new Point(16, 16) }, { "DrivingCursor", new Point(32, 32) }, { "Ray", new Point(64, 8) },
+            { "CapitalShip", new Point(256, 128) }, { "CapitalShipHull", new Point(272, 144) }, { "Yard", new Point(192, 192) },
+            { "Factory", new Point(128, 128) },
         };
 
         public static readonly ContentManager Content =

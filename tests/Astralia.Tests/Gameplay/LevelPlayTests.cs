@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Astralia.Ai;
+using Astralia.Controllers;
+using Astralia.Gleed2D;
+using Astralia.Screens;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Astralia.Tests.Gameplay
+{
+    /// <summary>
+    /// The shipped levels, with the real prototypes and HUD, played through the program.
+    /// </summary>
+    public class LevelPlayTests
+    {
+        private static float Hp(Item item)
+        {
+            return ((IHpAware) item.Controller).HpAttribute.Amount;
+        }
+
+        private static void SkipDialog(LevelRun run)
+        {
+            Assert.True(run.RunUntil(() => run.Gameplay.Hud.GetItemByName("TextBox").Visible, 0.1f));
+            Vector2 start = run.Gameplay.Player.Position;
+            run.Run(1);
+            Assert.Equal(start, run.Gameplay.Player.Position);
+            run.Press(Keys.Enter);
+            Assert.False(run.Gameplay.Hud.GetItemByName("TextBox").Visible);
+        }
+
+        [Fact]
+        public void TheOutpostIsWonAtTheBeaconWithBothTurretsShotDown()
+        {
+            GameThread.Run(game =>
+            {
+                using (var run = new LevelRun(game, 1))
+                {
+                    SkipDialog(run);
+                    Assert.Contains(run.World("BeaconMarker"), run.Gameplay.PoiMarkers);
+                    Assert.True(run.Gameplay.Hud.GetItemByName("TimedTriggerIndicator").Visible);
+
+                    Vector2 beacon = run.World("Beacon").Position;
+                    Assert.True(run.FlyUntil(() => beacon, () => run.Gameplay.CheckPoints.Contains("Beacon"), 10));
+                    run.Frame();
+                    Assert.DoesNotContain(run.World("BeaconMarker"), run.Gameplay.PoiMarkers);
+                    Assert.Contains(run.World("Turret2Marker"), run.Gameplay.PoiMarkers);
+                    Assert.True(run.Gameplay.Hud.GetItemByName("QuickMessage").Visible);
+                    // The two drones keep up in formation.
+                    Item[] drones = run.Gameplay.World.Items.Where(i => i.Controller is PlayerFighter).ToArray();
+                    Assert.Equal(2, drones.Length);
+                    Assert.All(drones, d => Assert.InRange(Vector2.Distance(d.Position, run.Gameplay.Player.Position), 30, 300));
+
+                    foreach (string name in new[] { "Turret1", "Turret2" })
+                    {
+                        Item turret = run.World(name);
+                        Assert.True(run.FlyUntil(() => turret.Position, () => Hp(turret) <= 0, 30, true), name + " still stands");
+                    }
+                    run.Idle();
+                    Assert.True(run.RunUntil(() => run.Gameplay.CheckPoints.Contains("Turrets"), 1));
+                    Assert.True(run.Player.HpAttribute.Amount > 0);
+                    Assert.Empty(run.Gameplay.PoiMarkers);
+
+                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameWon, 1));
+                    run.Run(4.5f);
+                    Assert.False(run.Showing("LevelWinScreen"));
+                    Assert.True(run.RunUntil(() => run.Showing("LevelWinScreen"), 1));
+                    Assert.False(run.Showing("LevelLoseScreen"));
+                }
+            });
+        }
+
+        [Fact]
+        public void TheOutpostIsLostWhenTheTurretsDestroyTheShip()
+        {
+            GameThread.Run(game =>
+            {
+                using (var run = new LevelRun(game, 1))
+                {
+                    SkipDialog(run);
+                    // Drone weapons off: the ship and its drones only take fire.
+                    run.Press(Keys.D5);
+                    Vector2 between = (run.World("Turret1").Position + run.World("Turret2").Position) / 2 - new Vector2(250, 0);
+                    float full = run.Player.HpAttribute.FullAmount;
+                    Item warning = run.World("HullWarning");
+                    Assert.True(run.FlyUntil(() => between, () => warning.Layer == null, 40));
+                    Assert.True(run.Player.HpAttribute.Amount <= 50 && run.Player.HpAttribute.Amount < full);
+                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameLost, 30));
+                    Assert.Null(run.Gameplay.Player.Layer);
+                    Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
+                    Assert.False(run.Showing("LevelWinScreen"));
+                }
+            });
+        }
+
+        [Fact]
+        public void TheNestLevelBuildsAtTheYardFightsAndIsWonWithTheNest()
+        {
+            GameThread.Run(game =>
+            {
+                using (var run = new LevelRun(game, 2))
+                {
+                    SkipDialog(run);
+                    Item carrier = run.World("Carrier");
+                    Vector2 berth = carrier.Position;
+                    Faction humans = (Faction) run.World("HumanFaction").Controller;
+                    Func<IEnumerable<AiFighter>> fighters = () => run.Gameplay.World.Items.Select(i => i.Controller).OfType<AiFighter>();
+
+                    // The dock's squads take off; after 20 s the carrier follows its route.
+                    Assert.True(run.RunUntil(() => fighters().Any(f => f.FactionAttribute.Faction == humans), 20));
+                    Item departure = run.World("CarrierDeparts");
+                    Assert.True(run.RunUntil(() => departure.Layer == null, 20));
+                    run.Run(2);
+                    Assert.NotEqual(berth, carrier.Position);
+
+                    // To the yard: checkpoint, fence down, sentries on.
+                    Item yard = run.World("Yard");
+                    Assert.True(run.FlyUntil(() => yard.Position, () => Vector2.Distance(run.Gameplay.Player.Position, yard.Position) < 30, 10));
+                    Assert.Contains("Yard", run.Gameplay.CheckPoints);
+                    Assert.False(run.World("YardFence").Active);
+                    Assert.True(run.World("Sentry1").Active && run.World("Sentry2").Active);
+
+                    // Build a turret, collect it and set it down.
+                    run.Idle();
+                    var builder = (CapitalShip) yard.Controller;
+                    float materia = run.Player.MateriaAttribute.Amount;
+                    run.Press(Keys.Space);
+                    Assert.True(run.Gameplay.Hud.GetLayerByName("YardBuildingMenu").Visible);
+                    run.Press(Keys.Enter);
+                    Assert.False(run.Gameplay.Hud.GetLayerByName("YardBuildingMenu").Visible);
+                    Assert.Equal(materia - 30, run.Player.MateriaAttribute.Amount);
+                    Assert.True(run.RunUntil(() => builder.AvailableItem != null, 4));
+                    Item turret = builder.AvailableItem;
+                    Assert.True(run.FlyUntil(() => turret.Position, () => run.Player.Cargo == turret, 10));
+                    run.Idle();
+                    run.Press(Keys.Space);
+                    Assert.Null(run.Player.Cargo);
+                    Assert.Same(humans, ((AiTurret) turret.Controller).FactionAttribute.Faction);
+
+                    // Through the gate: the hive appears; the nest's squads attack the ship.
+                    Item gateTurret = run.World("GateTurret");
+                    Item gateDown = run.World("GateDown");
+                    Assert.True(run.FlyUntil(() => gateTurret.Position, () => gateDown.Layer == null, 40, true));
+                    Assert.False(run.World("GateNorth").Active);
+                    Assert.True(run.World("Sentry3").Active);
+                    Item nest = run.World("Nest");
+                    // The ship repairs itself with materia (Building starts on Repair): the lowest hp counts.
+                    float lowest = run.Player.HpAttribute.FullAmount;
+                    Assert.True(run.FlyUntil(() => nest.Position, () =>
+                    {
+                        lowest = Math.Min(lowest, run.Player.HpAttribute.Amount);
+                        return lowest < run.Player.HpAttribute.FullAmount;
+                    }, 30));
+                    Assert.Contains(run.Gameplay.World.Items, i => i.Name.StartsWith("MonsterHive"));
+                    Assert.Contains(fighters(), f => f.FactionAttribute.Faction != humans);
+
+                    // The nest falls (as to a superbomb): its relay goes with it and the level is won.
+                    Item relay = run.World("Relay");
+                    ((IHpAware) nest.Controller).HpAttribute.Amount = 0;
+                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameWon, 1));
+                    Assert.True(((IHpAware) relay.Controller).HpAttribute.Dead);
+                    Assert.True(run.RunUntil(() => run.Showing("LevelWinScreen"), 5.5f));
+                }
+            });
+        }
+
+        [Fact]
+        public void TheNestLevelIsLostWithTheCarrier()
+        {
+            GameThread.Run(game =>
+            {
+                using (var run = new LevelRun(game, 2))
+                {
+                    SkipDialog(run);
+                    ((IHpAware) run.World("Carrier").Controller).HpAttribute.Amount = 0;
+                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameLost, 1));
+                    Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
+                }
+            });
+        }
+
+        /// <summary>
+        /// Every controller class that a level, prototype or HUD file can name is named by one of
+        /// the shipped files (or, for the Bullets layer, by Gameplay), and every name is a class.
+        /// </summary>
+        [Fact]
+        public void TheShippedFilesUseEveryControllerClass()
+        {
+            string content = Path.Combine(AppContext.BaseDirectory, "Content");
+            var files = new List<string> { "Hud.xml", "Prototypes.xml" };
+            for (int i = 1; File.Exists(Path.Combine(content, "Levels", "Level" + i + ".xml")); i++)
+            {
+                files.Add(Path.Combine("Levels", "Level" + i + ".xml"));
+            }
+            Assert.True(files.Count >= 4);
+
+            var named = new HashSet<string> { "Physics.BulletPhysics" };
+            var pattern = new Regex("<Property Name=\"Controller\" Type=\"string\"[^>]*><string>([^<]+)</string>");
+            foreach (string file in files)
+            {
+                foreach (Match match in pattern.Matches(File.ReadAllText(Path.Combine(content, file))))
+                {
+                    named.Add(match.Groups[1].Value);
+                }
+            }
+
+            Type[] types = typeof(ItemController).Assembly.GetTypes();
+            foreach (string name in named)
+            {
+                Assert.True(types.Any(t => t.FullName == "Astralia." + name), name + " is no class");
+            }
+            Type[] controllers = types.Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null &&
+                                                  (typeof(ItemController).IsAssignableFrom(t) ||
+                                                   typeof(LayerController).IsAssignableFrom(t) ||
+                                                   t.IsSubclassOf(typeof(LevelController)))).ToArray();
+            // A class that others build on (CircleBody, HorizontalItemSelectionBox) is used through them.
+            string[] unused = controllers.Where(t => !controllers.Any(other => other.BaseType == t))
+                                         .Select(t => t.FullName.Substring("Astralia.".Length))
+                                         .Where(name => !named.Contains(name)).ToArray();
+            Assert.Empty(unused);
+        }
+    }
+}

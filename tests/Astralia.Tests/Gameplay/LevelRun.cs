@@ -1,0 +1,161 @@
+using System;
+using System.IO;
+using System.Linq;
+using Astralia.Gleed2D;
+using Astralia.Screens;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using SpriteSheetRuntime;
+using Toolkit.GameStates;
+using Session = Astralia.Gameplay;
+
+namespace Astralia.Tests.Gameplay
+{
+    /// <summary>
+    /// One level file played on the program's own ScreenManager: loaded as AstraliaStoryScreen
+    /// loads it, shown in a GameplayScreen and stepped one 1/60 s frame at a time with the keys and
+    /// mouse the test chooses. Disposing removes every screen the run added.
+    /// </summary>
+    internal sealed class LevelRun : IDisposable
+    {
+        private static readonly TimeSpan frameTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+        public readonly Level Level;
+        private readonly ScreenManager manager;
+        private readonly GameScreen[] screensBefore;
+        private readonly InputState input = new InputState();
+        private readonly Profile profile;
+        private readonly int profileLevel;
+        private TimeSpan total;
+        private int frames;
+
+        public LevelRun(AstraliaGame game, int number)
+        {
+            manager = game.Components.OfType<ScreenManager>().Single();
+            screensBefore = manager.GetScreens();
+            // As the level select screen does; the win screen records the level under this number.
+            profile = game.Services.Get<Profile>();
+            profileLevel = profile.Data.CurrentLevel;
+            profile.Data.CurrentLevel = number;
+            string file = Path.Combine(game.Content.RootDirectory, "Levels", "Level" + number + ".xml");
+            Level = Level.FromFile(file, game.Content, game.Content.Load<SpriteSheet>("SpriteSheet"), game.Services.Get<Level>());
+            manager.AddScreen(new GameplayScreen(Level), PlayerIndex.One);
+            Frame();
+            Idle();
+        }
+
+        public Session Gameplay
+        {
+            get { return (Session) Level.Gameplay; }
+        }
+
+        public Player Player
+        {
+            get { return (Player) Gameplay.Player.Controller; }
+        }
+
+        public MouseState Mouse { get; set; }
+
+        public Item World(string name)
+        {
+            return Level.GetItemByName(name);
+        }
+
+        /// <summary>
+        /// Whether a screen of this class (LevelWinScreen and LevelLoseScreen are internal) is up.
+        /// </summary>
+        public bool Showing(string screenClass)
+        {
+            return manager.GetScreens().Any(screen => screen.GetType().Name == screenClass);
+        }
+
+        public void Frame(params Keys[] keys)
+        {
+            // As the game's own tick: among other things this takes back finished sounds.
+            FrameworkDispatcher.Update();
+            input.Update();
+            input.CurrentKeyboardStates[0] = new KeyboardState(keys);
+            input.CurrentGamePadStates[0] = new GamePadState();
+            input.CurrentMouseState = Mouse;
+            total += frameTime;
+            var gameTime = new GameTime(total, frameTime);
+            manager.Update(gameTime, input);
+            // Drawing every frame would only slow the run; every half second shows the draw paths.
+            if (frames++ % 30 == 0)
+            {
+                manager.Draw(gameTime);
+            }
+        }
+
+        public void Press(Keys key)
+        {
+            Frame(key);
+            Frame();
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds, for at most the given simulated time.
+        /// </summary>
+        public bool RunUntil(Func<bool> condition, float seconds)
+        {
+            for (int i = 0; i < seconds * 60; i++)
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                Frame();
+            }
+            return condition();
+        }
+
+        public void Run(float seconds)
+        {
+            RunUntil(() => false, seconds);
+        }
+
+        /// <summary>
+        /// Puts the pointer on a place in the world, as seen through the camera, which is what the
+        /// ship steers to, with the left button held or not.
+        /// </summary>
+        public void PointAt(Vector2 world, bool fire)
+        {
+            Vector2 screen = Vector2.Transform(world, Gameplay.Camera.GetTransformationMatrix());
+            ButtonState left = fire ? ButtonState.Pressed : ButtonState.Released;
+            Mouse = new MouseState((int) screen.X, (int) screen.Y, 0, left, ButtonState.Released, ButtonState.Released,
+                                   ButtonState.Released, ButtonState.Released);
+        }
+
+        /// <summary>
+        /// Leaves the pointer on the ship with no button held: the ship stays where it is.
+        /// </summary>
+        public void Idle()
+        {
+            PointAt(Gameplay.Player.Position, false);
+        }
+
+        /// <summary>
+        /// Steers towards a point (updating the pointer each frame) until the condition holds.
+        /// </summary>
+        public bool FlyUntil(Func<Vector2> target, Func<bool> condition, float seconds, bool fire = false)
+        {
+            return RunUntil(() =>
+            {
+                PointAt(target(), fire);
+                return condition();
+            }, seconds);
+        }
+
+        public void Dispose()
+        {
+            foreach (GameScreen screen in manager.GetScreens())
+            {
+                if (Array.IndexOf(screensBefore, screen) < 0)
+                {
+                    manager.RemoveScreen(screen);
+                }
+            }
+            FrameworkDispatcher.Update();
+            profile.Data.CurrentLevel = profileLevel;
+        }
+    }
+}
