@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using Astralia.Ai;
 using Astralia.Controllers;
 using Astralia.Gleed2D;
-using Astralia.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -85,10 +84,9 @@ namespace Astralia.Tests.Gameplay
                     // Drone weapons off: the ship and its drones only take fire.
                     run.Press(Keys.D5);
                     Vector2 between = (run.World("Turret1").Position + run.World("Turret2").Position) / 2 - new Vector2(250, 0);
-                    float full = run.Player.HpAttribute.FullAmount;
                     Item warning = run.World("HullWarning");
                     Assert.True(run.FlyUntil(() => between, () => warning.Layer == null, 40));
-                    Assert.True(run.Player.HpAttribute.Amount <= 50 && run.Player.HpAttribute.Amount < full);
+                    Assert.True(run.Player.HpAttribute.Amount <= 50);
                     Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameLost, 30));
                     Assert.Null(run.Gameplay.Player.Layer);
                     Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
