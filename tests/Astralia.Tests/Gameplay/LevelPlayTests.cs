@@ -156,9 +156,9 @@ namespace Astralia.Tests.Gameplay
                     Assert.Contains(run.Gameplay.World.Items, i => i.Name.StartsWith("MonsterHive"));
                     Assert.Contains(fighters(), f => f.FactionAttribute.Faction != humans);
 
-                    // The nest falls (as to a superbomb): its relay goes with it and the level is won.
+                    // The nest falls: its relay goes with it and the level is won.
                     Item relay = run.World("Relay");
-                    ((IHpAware) nest.Controller).HpAttribute.Amount = 0;
+                    Assert.True(run.FlyUntil(() => nest.Position, () => Hp(nest) <= 0, 40, true));
                     Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameWon, 1));
                     Assert.True(((IHpAware) relay.Controller).HpAttribute.Dead);
                     Assert.True(run.RunUntil(() => run.Showing("LevelWinScreen"), 5.5f));
