@@ -27,8 +27,9 @@ namespace Microsoft.Xna.Framework.Media
         public TimeSpan Duration { get; private set; }
 
         /// <summary>
-        /// The one frame every position of the video shows: opaque black at the video's size.
-        /// Made on first use and shared by all players of this video.
+        /// The one frame every position of the video shows: opaque dark grey at the video's size,
+        /// so the place where a video plays can be seen. Made on first use and shared by all
+        /// players of this video.
         /// </summary>
         internal Texture2D BlankFrame
         {
@@ -38,7 +39,7 @@ namespace Microsoft.Xna.Framework.Media
                 {
                     blankFrame = new Texture2D(graphicsDevice, Width, Height);
                     var pixels = new Color[Width * Height];
-                    Array.Fill(pixels, Color.Black);
+                    Array.Fill(pixels, new Color(48, 48, 48));
                     blankFrame.SetData(pixels);
                 }
                 return blankFrame;

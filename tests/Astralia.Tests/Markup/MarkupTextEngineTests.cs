@@ -215,9 +215,9 @@ namespace Astralia.Tests.Markup
                     int centre = (hud.LineSpacing + videoHeight / 2) * width + videoWidth / 2;
                     int below = (hud.LineSpacing + videoHeight + 5) * width + videoWidth / 2;
 
-                    // The player's frames are blank (black): they cover the blue where the video sits.
+                    // The player's frames are blank (grey): they cover the blue where the video sits.
                     var pixels = Render(game.GraphicsDevice, markup, width, height, Color.Blue);
-                    Assert.Equal(Color.Black, pixels[centre]);
+                    Assert.Equal(new Color(48, 48, 48), pixels[centre]);
                     Assert.Equal(Color.Blue, pixels[below]);
 
                     markup.Stop();
