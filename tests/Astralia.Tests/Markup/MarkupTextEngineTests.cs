@@ -73,14 +73,14 @@ namespace Astralia.Tests.Markup
                 {
                     var engine = Engine(content, null, null);
                     var hud = content.Load<SpriteFont>("Fonts/HudFont");
-                    var menu = content.Load<SpriteFont>("Fonts/MenuFont");
+                    var large = content.Load<SpriteFont>("Fonts/StoryLargeFont");
                     var story = content.Load<SpriteFont>("Fonts/StoryFont");
 
                     var markup = engine.Compile(
-                        "<text font='HudFont' color='#ff0000'>ab <text font='MenuFont'>CD</text>\n   <text color='#00ff00'>ef</text></text>", 1000);
+                        "<text font='HudFont' color='#ff0000'>ab <text font='StoryLargeFont'>CD</text>\n   <text color='#00ff00'>ef</text></text>", 1000);
                     float space = hud.MeasureString(" ").X;
-                    float ab = hud.MeasureString("ab").X, cd = menu.MeasureString("CD").X, ef = hud.MeasureString("ef").X;
-                    Assert.Equal(new Vector2(ab + space + cd + space + ef, menu.LineSpacing), markup.Size);
+                    float ab = hud.MeasureString("ab").X, cd = large.MeasureString("CD").X, ef = hud.MeasureString("ef").X;
+                    Assert.Equal(new Vector2(ab + space + cd + space + ef, large.LineSpacing), markup.Size);
 
                     var pixels = Render(game.GraphicsDevice, markup, 300, 64);
                     Func<Color, bool> red = c => c.R > 128 && c.G == 0, green = c => c.G > 128, anyRed = c => c.R > 0;

@@ -6,6 +6,7 @@ using Astralia.Attributes;
 using Astralia.Gleed2D;
 using Astralia.Particles;
 using Astralia.Physics;
+using Astralia.Tests.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -15,21 +16,6 @@ namespace Astralia.Tests.Particles
 {
     public class TrailTests
     {
-        /// <summary>
-        /// A level's gameplay that has only a particle manager.
-        /// </summary>
-        public class ParticlesOnly : DispatchProxy
-        {
-            public ParticleEffectManager Manager;
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                if (targetMethod.Name == "get_ParticleEffectManager")
-                    return Manager;
-                throw new NotSupportedException(targetMethod.Name);
-            }
-        }
-
         private sealed class Body : CircleBody
         {
             public Body(Item item)
@@ -58,8 +44,8 @@ namespace Astralia.Tests.Particles
 
                     // Built before the item is on a level's layer: nothing to start yet.
                     trail.StartEffects();
-                    var gameplay = DispatchProxy.Create<IGameplay, ParticlesOnly>();
-                    ((ParticlesOnly) (object) gameplay).Manager = manager;
+                    var gameplay = DispatchProxy.Create<IGameplay, PhysicsWorld.GameplayLayers>();
+                    ((PhysicsWorld.GameplayLayers) (object) gameplay).ParticleEffectManager = manager;
                     new Layer { Level = new Level { Gameplay = gameplay } }.Add(item);
                     trail.StartEffects();
                     trail.StartEffects();

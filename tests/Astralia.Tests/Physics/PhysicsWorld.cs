@@ -65,16 +65,19 @@ namespace Astralia.Tests.Physics
         }
 
         /// <summary>
-        /// The gameplay as BulletPhysics sees it: only its World layer.
+        /// The gameplay as physics and trails see it: only its World layer and particle manager.
         /// </summary>
         public class GameplayLayers : DispatchProxy
         {
             public Layer World;
+            public Astralia.Particles.ParticleEffectManager ParticleEffectManager;
 
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
                 if (targetMethod.Name == "get_World")
                     return World;
+                if (targetMethod.Name == "get_ParticleEffectManager")
+                    return ParticleEffectManager;
                 throw new NotSupportedException(targetMethod.Name);
             }
         }
