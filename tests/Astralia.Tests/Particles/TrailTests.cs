@@ -76,8 +76,9 @@ namespace Astralia.Tests.Particles
                         top = Math.Min(top, pixel.Y);
                         bottom = Math.Max(bottom, pixel.Y);
                     }
-                    // Spread along the way the body went, from (100, 30) to (100, 110).
-                    Assert.True(top < 50 && bottom > 95);
+                    // Spread along the way the body went, from (100, 30) to (100, 110); the oldest
+                    // particles have shrunk below a pixel, so the trail's visible start lies later.
+                    Assert.True(top < 70 && bottom > 95);
 
                     // Standing still, the trail lets its particles fade and makes no new ones.
                     body.Velocity = Vector2.Zero;
