@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using Astralia.Screens;
 using EasyStorage;
 using Microsoft.Xna.Framework;
+using Toolkit.GameStates;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,7 +17,8 @@ namespace Astralia.Tests
     /// <summary>
     /// MonoGame only accepts graphics calls on the thread that made the game, so every test that
     /// draws hands its work to this one thread. It owns the program itself, an AstraliaGame
-    /// started as Program starts it and run for one frame, in a 1280x720 window (under Xvfb).
+    /// started as Program starts it and run until its main menu is up, in a 1280x720 window
+    /// (under Xvfb).
     /// Its saves go to a new temporary folder, where the options start windowed: under Xvfb
     /// there is no window manager to make a window full screen.
     /// </summary>
@@ -77,7 +81,11 @@ namespace Astralia.Tests
             options.Save(saveDevice);
 
             game = new AstraliaGame();
-            game.RunOneFrame();
+            // The first frames load the content and put up the menu over its video.
+            while (!game.Components.OfType<ScreenManager>().Single().GetScreens().OfType<MainMenuScreen>().Any())
+            {
+                game.RunOneFrame();
+            }
         }
     }
 }
