@@ -166,6 +166,52 @@ namespace Astralia.Tests.Gameplay
             });
         }
 
+        /// <summary>
+        /// As with the mouse in the program: the camera keeps the ship at the screen centre, so a
+        /// pointer held right of it steers the ship east for good.
+        /// </summary>
+        private static void PointRightOfTheShip(LevelRun run, bool fire)
+        {
+            ButtonState left = fire ? ButtonState.Pressed : ButtonState.Released;
+            run.Mouse = new MouseState(1000, 360, 0, left, ButtonState.Released, ButtonState.Released,
+                                       ButtonState.Released, ButtonState.Released);
+        }
+
+        [Fact]
+        public void TheNestLevelIsWonByHoldingFireTowardsTheNest()
+        {
+            GameThread.Run(game =>
+            {
+                using (var run = new LevelRun(game, 2))
+                {
+                    SkipDialog(run);
+                    // Through the gate, over its turret, to the cliff that halts the ship in front of the nest.
+                    PointRightOfTheShip(run, true);
+                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameWon, 40));
+                    Assert.Null(run.World("GateTurret").Layer);
+                    Assert.True(run.Player.HpAttribute.Amount > 0);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheNestLevelIsLostFlyingInWithoutFiring()
+        {
+            GameThread.Run(game =>
+            {
+                using (var run = new LevelRun(game, 2))
+                {
+                    SkipDialog(run);
+                    run.Press(Keys.D5);
+                    PointRightOfTheShip(run, false);
+                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameLost, 90));
+                    Assert.Null(run.Gameplay.Player.Layer);
+                    Assert.True(run.World("Carrier").Active);
+                    Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
+                }
+            });
+        }
+
         [Fact]
         public void TheNestLevelIsLostWithTheCarrier()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Astralia.Gleed2D;
@@ -23,6 +24,7 @@ namespace Astralia.Tests.Gameplay
         private readonly ScreenManager manager;
         private readonly GameScreen[] screensBefore;
         private readonly InputState input = new InputState();
+        private readonly Dictionary<string, Item> items;
         private readonly Profile profile;
         private readonly int profileLevel;
         private TimeSpan total;
@@ -38,6 +40,7 @@ namespace Astralia.Tests.Gameplay
             profile.Data.CurrentLevel = number;
             string file = Path.Combine(game.Content.RootDirectory, "Levels", "Level" + number + ".xml");
             Level = Level.FromFile(file, game.Content, game.Content.Load<SpriteSheet>("SpriteSheet"), game.Services.Get<Level>());
+            items = Level.Layers.SelectMany(layer => layer.Items).GroupBy(item => item.Name).ToDictionary(group => group.Key, group => group.First());
             manager.AddScreen(new GameplayScreen(Level), PlayerIndex.One);
             Frame();
             Idle();
@@ -55,9 +58,15 @@ namespace Astralia.Tests.Gameplay
 
         public MouseState Mouse { get; set; }
 
+        /// <summary>
+        /// The level file's own item of that name. A pooled item keeps the name of the level item
+        /// it once was (a turret shot down in an earlier run may now sit on the carrier), so a
+        /// lookup in the running level could find that one instead.
+        /// </summary>
         public Item World(string name)
         {
-            return Level.GetItemByName(name);
+            Item item;
+            return items.TryGetValue(name, out item) ? item : null;
         }
 
         /// <summary>
