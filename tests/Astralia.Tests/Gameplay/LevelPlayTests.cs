@@ -5,9 +5,12 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Astralia.Ai;
 using Astralia.Controllers;
+using Astralia.GameStates;
 using Astralia.Gleed2D;
+using Astralia.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Toolkit.GameStates;
 using Xunit;
 
 namespace Astralia.Tests.Gameplay
@@ -69,6 +72,14 @@ namespace Astralia.Tests.Gameplay
                     Assert.False(run.Showing("LevelWinScreen"));
                     Assert.True(run.RunUntil(() => run.Showing("LevelWinScreen"), 1));
                     Assert.False(run.Showing("LevelLoseScreen"));
+
+                    // Continue goes on to the next episode's story, with this one in the history.
+                    Profile profile = game.Services.Get<Profile>();
+                    Assert.True(profile.Data.PlayingHistory[1].Completed);
+                    run.Press(Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is AstraliaStoryScreen, 1));
+                    Assert.Equal(2, profile.Data.CurrentLevel);
+                    profile.Data.PlayingHistory.Clear();
                 }
             });
         }
@@ -91,6 +102,11 @@ namespace Astralia.Tests.Gameplay
                     Assert.Null(run.Gameplay.Player.Layer);
                     Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
                     Assert.False(run.Showing("LevelWinScreen"));
+
+                    // Retry tells the episode's story again.
+                    run.Press(Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is AstraliaStoryScreen, 1));
+                    Assert.Equal(1, game.Services.Get<Profile>().Data.CurrentLevel);
                 }
             });
         }
@@ -190,6 +206,14 @@ namespace Astralia.Tests.Gameplay
                     Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameWon, 40));
                     Assert.Null(run.World("GateTurret").Layer);
                     Assert.True(run.Player.HpAttribute.Amount > 0);
+
+                    // The last episode: Continue shows the end screen, and that leads to the menu.
+                    Assert.True(run.RunUntil(() => run.Showing("LevelWinScreen"), 5.5f));
+                    run.Press(Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Showing("EndGameScreen"), 1));
+                    run.Press(Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is MainMenuScreen, 1));
+                    game.Services.Get<Profile>().Data.PlayingHistory.Clear();
                 }
             });
         }
@@ -223,6 +247,10 @@ namespace Astralia.Tests.Gameplay
                     ((IHpAware) run.World("Carrier").Controller).HpAttribute.Amount = 0;
                     Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameLost, 1));
                     Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
+
+                    // Quit goes back to the main menu.
+                    run.Press(Keys.Down, Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is MainMenuScreen, 1));
                 }
             });
         }

@@ -14,26 +14,18 @@ namespace Astralia.Tests.Gameplay
 {
     /// <summary>
     /// One level file played on the program's own ScreenManager: loaded as AstraliaStoryScreen
-    /// loads it, shown in a GameplayScreen and stepped one 1/60 s frame at a time with the keys and
-    /// mouse the test chooses. Disposing removes every screen the run added.
+    /// loads it, shown in a GameplayScreen and stepped as a ProgramRun.
     /// </summary>
-    internal sealed class LevelRun : IDisposable
+    internal sealed class LevelRun : ProgramRun
     {
-        private static readonly TimeSpan frameTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
         public readonly Level Level;
-        private readonly ScreenManager manager;
-        private readonly GameScreen[] screensBefore;
-        private readonly InputState input = new InputState();
         private readonly Dictionary<string, Item> items;
         private readonly Profile profile;
         private readonly int profileLevel;
-        private TimeSpan total;
-        private int frames;
 
         public LevelRun(AstraliaGame game, int number)
+            : base(game)
         {
-            manager = game.Components.OfType<ScreenManager>().Single();
-            screensBefore = manager.GetScreens();
             // As the level select screen does; the win screen records the level under this number.
             profile = game.Services.Get<Profile>();
             profileLevel = profile.Data.CurrentLevel;
@@ -41,7 +33,7 @@ namespace Astralia.Tests.Gameplay
             string file = Path.Combine(game.Content.RootDirectory, "Levels", "Level" + number + ".xml");
             Level = Level.FromFile(file, game.Content, game.Content.Load<SpriteSheet>("SpriteSheet"), game.Services.Get<Level>());
             items = Level.Layers.SelectMany(layer => layer.Items).GroupBy(item => item.Name).ToDictionary(group => group.Key, group => group.First());
-            manager.AddScreen(new GameplayScreen(Level), PlayerIndex.One);
+            Manager.AddScreen(new GameplayScreen(Level), PlayerIndex.One);
             Frame();
             Idle();
         }
@@ -56,8 +48,6 @@ namespace Astralia.Tests.Gameplay
             get { return (Player) Gameplay.Player.Controller; }
         }
 
-        public MouseState Mouse { get; set; }
-
         /// <summary>
         /// The level file's own item of that name. A pooled item keeps the name of the level item
         /// it once was (a turret shot down in an earlier run may now sit on the carrier), so a
@@ -67,59 +57,6 @@ namespace Astralia.Tests.Gameplay
         {
             Item item;
             return items.TryGetValue(name, out item) ? item : null;
-        }
-
-        /// <summary>
-        /// Whether a screen of this class (LevelWinScreen and LevelLoseScreen are internal) is up.
-        /// </summary>
-        public bool Showing(string screenClass)
-        {
-            return manager.GetScreens().Any(screen => screen.GetType().Name == screenClass);
-        }
-
-        public void Frame(params Keys[] keys)
-        {
-            // As the game's own tick: among other things this takes back finished sounds.
-            FrameworkDispatcher.Update();
-            input.Update();
-            input.CurrentKeyboardStates[0] = new KeyboardState(keys);
-            input.CurrentGamePadStates[0] = new GamePadState();
-            input.CurrentMouseState = Mouse;
-            total += frameTime;
-            var gameTime = new GameTime(total, frameTime);
-            manager.Update(gameTime, input);
-            // Drawing every frame would only slow the run; every half second shows the draw paths.
-            if (frames++ % 30 == 0)
-            {
-                manager.Draw(gameTime);
-            }
-        }
-
-        public void Press(Keys key)
-        {
-            Frame(key);
-            Frame();
-        }
-
-        /// <summary>
-        /// Runs frames until the condition holds, for at most the given simulated time.
-        /// </summary>
-        public bool RunUntil(Func<bool> condition, float seconds)
-        {
-            for (int i = 0; i < seconds * 60; i++)
-            {
-                if (condition())
-                {
-                    return true;
-                }
-                Frame();
-            }
-            return condition();
-        }
-
-        public void Run(float seconds)
-        {
-            RunUntil(() => false, seconds);
         }
 
         /// <summary>
@@ -154,16 +91,9 @@ namespace Astralia.Tests.Gameplay
             }, seconds);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            foreach (GameScreen screen in manager.GetScreens())
-            {
-                if (Array.IndexOf(screensBefore, screen) < 0)
-                {
-                    manager.RemoveScreen(screen);
-                }
-            }
-            FrameworkDispatcher.Update();
+            base.Dispose();
             profile.Data.CurrentLevel = profileLevel;
         }
     }

@@ -2,6 +2,7 @@ using System.Linq;
 using Astralia.GameStates;
 using Astralia.Screens;
 using EasyStorage;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Toolkit;
 using Toolkit.GameStates;
@@ -150,6 +151,34 @@ namespace Astralia.Tests.Jobs
                     Assert.IsType<AstraliaStoryScreen>(run.Top);
                     Assert.Equal(2, game.Services.Get<Profile>().Data.CurrentLevel);
                     history.Clear();
+                }
+            });
+        }
+
+        [Fact]
+        public void PauseKeepsPlayingRetriesOrLeavesTheLevel()
+        {
+            GameThread.Run(game =>
+            {
+                using (var run = new Gameplay.LevelRun(game, 1))
+                {
+                    run.Press(Keys.Enter);
+                    run.Press(Keys.Escape);
+                    Assert.IsType<AstraliaMessageScreen>(run.Top);
+                    Vector2 position = run.Gameplay.Player.Position;
+                    run.Run(0.5f);
+                    Assert.Equal(position, run.Gameplay.Player.Position);
+                    run.Press(Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is GameplayScreen, 1));
+
+                    run.Press(Keys.Escape, Keys.Down, Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is AstraliaStoryScreen, 1));
+                }
+                using (var run = new Gameplay.LevelRun(game, 1))
+                {
+                    run.Press(Keys.Escape, Keys.Down, Keys.Down, Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is MainMenuScreen, 1));
+                    Assert.False(run.Showing("GameplayScreen"));
                 }
             });
         }
