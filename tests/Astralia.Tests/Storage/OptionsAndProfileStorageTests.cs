@@ -31,28 +31,35 @@ namespace Astralia.Tests.Storage
         }
 
         /// <summary>
-        /// What AstraliaGame's constructor does: queue the device prompt, attach the handler that
-        /// registers the device and the loaded Options and Profile, then pump the device once.
+        /// A start of the program as far as its saves go: a save device chosen, then the options
+        /// and profile loaded from it.
         /// </summary>
         private static GameServiceContainer StartGame()
         {
             var services = new GameServiceContainer();
-            EasyStorageSettings.SetSupportedLanguages(Language.English);
-            SharedSaveDevice shareSaveDevice = new SharedSaveDevice();
-            shareSaveDevice.PromptForDevice();
-            shareSaveDevice.DeviceSelected += (s, e) =>
-            {
-                SaveDevice saveDevice = (SaveDevice)s;
-                services.Add(saveDevice);
-                Options options = new Options();
-                options.Load(saveDevice);
-                services.Add(options);
-                Profile profile = new Profile();
-                profile.Load(saveDevice);
-                services.Add(profile);
-            };
-            shareSaveDevice.Update(null);
+            var saveDevice = new SharedSaveDevice();
+            saveDevice.PromptForDevice();
+            saveDevice.Update(null);
+            services.Add<SaveDevice>(saveDevice);
+            var options = new Options();
+            options.Load(saveDevice);
+            services.Add(options);
+            var profile = new Profile();
+            profile.Load(saveDevice);
+            services.Add(profile);
             return services;
+        }
+
+        [Fact]
+        public void TheProgramStartsWithTheOptionsAndProfileItSaved()
+        {
+            // The test program saved windowed options before it was made.
+            GameThread.Run(game =>
+            {
+                Assert.False(game.Services.Get<Options>().Data.FullScreenToggle);
+                Assert.NotNull(game.Services.Get<Profile>().Data.PlayingHistory);
+                Assert.True(game.Services.Get<SaveDevice>().IsReady);
+            });
         }
 
         [Fact]
