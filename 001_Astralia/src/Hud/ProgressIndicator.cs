@@ -1,4 +1,5 @@
 #if WINDOWS_PHONE
+using Microsoft.Xna.Framework.Phone;
 #endif
 using Astralia.Controllers;
 using Astralia.Gleed2D;

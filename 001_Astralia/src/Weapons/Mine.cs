@@ -10,6 +10,7 @@ using Toolkit;
 
 
 #if WINDOWS_PHONE
+using Microsoft.Xna.Framework.Phone;
 #endif
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
