@@ -33,6 +33,11 @@ namespace Astralia.Tests
         public MouseState Mouse { get; set; }
 
         /// <summary>
+        /// The state of player one's gamepad; none is connected unless a test sets one.
+        /// </summary>
+        public GamePadState Pad { get; set; }
+
+        /// <summary>
         /// The screen that has the input.
         /// </summary>
         public GameScreen Top
@@ -54,7 +59,7 @@ namespace Astralia.Tests
             FrameworkDispatcher.Update();
             input.Update();
             input.CurrentKeyboardStates[0] = new KeyboardState(keys);
-            input.CurrentGamePadStates[0] = new GamePadState();
+            input.CurrentGamePadStates[0] = Pad;
             input.CurrentMouseState = Mouse;
             total += frameTime;
             var gameTime = new GameTime(total, frameTime);

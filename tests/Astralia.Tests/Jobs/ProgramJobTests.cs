@@ -182,5 +182,27 @@ namespace Astralia.Tests.Jobs
                 }
             });
         }
+
+        [Fact]
+        public void WithTheGamepadTheStickFliesTheShipAndAFires()
+        {
+            GameThread.Run(game =>
+            {
+                Options options = game.Services.Get<Options>();
+                options.Data.ControllerMode = ControllerMode.GamePad;
+                using (var run = new Gameplay.LevelRun(game, 1))
+                {
+                    options.Data.ControllerMode = ControllerMode.MouseAndKeyboard;
+                    run.Press(Keys.Enter);
+                    Vector2 start = run.Gameplay.Player.Position;
+
+                    run.Pad = new GamePadState(new Vector2(1, 0), Vector2.Zero, 0, 0, Buttons.A);
+                    run.Run(1);
+                    Assert.True(run.Gameplay.Player.Position.X > start.X + 100);
+                    Assert.InRange(run.Gameplay.Player.Position.Y, start.Y - 20, start.Y + 20);
+                    Assert.Contains(run.Level.GetLayerByName("Bullets").Items, item => item.Controller is Weapons.Projectile);
+                }
+            });
+        }
     }
 }
