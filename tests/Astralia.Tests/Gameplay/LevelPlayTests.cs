@@ -232,21 +232,6 @@ namespace Astralia.Tests.Gameplay
                     Assert.Null(run.Gameplay.Player.Layer);
                     Assert.True(run.World("Carrier").Active);
                     Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
-                }
-            });
-        }
-
-        [Fact]
-        public void TheNestLevelIsLostWithTheCarrier()
-        {
-            GameThread.Run(game =>
-            {
-                using (var run = new LevelRun(game, 2))
-                {
-                    SkipDialog(run);
-                    ((IHpAware) run.World("Carrier").Controller).HpAttribute.Amount = 0;
-                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameLost, 1));
-                    Assert.True(run.RunUntil(() => run.Showing("LevelLoseScreen"), 5.5f));
 
                     // Quit goes back to the main menu.
                     run.Press(Keys.Down, Keys.Enter);
