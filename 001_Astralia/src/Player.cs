@@ -476,6 +476,7 @@ namespace Astralia
 					input.IsNewKeyPress(Keys.B, controllingPlayer, out index))
 				{
 					Cargo.Layer.Remove(Cargo);
+					ItemPool.ReleaseItem(Cargo);
 					Cargo = null;
 				}
 			}
@@ -539,6 +540,7 @@ namespace Astralia
 						{
 							((IFollowPathAware) w.MovingItem.Controller).FollowPathBehavior.Path = movingPath;
 							Cargo.Layer.Remove(Cargo);
+							ItemPool.ReleaseItem(Cargo);
 							Cargo = null;
 							currentMultiWaypoint = null;
 						}

@@ -98,9 +98,10 @@ namespace Astralia.Ai
                 var prototype = AvailableItem.GetCustomProperty<Layer>("Prototype");
                 var returnAmount = prototype.GetCustomProperty<float>("MateriaCost");
                 MateriaAttribute.Amount += returnAmount;
-                // The item leaves its layer and the slot is cleared, so the player can no longer
-                // pick it up and a new item can be queued.
-                Item.Layer.Remove(AvailableItem);
+                // The item leaves its layer, goes back to its pool and the slot is cleared, so the
+                // player can no longer pick it up and a new item can be queued.
+                AvailableItem.Layer.Remove(AvailableItem);
+                ItemPool.ReleaseItem(AvailableItem);
                 AvailableItem = null;
                 return returnAmount;
             }

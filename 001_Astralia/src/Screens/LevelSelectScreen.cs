@@ -118,6 +118,7 @@ namespace Astralia.Screens
             this.MenuEntries.Add(cancel);
 
             Options options = this.ScreenManager.Game.Services.Get<Options>();
+            this.MouseEnabled = options.Data.ControllerMode == ControllerMode.MouseAndKeyboard;
         }
 
         public override void UnloadContent()

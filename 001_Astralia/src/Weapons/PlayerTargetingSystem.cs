@@ -108,6 +108,9 @@ namespace Astralia.Weapons
 
         public void Update(float elapsedTime)
         {
+            // Slow time can end by itself after its duration; this keeps selection mode from
+            // outliving it.
+            if (slowTimeSelectionMode && !gameplay.IsSlowTime) slowTimeSelectionMode = false;
             if (!Active)
                 return;
             // The lifetime only runs while a target is held; a new lock restarts it.
@@ -134,9 +137,6 @@ namespace Astralia.Weapons
             playerItem.LocalToWorld(ref targetingFovOffset, out targetingFov.Position);
             targetingFov.Rotation = playerItem.Rotation;
 
-            // Slow time can end by itself after its duration; this keeps selection mode from
-            // outliving it.
-            if (slowTimeSelectionMode && !gameplay.IsSlowTime) slowTimeSelectionMode = false;
             if (!activated)
                 return;
 

@@ -131,15 +131,17 @@ namespace Astralia.Tests.Gameplay
                     run.Run(2);
                     Assert.NotEqual(berth, carrier.Position);
 
-                    // To the yard: checkpoint, fence down, sentries on.
+                    // To the yard: checkpoint, fence down; the sentries come on after the yard's message, with their own.
                     Item yard = run.World("Yard");
                     Assert.True(run.FlyUntil(() => yard.Position, () => Vector2.Distance(run.Gameplay.Player.Position, yard.Position) < 30, 10));
                     Assert.Contains("Yard", run.Gameplay.CheckPoints);
                     Assert.False(run.World("YardFence").Active);
-                    Assert.True(run.World("Sentry1").Active && run.World("Sentry2").Active);
+                    run.Idle();
+                    Assert.False(run.World("Sentry1").Active);
+                    Assert.True(run.RunUntil(() => run.World("Sentry1").Active && run.World("Sentry2").Active, 8));
+                    Assert.True(run.Gameplay.Hud.GetItemByName("QuickMessage").Visible);
 
                     // Build a turret, collect it and set it down.
-                    run.Idle();
                     var builder = (CapitalShip) yard.Controller;
                     float materia = run.Player.MateriaAttribute.Amount;
                     run.Press(Keys.Space);

@@ -156,6 +156,31 @@ namespace Astralia.Tests.Jobs
         }
 
         [Fact]
+        public void ContinueChoosesALevelWithTheMouse()
+        {
+            GameThread.Run(game =>
+            {
+                var history = game.Services.Get<Profile>().Data.PlayingHistory;
+                using (var run = new ProgramRun(game))
+                {
+                    // Level 2 is next and selected; the pointer picks the completed level 1 instead.
+                    history.Put(1, new HistoryEntry(System.DateTime.Now, "A", true));
+                    run.ToMainMenu();
+                    run.Press(Keys.Down, Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is LevelSelectScreen, 1));
+                    Matrix toScreen = game.Components.OfType<ScreenManager>().Single().ResolutionTransform;
+                    Vector2 levelOne = Vector2.Transform(new Vector2(370, 190), toScreen);
+                    run.Mouse = new MouseState((int) levelOne.X, (int) levelOne.Y, 0, ButtonState.Pressed, ButtonState.Released,
+                                               ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                    run.Frame();
+                    Assert.IsType<AstraliaStoryScreen>(run.Top);
+                    Assert.Equal(1, game.Services.Get<Profile>().Data.CurrentLevel);
+                    history.Clear();
+                }
+            });
+        }
+
+        [Fact]
         public void PauseKeepsPlayingRetriesOrLeavesTheLevel()
         {
             GameThread.Run(game =>
