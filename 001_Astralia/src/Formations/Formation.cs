@@ -21,24 +21,22 @@ namespace Astralia.Formations
         protected int Count { get; set; }
 
         /// <summary>
-        /// Builds a squad formation from the item's "FormationType" (Line, Circle or V; V when
+        /// Builds a squad formation from the item's "FormationType" (Line or Circle; Line when
         /// absent), "FormationSpacing" (100 when absent) and, for a circle, "FormationRadius"
         /// (150 when absent). The leader stays at the centre and is not given a slot.
         /// </summary>
         public static Formation CreateFormation(Item item)
         {
-            string typeName = item.GetCustomProperty<string>("FormationType", FormationType.V.ToString());
+            string typeName = item.GetCustomProperty<string>("FormationType", FormationType.Line.ToString());
             var type = (FormationType) Enum.Parse(typeof (FormationType), typeName, true);
             float spacing = item.GetCustomProperty<float>("FormationSpacing", 100f);
 
             switch (type)
             {
-                case FormationType.Line:
-                    return new CenteredLineFormation(Orientation.Horizontal, spacing);
                 case FormationType.Circle:
                     return new CircleFormation(item.GetCustomProperty<float>("FormationRadius", 150f), 0, false);
                 default:
-                    return new VFormation(-spacing, spacing, false);
+                    return new CenteredLineFormation(Orientation.Horizontal, spacing);
             }
         }
 

@@ -21,11 +21,9 @@ namespace Astralia.Formations
     public enum FormationType
     {
         /// <summary>
-        /// Line is zero, the enum's default value; Formation.CreateFormation uses V when an item
-        /// names no type.
+        /// Line is zero, so it is the default type.
         /// </summary>
         Line,
         Circle,
-        V,
     }
 }

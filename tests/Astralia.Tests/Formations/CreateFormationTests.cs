@@ -32,7 +32,6 @@ namespace Astralia.Tests.Formations
         [Fact]
         public void SquadFormationFollowsTheItemsTypeAndSpacing()
         {
-            Assert.Equal(new[] { new Vector2(-100, 100), new Vector2(-100, -100) }, SquadSlots(3));
             Assert.Equal(new[] { new Vector2(0, -40), new Vector2(0, 40) },
                          SquadSlots(3, "FormationType", "Line", "FormationSpacing", 40f));
             Assert.Throws<ArgumentException>(() => SquadSlots(3, "FormationType", "Wedge"));

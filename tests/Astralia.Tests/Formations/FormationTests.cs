@@ -47,9 +47,6 @@ namespace Astralia.Tests.Formations
             delta.Reset(2);
             Assert.Equal(MathHelper.PiOver4, delta.NextPosition().Rotation, 4);
             Assert.Equal(-MathHelper.PiOver4, delta.NextPosition().Rotation, 4);
-
-            var withCentre = new VFormation(-20, 20, true);
-            Assert.Equal(new[] { Vector2.Zero, new Vector2(-20, 20), new Vector2(-20, -20) }, Slots(withCentre, 3));
         }
     }
 }
