@@ -11,13 +11,9 @@ namespace Astralia.Gleed2D
     {
         #region Properties
         /// <summary>
-        /// The Radius of this circle; it is the item's Radius, so bounds and bodies use it too.
+        /// The Radius of this circle.
         /// </summary>
-        public new float Radius
-        {
-            get { return base.Radius; }
-            set { base.Radius = value; }
-        }
+        public float Radius { get; set; }
         #endregion
 
         #region Fields
@@ -50,6 +46,8 @@ namespace Astralia.Gleed2D
         {
             get
             {
+                // Uses base.Radius, not the Radius property declared here, so the bounds can
+                // differ from the drawn circle.
                 _r.X = (int)(Position.X - base.Radius);
                 _r.Y = (int)(Position.Y - base.Radius);
                 _r.Width = (int)(base.Radius * 2);

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Astralia.Gleed2D;
 using Microsoft.Xna.Framework;
+using SpriteSheetRuntime;
 
 namespace Astralia.Tests.Physics
 {
@@ -19,6 +21,8 @@ namespace Astralia.Tests.Physics
 
         public PhysicsWorld()
         {
+            Level.SpriteSheet = new SpriteSheet(null, new Dictionary<string, int> { { "Pixel", 0 } },
+                                                new List<Rectangle> { new Rectangle(0, 0, 1, 1) });
             Level.Layers.Add(World);
             Level.Layers.Add(Bullets);
             var gameplay = DispatchProxy.Create<IGameplay, GameplayLayers>();
@@ -34,11 +38,13 @@ namespace Astralia.Tests.Physics
         }
 
         /// <summary>
-        /// Adds a circle item; properties come in name, value pairs.
+        /// Adds a textured item, as the game's bodies are, drawn with a square sprite of the given
+        /// side; its radius is 0.45 times the side, as TextureItem makes it. Properties come in
+        /// name, value pairs.
         /// </summary>
-        public CircleItem AddCircle(Layer layer, float x, float y, float radius, params object[] properties)
+        public TextureItem AddCircle(Layer layer, float x, float y, int side, params object[] properties)
         {
-            var item = new CircleItem { Name = "Circle" + layer.Items.Count, Position = new Vector2(x, y), Radius = radius };
+            var item = new TextureItem { Name = "Circle" + layer.Items.Count, Position = new Vector2(x, y), asset_name = "Pixel", Scale = new Vector2(side, side) };
             item.CustomProperties.SetCustomProperty("Controller", RecordingBodyController);
             for (int i = 0; i < properties.Length; i += 2)
                 item.CustomProperties.SetCustomProperty((string) properties[i], properties[i + 1]);

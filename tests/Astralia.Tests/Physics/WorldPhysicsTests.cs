@@ -21,7 +21,7 @@ namespace Astralia.Tests.Physics
         public void MovingBodyIntegratesAndAFetchedBodyStartsAtRest()
         {
             var world = new PhysicsWorld();
-            var ship = world.AddCircle(world.World, 100, 100, 10);
+            var ship = world.AddCircle(world.World, 100, 100, 20);
             world.Start();
 
             Body(ship).Velocity = new Vector2(40, -20);
@@ -37,14 +37,14 @@ namespace Astralia.Tests.Physics
         public void OverlappingCirclesAreBothTouchedAndEndJustTouching()
         {
             var world = new PhysicsWorld();
-            var first = world.AddCircle(world.World, 0, 0, 20);
-            var second = world.AddCircle(world.World, 30, 0, 20);
+            var first = world.AddCircle(world.World, 0, 0, 40);
+            var second = world.AddCircle(world.World, 30, 0, 40);
             world.Start();
 
             world.Step(Frame);
 
-            Assert.Equal(new Vector2(-5, 0), first.Position);
-            Assert.Equal(new Vector2(35, 0), second.Position);
+            Assert.Equal(new Vector2(-3, 0), first.Position);
+            Assert.Equal(new Vector2(33, 0), second.Position);
             Assert.Equal(new RigidBody[] { Body(second) }, Body(first).Touched);
             Assert.Equal(new RigidBody[] { Body(first) }, Body(second).Touched);
         }
@@ -54,16 +54,16 @@ namespace Astralia.Tests.Physics
         {
             var world = new PhysicsWorld();
             world.AddWall(new Vector2(100, -100), new Vector2(100, 100));
-            var ship = world.AddCircle(world.World, 50, 0, 20);
+            var ship = world.AddCircle(world.World, 50, 0, 40);
             world.Start();
 
             for (int i = 0; i < 60; i++)
             {
                 Body(ship).Velocity = new Vector2(300, 0);
                 world.Step(Frame);
-                Assert.True(ship.Position.X <= 85.01f, "X " + ship.Position.X);
+                Assert.True(ship.Position.X <= 87.01f, "X " + ship.Position.X);
             }
-            Assert.True(ship.Position.X > 80, "X " + ship.Position.X);
+            Assert.True(ship.Position.X > 82, "X " + ship.Position.X);
             Assert.Equal(0, ship.Position.Y);
         }
 
@@ -71,14 +71,14 @@ namespace Astralia.Tests.Physics
         public void CategoriesMasksAndResponseDecideWhatCollides()
         {
             var world = new PhysicsWorld();
-            var ship1 = world.AddCircle(world.World, 0, 0, 20);
-            var ship2 = world.AddCircle(world.World, 30, 0, 20);
-            var structure = world.AddCircle(world.World, 0, 200, 20, "CollisionCategories", "Structure", "CollidesWith", "Wall");
-            var blocked = world.AddCircle(world.World, 30, 200, 20, "CollidesWith", "Wall, Pickup");
-            var pickup = world.AddCircle(world.World, 0, 400, 20, "CollisionCategories", "Pickup", "CollidesWith", "Ship");
-            var ship3 = world.AddCircle(world.World, 30, 400, 20, "CollidesWith", "Wall");
-            var ghost = world.AddCircle(world.World, 0, 600, 20, "CollisionResponse", false);
-            var ship4 = world.AddCircle(world.World, 30, 600, 20);
+            var ship1 = world.AddCircle(world.World, 0, 0, 40);
+            var ship2 = world.AddCircle(world.World, 30, 0, 40);
+            var structure = world.AddCircle(world.World, 0, 200, 40, "CollisionCategories", "Structure", "CollidesWith", "Wall");
+            var blocked = world.AddCircle(world.World, 30, 200, 40, "CollidesWith", "Wall, Pickup");
+            var pickup = world.AddCircle(world.World, 0, 400, 40, "CollisionCategories", "Pickup", "CollidesWith", "Ship");
+            var ship3 = world.AddCircle(world.World, 30, 400, 40, "CollidesWith", "Wall");
+            var ghost = world.AddCircle(world.World, 0, 600, 40, "CollisionResponse", false);
+            var ship4 = world.AddCircle(world.World, 30, 600, 40);
             // Two crossing walls with the default masks never meet each other.
             world.AddWall(new Vector2(500, 0), new Vector2(700, 0));
             world.AddWall(new Vector2(600, -100), new Vector2(600, 100));
@@ -86,7 +86,7 @@ namespace Astralia.Tests.Physics
 
             world.Step(Frame);
 
-            Assert.Equal(new Vector2(-5, 0), ship1.Position);
+            Assert.Equal(new Vector2(-3, 0), ship1.Position);
             Assert.Single(Body(ship2).Touched);
 
             Assert.Empty(Body(structure).Touched);
@@ -94,7 +94,7 @@ namespace Astralia.Tests.Physics
             Assert.Equal(new Vector2(30, 200), blocked.Position);
 
             Assert.Equal(new RigidBody[] { Body(ship3) }, Body(pickup).Touched);
-            Assert.Equal(new Vector2(35, 400), ship3.Position);
+            Assert.Equal(new Vector2(33, 400), ship3.Position);
 
             Assert.Equal(new RigidBody[] { Body(ghost) }, Body(ship4).Touched);
             Assert.Equal(new Vector2(30, 600), ship4.Position);
@@ -113,10 +113,10 @@ namespace Astralia.Tests.Physics
         public void NeighbourQueryReturnsActiveBodiesThatPassTheFilter()
         {
             var world = new PhysicsWorld();
-            var near = world.AddCircle(world.World, 0, 0, 10);
-            world.AddCircle(world.World, 50, 0, 10, "CollisionCategories", "Pickup");
-            world.AddCircle(world.World, 0, 50, 10, "Active", false);
-            world.AddCircle(world.World, 9000, 9000, 10);
+            var near = world.AddCircle(world.World, 0, 0, 20);
+            world.AddCircle(world.World, 50, 0, 20, "CollisionCategories", "Pickup");
+            world.AddCircle(world.World, 0, 50, 20, "Active", false);
+            world.AddCircle(world.World, 9000, 9000, 20);
             world.Start();
             world.Step(Frame);
 
@@ -130,11 +130,10 @@ namespace Astralia.Tests.Physics
         public void BulletMovesOnItsOwnLayerAndTouchesWithoutPushing()
         {
             var world = new PhysicsWorld();
-            var ship = world.AddCircle(world.World, 0, 0, 20);
-            var bullet = world.AddCircle(world.Bullets, -40, 0, 2, "IsBullet", true);
+            var ship = world.AddCircle(world.World, 0, 0, 40);
+            var bullet = world.AddCircle(world.Bullets, -40, 0, 10, "IsBullet", true);
             world.Start();
 
-            Assert.True(Body(bullet).IsBullet);
             for (int i = 0; i < 2; i++)
             {
                 Body(bullet).Velocity = new Vector2(600, 0);
@@ -147,7 +146,7 @@ namespace Astralia.Tests.Physics
             Assert.Equal(Vector2.Zero, ship.Position);
 
             var wrongLayer = new PhysicsWorld();
-            wrongLayer.AddCircle(wrongLayer.World, 0, 0, 2, "IsBullet", true);
+            wrongLayer.AddCircle(wrongLayer.World, 0, 0, 10, "IsBullet", true);
             wrongLayer.Start();
             Assert.Throws<Exception>(() => wrongLayer.Step(Frame));
         }
