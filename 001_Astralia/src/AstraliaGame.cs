@@ -242,9 +242,9 @@ namespace Astralia
             var videos   = new Dictionary<string, Video>();
             var conditions = new Dictionary<string, bool>();
 
-            // The lambdas look names up when markup is compiled, so entries added to these
-            // dictionaries after this line are still seen. A name that was never added throws
-            // KeyNotFoundException when markup uses it.
+            // The lambdas look names up at draw time, so entries added to these dictionaries after
+            // this line are still seen. A name that was never added throws KeyNotFoundException
+            // when markup uses it.
             var markupEngine = new MarkupTextEngine((f) => fonts[f], (n) => images[n], (c) => conditions[c], (v) => videos[v]);
 
             #region initialize screens
