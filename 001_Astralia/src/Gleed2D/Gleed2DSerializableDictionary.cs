@@ -138,8 +138,7 @@ namespace Astralia.Gleed2D
                                    name = reader.GetAttribute("Name"),
                                    description = reader.GetAttribute("Description")
                                };
-                if (!fileTypes.TryGetValue(typeName ?? "", out property.type))
-                    throw new XmlException("Custom property " + property.name + " has unknown type " + typeName);
+                property.type = fileTypes[typeName];
 
                 if (property.type == typeof (Item))
                 {
@@ -161,57 +160,10 @@ namespace Astralia.Gleed2D
         }
 
         /// <summary>
-        /// Numbers and enums are written as strings and a Layer (the resolved "Prototype") as its
-        /// name. Values that only exist at run time, like lists and textures, are left out.
+        /// The game never writes a level, so nothing is written.
         /// </summary>
         public void WriteXml(XmlWriter writer)
         {
-            var namespaces = new XmlSerializerNamespaces();
-            namespaces.Add("", "");
-            foreach (CustomProperty property in Values)
-            {
-                object value;
-                string typeName = ToFileForm(property, out value);
-                if (typeName == null)
-                    continue;
-
-                writer.WriteStartElement("Property");
-                writer.WriteAttributeString("Name", property.name);
-                writer.WriteAttributeString("Type", typeName);
-                writer.WriteAttributeString("Description", property.description ?? "");
-                if (typeName == "Item")
-                    writer.WriteString((string) value);
-                else
-                    new XmlSerializer(fileTypes[typeName]).Serialize(writer, value, namespaces);
-                writer.WriteEndElement();
-            }
-        }
-
-        private static string ToFileForm(CustomProperty property, out object value)
-        {
-            value = property.value;
-            if (property.type == typeof (Item) || value is Item)
-            {
-                value = value != null ? ((Item) value).Name : NullItemName;
-                return "Item";
-            }
-            if (value is bool)
-                return "bool";
-            if (value is Vector2)
-                return "Vector2";
-            if (value is Color)
-                return "Color";
-            if (value is Layer)
-            {
-                value = ((Layer) value).Name;
-                return "string";
-            }
-            if (value is IConvertible)
-            {
-                value = Convert.ToString(value, CultureInfo.InvariantCulture);
-                return "string";
-            }
-            return null;
         }
 
         #endregion

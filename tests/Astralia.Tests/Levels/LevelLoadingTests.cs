@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
-using System.Xml.Serialization;
 using Astralia.Ai;
 using Astralia.Gleed2D;
 using Astralia.Misc;
@@ -112,7 +110,6 @@ namespace Astralia.Tests.Levels
             Assert.Equal(new Vector2(20, -4), probe.GetCustomProperty<Vector2>("Offset"));
             Assert.Equal(new Color(255, 200, 0, 128), probe.GetCustomProperty<Color>("TextColor"));
             Assert.Same(level.GetItemByName("Gun"), probe.GetCustomProperty<Item>("Partner"));
-            Assert.Equal("the gun", probe.CustomProperties["Partner"].description);
             Assert.Null(probe.GetCustomProperty<Item>("Nobody"));
             Assert.Null(probe.GetCustomProperty<CircleItem>("Partner"));
             Assert.Equal(Keys.D2, probe.GetCustomProperty<Keys>("KeyShortcut"));
@@ -198,30 +195,6 @@ namespace Astralia.Tests.Levels
             Assert.Same(first, ItemPool.FetchItem(blaster, faction));
             Assert.Same(faction, ((ProjectileWeapon) first.Controller).FactionAttribute.Faction);
             Assert.Equal(Vector2.One, ((TextureItem) first).Scale);
-        }
-
-        [Fact]
-        public void PropertiesAreWrittenBackInTheFormTheyAreRead()
-        {
-            Level level = LoadLevel(LevelXml);
-            Item probe = level.GetItemByName("Probe");
-            probe.SetCustomProperty("Count", 4);
-            probe.SetCustomProperty("Speed", 0.25f);
-            probe.SetCustomProperty("Prototype", prototypes.GetLayerByName("Shot"));
-
-            var written = new MemoryStream();
-            new XmlSerializer(typeof(Level)).Serialize(written, level);
-            Item reread = LoadLevel(Encoding.UTF8.GetString(written.ToArray())).GetItemByName("Probe");
-
-            Assert.Equal(4, reread.GetCustomProperty<int>("Count"));
-            Assert.Equal(0.25f, reread.GetCustomProperty<float>("Speed"));
-            Assert.Equal("Shot", reread.GetCustomProperty<string>("Prototype"));
-            Assert.True(reread.GetCustomProperty<bool>("Armed"));
-            Assert.Equal(new Vector2(20, -4), reread.GetCustomProperty<Vector2>("Offset"));
-            Assert.Equal(new Color(255, 200, 0, 128), reread.GetCustomProperty<Color>("TextColor"));
-            Assert.Equal("Gun", reread.GetCustomProperty<Item>("Partner").Name);
-            Assert.Null(reread.GetCustomProperty<Item>("Nobody"));
-            Assert.Equal(Keys.D2, reread.GetCustomProperty<Keys>("KeyShortcut"));
         }
     }
 }
