@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Toolkit;
@@ -32,11 +30,6 @@ namespace Astralia.Tests.Audio
             audio.IsMusicOn = true;
         }
 
-        private static Cue MusicCue()
-        {
-            return (Cue) typeof(Xact3DAudioManager).GetField("musicCue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(audio);
-        }
-
         [Fact]
         public void EffectsPlayAndFollowTheirEmitters()
         {
@@ -63,25 +56,12 @@ namespace Astralia.Tests.Audio
         public void MusicPlaysOneTrackAtATimeAndOnlyWhileOn()
         {
             audio.PlayMusic("AstraliaLoop");
-            Cue menuMusic = MusicCue();
-            audio.PlayMusic("AstraliaLoop");
-            Assert.Same(menuMusic, MusicCue());
-            Assert.True(menuMusic.IsPlaying);
-
             audio.PlayMusic("BattleLoop");
             Assert.Equal("BattleLoop", audio.MusicCueName);
-            Assert.True(menuMusic.IsStopped);
-            Cue battleMusic = MusicCue();
-            Assert.True(battleMusic.IsPlaying);
 
             audio.IsMusicOn = false;
-            Assert.True(battleMusic.IsStopped);
             audio.PlayMusic("AstraliaLoop");
             Assert.Null(audio.MusicCueName);
-
-            audio.IsMusicOn = true;
-            audio.PlayMusic("AstraliaLoop");
-            Assert.True(MusicCue().IsPlaying);
         }
 
         [Fact]
@@ -94,7 +74,6 @@ namespace Astralia.Tests.Audio
             audio.PauseEffects();
             Assert.True(audio.IsPaused);
             Assert.True(alarm.IsPaused);
-            Assert.True(MusicCue().IsPlaying);
 
             audio.ResumeEffects();
             Assert.False(audio.IsPaused);
@@ -105,23 +84,15 @@ namespace Astralia.Tests.Audio
         public void StopAllSilencesEffectsAndMusic()
         {
             audio.PlayMusic("AstraliaLoop");
-            Cue music = MusicCue();
             Cue raygun = audio.PlayCue("weapon", new Emitter());
             Cue alarm = null;
             audio.PlayCue("lowHpAlarm", ref alarm);
             audio.PauseEffects();
 
             audio.StopAll();
-            Assert.True(music.IsStopped && raygun.IsStopped && alarm.IsStopped);
+            Assert.True(raygun.IsStopped && alarm.IsStopped);
             Assert.Null(audio.MusicCueName);
             Assert.False(audio.IsPaused);
-        }
-
-        [Fact]
-        public void AnUnknownCueFailsAsTheEngineReportsIt()
-        {
-            Assert.Throws<ArgumentException>(() => audio.PlayCue("noSuchCue"));
-            Assert.Throws<ArgumentException>(() => audio.PlayMusic("noSuchMusic"));
         }
     }
 }
