@@ -34,14 +34,6 @@ namespace Toolkit.PostProcess
 
         public float Dy { get; set; }
 
-        /// <summary>
-        /// A wide kernel is worked at half size, on a quarter of the pixels with half the draws.
-        /// </summary>
-        protected override Point OutputSize
-        {
-            get { return BlurAmount < 2 ? new Point(Width, Height) : new Point(Width / 2, Height / 2); }
-        }
-
         protected internal override void Draw(Texture2D source, int width, int height)
         {
             // The step in pixels of this output; the kernel is laid out in whole pixels along it.

@@ -1,4 +1,3 @@
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Toolkit.PostProcess
@@ -72,14 +71,6 @@ namespace Toolkit.PostProcess
         /// </summary>
         protected internal abstract void Draw(Texture2D source, int width, int height);
 
-        /// <summary>
-        /// Size of the output target: Width by Height unless the effect loses nothing by less.
-        /// </summary>
-        protected virtual Point OutputSize
-        {
-            get { return new Point(Width, Height); }
-        }
-
         internal RenderTarget2D PrepareOutput(Texture2D source)
         {
             if (sizedBySource)
@@ -87,14 +78,13 @@ namespace Toolkit.PostProcess
                 Width = source.Width;
                 Height = source.Height;
             }
-            Point size = OutputSize;
-            if (output == null || output.Width != size.X || output.Height != size.Y)
+            if (output == null || output.Width != Width || output.Height != Height)
             {
                 if (output != null)
                 {
                     output.Dispose();
                 }
-                output = new RenderTarget2D(Component.GraphicsDevice, size.X, size.Y);
+                output = new RenderTarget2D(Component.GraphicsDevice, Width, Height);
             }
             return output;
         }

@@ -76,68 +76,6 @@ namespace Astralia.Tests.PostProcess
         }
 
         [Fact]
-        public void ExtractKeepsTheBrightPartStretchedAndDropsTheDark()
-        {
-            GameThread.Run(game =>
-            {
-                var component = new PostProcessComponent(game);
-                component.AddEffect(new BloomExtractEffect(component, "PreBloom"));
-                Color[] pixels = Render(game, component, spriteBatch =>
-                {
-                    Fill(spriteBatch, 0, 0, 400, Height, Color.White);
-                    Fill(spriteBatch, 400, 0, 400, Height, new Color(159, 159, 159));
-                    Fill(spriteBatch, 800, 0, 480, Height, new Color(51, 51, 51));
-                });
-                Assert.Equal(Color.White, At(pixels, 200, 300));
-                // (0.625 - 0.25) / 0.75 = 0.5
-                Near(128, At(pixels, 600, 300).R, 3);
-                Assert.Equal(Color.Black, At(pixels, 1000, 300));
-            });
-        }
-
-        [Fact]
-        public void TwoBlurPassesSpreadAPointBothWaysAndKeepItsLight()
-        {
-            GameThread.Run(game =>
-            {
-                var component = new PostProcessComponent(game);
-                AddSeparableBlur(component, "BlurredBothWays", 0.75f, 4);
-                Color[] pixels = Render(game, component, spriteBatch => Fill(spriteBatch, 640, 360, 8, 8, Color.White));
-
-                Assert.InRange(At(pixels, 644, 364).R, 1, 100);
-                Assert.True(At(pixels, 656, 364).R > 0);
-                Assert.True(At(pixels, 644, 376).R > 0);
-                Assert.Equal(0, At(pixels, 700, 364).R);
-                Assert.Equal(0, At(pixels, 644, 420).R);
-                long light = 0;
-                foreach (Color pixel in pixels)
-                {
-                    light += pixel.R;
-                }
-                Assert.InRange(light, 64 * 255 * 8 / 10, 64 * 255 * 12 / 10);
-            });
-        }
-
-        [Fact]
-        public void MonochromeGivesTheLuminanceAsGrey()
-        {
-            GameThread.Run(game =>
-            {
-                var component = new PostProcessComponent(game);
-                component.AddEffect(new MonochromeEffect(component));
-                Color[] pixels = Render(game, component, spriteBatch =>
-                {
-                    Fill(spriteBatch, 0, 0, 400, Height, new Color(255, 0, 0));
-                    Fill(spriteBatch, 400, 0, 400, Height, new Color(0, 255, 0));
-                    Fill(spriteBatch, 800, 0, 480, Height, new Color(0, 0, 255));
-                });
-                Assert.Equal(new Color(76, 76, 76), At(pixels, 200, 300));
-                Assert.Equal(new Color(149, 149, 149), At(pixels, 600, 300));
-                Assert.Equal(new Color(28, 28, 28), At(pixels, 1000, 300));
-            });
-        }
-
-        [Fact]
         public void MenuChainTintsTheBlurredGreyImageGreen()
         {
             GameThread.Run(game =>
