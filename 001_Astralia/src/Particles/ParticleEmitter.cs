@@ -30,7 +30,6 @@ namespace Astralia.Particles
         private float scaleMin, scaleMax, scaleDeltaPerSecond;
         private float opacity, opacityDeltaPerSecond;
         private Color tint;
-        private int maxParticles;
 
         private Texture2D texture;
         private Rectangle sourceRectangle;
@@ -51,18 +50,16 @@ namespace Astralia.Particles
         /// (seconds), SpeedMin/SpeedMax, Direction and Spread (degrees; the spread is the whole
         /// width of the cone), Acceleration (along the particle's direction), Spin (degrees per
         /// second), ScaleMin/ScaleMax, ScaleDelta (per second), Opacity, OpacityDelta (per
-        /// second), Tint ("R G B" or "R G B A"), MaxParticles (alive at once).
+        /// second), Tint ("R G B").
         /// </summary>
         public static ParticleEmitter FromXml(XElement element)
         {
             var emitter = new ParticleEmitter();
             emitter.spriteName = (string) element.Attribute("Sprite");
-            if (emitter.spriteName == null) throw new FormatException("A particle emitter needs a Sprite.");
 
             string blendMode = (string) element.Attribute("BlendMode") ?? "Alpha";
             if (blendMode.Equals("Additive", StringComparison.OrdinalIgnoreCase)) emitter.blendState = BlendState.Additive;
-            else if (blendMode.Equals("Alpha", StringComparison.OrdinalIgnoreCase)) emitter.blendState = BlendState.NonPremultiplied;
-            else throw new FormatException("Unknown particle blend mode " + blendMode + ".");
+            else emitter.blendState = BlendState.NonPremultiplied;
 
             emitter.burst = (int) Read(element, "Burst", 0);
             emitter.rate = Read(element, "Rate", 0);
@@ -81,7 +78,6 @@ namespace Astralia.Particles
             emitter.scaleDeltaPerSecond = Read(element, "ScaleDelta", 0);
             emitter.opacity = Read(element, "Opacity", 1);
             emitter.opacityDeltaPerSecond = Read(element, "OpacityDelta", 0);
-            emitter.maxParticles = (int) Read(element, "MaxParticles", 200);
             emitter.tint = ReadColor((string) element.Attribute("Tint") ?? "255 255 255");
             return emitter;
         }
@@ -93,15 +89,13 @@ namespace Astralia.Particles
         }
 
         /// <summary>
-        /// "R G B" or "R G B A", each 0 to 255.
+        /// "R G B", each 0 to 255.
         /// </summary>
         private static Color ReadColor(string value)
         {
-            string[] parts = value.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length != 3 && parts.Length != 4) throw new FormatException("A particle tint needs 3 or 4 numbers: " + value);
-            int alpha = parts.Length == 4 ? int.Parse(parts[3], CultureInfo.InvariantCulture) : 255;
+            string[] parts = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             return new Color(int.Parse(parts[0], CultureInfo.InvariantCulture), int.Parse(parts[1], CultureInfo.InvariantCulture),
-                             int.Parse(parts[2], CultureInfo.InvariantCulture), alpha);
+                             int.Parse(parts[2], CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -218,8 +212,6 @@ namespace Astralia.Particles
 
         private void Emit(Vector2 position, float heading)
         {
-            if (particles.Count >= maxParticles) return;
-
             Particle particle = freeParticles.Count > 0 ? freeParticles.Pop() : new Particle();
             float angle = heading + direction + RandomMath.RandomBetween(-spread / 2, spread / 2);
             Vector2 unit = angle.CreateVector2(1);
