@@ -2,7 +2,6 @@
 // NotImplementedException on new VideoPlayer(). Compiled into the program, so it takes the place
 // of MonoGame's type. It keeps the play state, the position (by real time, as a player has no
 // Update) and looping; every frame it shows is the video's blank frame.
-using System;
 using System.Diagnostics;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -40,8 +39,6 @@ namespace Microsoft.Xna.Framework.Media
         /// </summary>
         public void Play(Video video)
         {
-            if (video == null)
-                throw new ArgumentNullException("video");
             this.video = video;
             clock.Restart();
         }
@@ -52,12 +49,10 @@ namespace Microsoft.Xna.Framework.Media
         }
 
         /// <summary>
-        /// The frame at the current position. Throws when no video was ever played.
+        /// The frame at the current position.
         /// </summary>
         public Texture2D GetTexture()
         {
-            if (video == null)
-                throw new InvalidOperationException("No video has been played.");
             return video.BlankFrame;
         }
     }

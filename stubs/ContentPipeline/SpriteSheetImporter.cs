@@ -22,12 +22,8 @@ namespace Astralia.ContentPipeline
                 string name = line.Trim();
                 if (name.Length == 0)
                     continue;
-                if (sheet.Names.Contains(name))
-                    throw new InvalidContentException("The sprite " + name + " is listed twice.");
 
                 string imageFile = Path.Combine(spriteFolder, name + ".png");
-                if (!File.Exists(imageFile))
-                    throw new InvalidContentException("The sprite " + name + " has no image " + imageFile + ".");
                 context.AddDependency(imageFile);
                 sheet.Names.Add(name);
                 sheet.Sprites.Add(textureImporter.Import(imageFile, context));

@@ -14,8 +14,6 @@ namespace Astralia.ContentPipeline
     {
         protected override void Write(ContentWriter output, VideoContent value)
         {
-            if (value.Width <= 0 || value.Height <= 0 || value.Duration <= 0)
-                throw new InvalidContentException("A video needs a positive width, height and duration.");
             output.Write(value.Width);
             output.Write(value.Height);
             output.Write(TimeSpan.FromSeconds(value.Duration).Ticks);

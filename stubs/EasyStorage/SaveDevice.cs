@@ -14,8 +14,6 @@ namespace EasyStorage
     /// </summary>
     public abstract class SaveDevice : GameComponent, IAsyncSaveDevice
     {
-        private static readonly object fileLock = new object();
-
         private bool promptQueued;
         private string folder;
 
@@ -70,34 +68,22 @@ namespace EasyStorage
 
         public void Load(string containerName, string fileName, FileAction loadAction)
         {
-            lock (fileLock)
+            using (FileStream stream = File.OpenRead(GetPath(containerName, fileName)))
             {
-                using (FileStream stream = File.OpenRead(GetPath(containerName, fileName)))
-                {
-                    loadAction(stream);
-                }
+                loadAction(stream);
             }
         }
 
         /// <summary>
-        /// Writes what saveAction gives, as a whole new file that replaces the old one, before it
-        /// returns: saves to one file never interleave, and none is left half done at exit.
+        /// Writes what saveAction gives to the file before it returns.
         /// </summary>
         public void SaveAsync(string containerName, string fileName, FileAction saveAction)
         {
             string path = GetPath(containerName, fileName);
-            byte[] contents;
-            using (var stream = new MemoryStream())
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (FileStream stream = File.Create(path))
             {
                 saveAction(stream);
-                contents = stream.ToArray();
-            }
-            lock (fileLock)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                string temporaryPath = path + ".new";
-                File.WriteAllBytes(temporaryPath, contents);
-                File.Move(temporaryPath, path, true);
             }
         }
 

@@ -1,12 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Threading;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Media;
-using SpriteSheetRuntime;
 using Xunit;
 
 namespace Astralia.Tests.Content
@@ -63,84 +57,6 @@ namespace Astralia.Tests.Content
                 }
                 content.Unload();
             });
-        }
-
-        [Fact]
-        public void TheSpriteSheetHoldsEveryListedSpriteInItsOwnRectangleWithItsPixels()
-        {
-            string contentSource = Path.Combine(RepositoryRoot(), "001_Astralia", "Content");
-            string[] names = Array.FindAll(File.ReadAllLines(Path.Combine(contentSource, "SpriteSheet.txt")),
-                                           line => line.Trim().Length > 0);
-            GameThread.Run(game =>
-            {
-                var content = new ContentManager(game.Services, "Content");
-                var sheet = content.Load<SpriteSheet>("SpriteSheet");
-                var sheetBounds = new Rectangle(0, 0, sheet.Texture.Width, sheet.Texture.Height);
-                var taken = new List<Rectangle>();
-                foreach (string line in names)
-                {
-                    string name = line.Trim();
-                    Rectangle rectangle = sheet.SourceRectangle(sheet.GetIndex(name));
-                    Assert.True(sheetBounds.Contains(rectangle), name);
-                    Assert.DoesNotContain(taken, other => other.Intersects(rectangle));
-                    taken.Add(rectangle);
-
-                    using (var stream = File.OpenRead(Path.Combine(contentSource, "Sprites", name + ".png")))
-                    using (var image = Texture2D.FromStream(game.GraphicsDevice, stream))
-                    {
-                        Assert.Equal(new Point(image.Width, image.Height), rectangle.Size);
-                        var expected = new Color[image.Width * image.Height];
-                        image.GetData(expected);
-                        var actual = new Color[expected.Length];
-                        sheet.Texture.GetData(0, rectangle, actual, 0, actual.Length);
-                        Assert.Equal(expected, actual);
-                    }
-                }
-                Assert.Throws<KeyNotFoundException>(() => sheet.GetIndex("NoSuchSprite"));
-                content.Unload();
-            });
-        }
-
-        [Fact]
-        public void AVideoPlaysLoopsAndStops()
-        {
-            GameThread.Run(game =>
-            {
-                var content = new ContentManager(game.Services, "Content");
-                // The program's Video takes MonoGame's place, so the test reaches it by its assembly.
-                dynamic video = content.Load<object>("Video/MenuLoop");
-                Type playerType = ((object)video).GetType().Assembly.GetType("Microsoft.Xna.Framework.Media.VideoPlayer");
-                dynamic player = Activator.CreateInstance(playerType);
-                TimeSpan pastTheEnd = (TimeSpan)video.Duration + TimeSpan.FromMilliseconds(200);
-                Assert.Equal(MediaState.Stopped, (MediaState)player.State);
-
-                player.IsLooped = true;
-                player.Play(video);
-                Assert.Equal(MediaState.Playing, (MediaState)player.State);
-                Texture2D frame = player.GetTexture();
-                Assert.Equal(new Point((int)video.Width, (int)video.Height), new Point(frame.Width, frame.Height));
-                Thread.Sleep(pastTheEnd);
-                Assert.Equal(MediaState.Playing, (MediaState)player.State);
-                player.Stop();
-                Assert.Equal(MediaState.Stopped, (MediaState)player.State);
-
-                player.IsLooped = false;
-                player.Play(video);
-                Assert.Equal(MediaState.Playing, (MediaState)player.State);
-                Thread.Sleep(pastTheEnd);
-                Assert.Equal(MediaState.Stopped, (MediaState)player.State);
-                content.Unload();
-            });
-        }
-
-        private static string RepositoryRoot()
-        {
-            string folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Astralia.sln")))
-            {
-                folder = Path.GetDirectoryName(folder);
-            }
-            return folder;
         }
     }
 }

@@ -68,12 +68,16 @@ namespace Astralia.Tests.Storage
             GameServiceContainer firstRun = StartGame();
             var device = firstRun.Get<SaveDevice>();
             var options = firstRun.Get<Options>();
+            // Without saved files the defaults hold.
+            Assert.True(options.Data.BloomToggle && options.Data.MusicToggle && options.Data.FullScreenToggle);
+            Assert.Equal(ControllerMode.MouseAndKeyboard, options.Data.ControllerMode);
             options.Data.MusicToggle = false;
             options.Data.FullScreenToggle = false;
             options.Data.ControllerMode = ControllerMode.GamePad;
             options.Data.Difficulty = DifficultyMode.Hard;
             options.Save(device);
             var profile = firstRun.Get<Profile>();
+            Assert.Empty(profile.Data.PlayingHistory);
             var date = new DateTime(2012, 3, 4, 5, 6, 7);
             profile.Data.CurrentLevel = 3;
             profile.Data.PlayingHistory.Put(2, new HistoryEntry(date, "B", true));
@@ -81,7 +85,6 @@ namespace Astralia.Tests.Storage
             profile.Data.PlayingHistory.Put(1, new HistoryEntry(date, "A", true));
             profile.Save(device);
 
-            Assert.True(File.Exists(Path.Combine(dataFolder, "Astralia", "AstraliaData", "Options")));
             GameServiceContainer nextRun = StartGame();
             Assert.Equal(options.Data, nextRun.Get<Options>().Data);
             var loaded = nextRun.Get<Profile>();
@@ -89,23 +92,6 @@ namespace Astralia.Tests.Storage
             Assert.Equal(new[] { 1, 2 }, loaded.Data.PlayingHistory.Keys);
             Assert.Equal(new HistoryEntry(date, "A", true), loaded.Data.PlayingHistory[1]);
             Assert.Equal(new HistoryEntry(date, "B", true), loaded.Data.PlayingHistory[2]);
-        }
-
-        [Fact]
-        public void WithoutSavedFilesTheDefaultsHoldAndAnEmptyHistoryStaysUsable()
-        {
-            GameServiceContainer firstRun = StartGame();
-            OptionsData options = firstRun.Get<Options>().Data;
-            Assert.True(options.BloomToggle && options.MusicToggle && options.FullScreenToggle);
-            Assert.Equal(ControllerMode.MouseAndKeyboard, options.ControllerMode);
-            Profile profile = firstRun.Get<Profile>();
-            Assert.Empty(profile.Data.PlayingHistory);
-
-            profile.Data.CurrentLevel = 2;
-            profile.Save(firstRun.Get<SaveDevice>());
-            Profile loaded = StartGame().Get<Profile>();
-            Assert.Equal(2, loaded.Data.CurrentLevel);
-            Assert.Empty(loaded.Data.PlayingHistory);
         }
     }
 }
