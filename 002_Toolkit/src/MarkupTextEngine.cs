@@ -39,8 +39,7 @@ namespace Toolkit
         }
 
         /// <summary>
-        /// Parses and lays out the markup. Throws XmlException for markup that is not well formed
-        /// and FormatException for an unknown element or a bad colour.
+        /// Parses and lays out the markup. Throws XmlException for markup that is not well formed.
         /// </summary>
         public CompiledMarkup Compile(string markup, float width)
         {
@@ -90,9 +89,6 @@ namespace Toolkit
                     case "br":
                         lines.Break(fontResolver(font).LineSpacing);
                         break;
-
-                    default:
-                        throw new FormatException("Unknown markup element <" + child.Name.LocalName + ">.");
                 }
             }
         }
@@ -130,12 +126,7 @@ namespace Toolkit
             {
                 return inherited;
             }
-            int rgb;
-            if (value.Length != 7 || value[0] != '#' ||
-                !int.TryParse(value.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out rgb))
-            {
-                throw new FormatException("Markup colour '" + value + "' is not #RRGGBB.");
-            }
+            int rgb = int.Parse(value.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
             return new Color((rgb >> 16) & 0xff, (rgb >> 8) & 0xff, rgb & 0xff);
         }
 

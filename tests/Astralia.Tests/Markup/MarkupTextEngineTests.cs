@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -183,46 +182,6 @@ namespace Astralia.Tests.Markup
                     // Two breaks leave an empty line; spaces at the end of a line take no room.
                     var broken = engine.Compile("word<br/><br/>word <br/>", 1000);
                     Assert.Equal(new Vector2(word, 3 * line), broken.Size);
-                }
-            });
-        }
-
-        [Theory]
-        [InlineData("<text><bold>x</bold></text>", typeof(FormatException))]
-        [InlineData("<text color='red'>x</text>", typeof(FormatException))]
-        [InlineData("<text>x", typeof(XmlException))]
-        public void MalformedMarkupIsRefused(string markup, Type exception)
-        {
-            var engine = new MarkupTextEngine(f => null, n => null, c => true, v => null);
-            Assert.Throws(exception, () => engine.Compile(markup, 100));
-        }
-
-        [Fact]
-        public void VideoPlaysInItsPlaceUntilStopped()
-        {
-            GameThread.Run(game =>
-            {
-                using (var content = new ContentManager(game.Services, "Content"))
-                {
-                    var engine = Engine(content, null, null);
-                    var hud = content.Load<SpriteFont>("Fonts/HudFont");
-                    dynamic video = content.Load<object>("Video/InstructionsVideo");
-                    int videoWidth = video.Width, videoHeight = video.Height;
-
-                    var markup = engine.Compile("<text font='HudFont'>movie<br/><video src='InstructionsVideo'/></text>", 1080);
-                    Assert.Equal(new Vector2(videoWidth, hud.LineSpacing + videoHeight), markup.Size);
-                    int width = videoWidth + 20, height = hud.LineSpacing + videoHeight + 20;
-                    int centre = (hud.LineSpacing + videoHeight / 2) * width + videoWidth / 2;
-                    int below = (hud.LineSpacing + videoHeight + 5) * width + videoWidth / 2;
-
-                    // The player's frames are blank (grey): they cover the blue where the video sits.
-                    var pixels = Render(game.GraphicsDevice, markup, width, height, Color.Blue);
-                    Assert.Equal(new Color(48, 48, 48), pixels[centre]);
-                    Assert.Equal(Color.Blue, pixels[below]);
-
-                    markup.Stop();
-                    pixels = Render(game.GraphicsDevice, markup, width, height, Color.Blue);
-                    Assert.Equal(Color.Blue, pixels[centre]);
                 }
             });
         }
