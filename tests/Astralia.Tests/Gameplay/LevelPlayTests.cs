@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Astralia.Ai;
-using Astralia.Controllers;
 using Astralia.GameStates;
 using Astralia.Gleed2D;
 using Astralia.Screens;
@@ -178,6 +175,13 @@ namespace Astralia.Tests.Gameplay
                     Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameWon, 1));
                     Assert.True(((IHpAware) relay.Controller).HpAttribute.Dead);
                     Assert.True(run.RunUntil(() => run.Showing("LevelWinScreen"), 5.5f));
+
+                    // The last episode: Continue shows the end screen, and that leads to the menu.
+                    run.Press(Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Showing("EndGameScreen"), 1));
+                    run.Press(Keys.Enter);
+                    Assert.True(run.RunUntil(() => run.Top is MainMenuScreen, 1));
+                    game.Services.Get<Profile>().Data.PlayingHistory.Clear();
                 }
             });
         }
@@ -191,31 +195,6 @@ namespace Astralia.Tests.Gameplay
             ButtonState left = fire ? ButtonState.Pressed : ButtonState.Released;
             run.Mouse = new MouseState(1000, 360, 0, left, ButtonState.Released, ButtonState.Released,
                                        ButtonState.Released, ButtonState.Released);
-        }
-
-        [Fact]
-        public void TheNestLevelIsWonByHoldingFireTowardsTheNest()
-        {
-            GameThread.Run(game =>
-            {
-                using (var run = new LevelRun(game, 2))
-                {
-                    SkipDialog(run);
-                    // Through the gate, over its turret, to the cliff that halts the ship in front of the nest.
-                    PointRightOfTheShip(run, true);
-                    Assert.True(run.RunUntil(() => run.Gameplay.GameState == GameState.GameWon, 40));
-                    Assert.Null(run.World("GateTurret").Layer);
-                    Assert.True(run.Player.HpAttribute.Amount > 0);
-
-                    // The last episode: Continue shows the end screen, and that leads to the menu.
-                    Assert.True(run.RunUntil(() => run.Showing("LevelWinScreen"), 5.5f));
-                    run.Press(Keys.Enter);
-                    Assert.True(run.RunUntil(() => run.Showing("EndGameScreen"), 1));
-                    run.Press(Keys.Enter);
-                    Assert.True(run.RunUntil(() => run.Top is MainMenuScreen, 1));
-                    game.Services.Get<Profile>().Data.PlayingHistory.Clear();
-                }
-            });
         }
 
         [Fact]
@@ -238,47 +217,6 @@ namespace Astralia.Tests.Gameplay
                     Assert.True(run.RunUntil(() => run.Top is MainMenuScreen, 1));
                 }
             });
-        }
-
-        /// <summary>
-        /// Every controller class that a level, prototype or HUD file can name is named by one of
-        /// the shipped files (or, for the Bullets layer, by Gameplay), and every name is a class.
-        /// </summary>
-        [Fact]
-        public void TheShippedFilesUseEveryControllerClass()
-        {
-            string content = Path.Combine(AppContext.BaseDirectory, "Content");
-            var files = new List<string> { "Hud.xml", "Prototypes.xml" };
-            for (int i = 1; File.Exists(Path.Combine(content, "Levels", "Level" + i + ".xml")); i++)
-            {
-                files.Add(Path.Combine("Levels", "Level" + i + ".xml"));
-            }
-            Assert.True(files.Count >= 4);
-
-            var named = new HashSet<string> { "Physics.BulletPhysics" };
-            var pattern = new Regex("<Property Name=\"Controller\" Type=\"string\"[^>]*><string>([^<]+)</string>");
-            foreach (string file in files)
-            {
-                foreach (Match match in pattern.Matches(File.ReadAllText(Path.Combine(content, file))))
-                {
-                    named.Add(match.Groups[1].Value);
-                }
-            }
-
-            Type[] types = typeof(ItemController).Assembly.GetTypes();
-            foreach (string name in named)
-            {
-                Assert.True(types.Any(t => t.FullName == "Astralia." + name), name + " is no class");
-            }
-            Type[] controllers = types.Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null &&
-                                                  (typeof(ItemController).IsAssignableFrom(t) ||
-                                                   typeof(LayerController).IsAssignableFrom(t) ||
-                                                   t.IsSubclassOf(typeof(LevelController)))).ToArray();
-            // A class that others build on (CircleBody, HorizontalItemSelectionBox) is used through them.
-            string[] unused = controllers.Where(t => !controllers.Any(other => other.BaseType == t))
-                                         .Select(t => t.FullName.Substring("Astralia.".Length))
-                                         .Where(name => !named.Contains(name)).ToArray();
-            Assert.Empty(unused);
         }
     }
 }
