@@ -147,9 +147,9 @@ namespace Astralia
         public void StopSlowTime()
         {
             AudioManager.PlayCue("SlowTime_OUT");
-            // Ends slow time through the timer. IsSlowTime is cleared on the next Update that sees
-            // the timer ready, and that path plays SlowTime_OUT again.
+            // Ends slow time at once, so the next Update does not play SlowTime_OUT again.
             slowTimeTimer.ForceReady();
+            IsSlowTime = false;
         }
 
         public void StartSlowTime(float duration)
@@ -495,9 +495,8 @@ namespace Astralia
             for (int l = 0; l < layercount; l++)
             {
                 Layer layer = layers[l];
-                // Only level.Visible is tested, so every layer is drawn whenever the level is
-                // visible, whatever the layer's own Visible setting.
-                if (level.Visible)
+                // A layer is drawn only while both the level and the layer itself are visible.
+                if (level.Visible && layer.Visible)
                 {
                     // The camera position is scaled by the layer's scroll speed for parallax, then
                     // restored after the layer is drawn. A speed of 0.5 draws that layer with the
@@ -507,10 +506,9 @@ namespace Astralia
                     Camera.Position.X *= layer.ScrollSpeed.X;
                     Camera.Position.Y *= layer.ScrollSpeed.Y;
                     Rectangle cameraViewport = Camera.Viewport;
-                    // cameraTransform was captured before this scaling, so the scaled position
-                    // only affects the viewport used for culling.
+                    // The layer is drawn and culled with the same scaled camera position.
                     spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null,
-                                      cameraTransform);
+                                      Camera.GetTransformationMatrix());
                     layer.Draw(spriteBatch, cameraViewport);
 
                     if (layer.Controller != null)

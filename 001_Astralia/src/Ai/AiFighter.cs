@@ -125,8 +125,7 @@ namespace Astralia.Ai
             attackPatternReference = Item.CustomProperties.GetCustomProperty<Item>("AttackPatternReference");
             // Pattern points are stored relative to the reference item so they can later be placed
             // around any target. Slots 0 to 9 are read and gaps are skipped. If no slot exists the
-            // list stays empty, and EnterAttack then calls Random.Next(0), which returns 0 and
-            // fails on the index.
+            // list stays empty, and EnterAttack's path then only holds the fighter's position.
             attackPatternPathList = new List<List<Vector2>>(64);
             //read attack pattern paths
             for (var i = 0; i < 10; i++)
@@ -163,9 +162,8 @@ namespace Astralia.Ai
             // rallied.
             lead.AddTransition(rally, () => !rallied && FormationMemberAttribute.Members.Count <= FormationMemberAttribute.FormationSize);
             lead.AddTransition(patrol, () => rallied);
-            // Rally ends after a single machine update, so the seek toward the rally point runs
-            // for at most one frame before the patrol takes over.
-            rally.AddTransition(patrol, () => true);
+            // Rally ends once the seek toward the rally point has arrived there.
+            rally.AddTransition(patrol, () => seekBehavior.Arrived);
             patrol.AddTransition(attack, () => target != null && !target.Dead());
             attack.AddTransition(patrol, () => target == null || target.Dead());
 
@@ -408,7 +406,9 @@ namespace Astralia.Ai
             var currentTrajektoryAngle = p.GetAngle();
             var ip = esp.Item.Position;
 
-            var pathAsNode = attackPatternPathList[RandomMath.Random.Next(attackPatternPathList.Count)];
+            var pathAsNode = attackPatternPathList.Count == 0
+                                 ? new List<Vector2>()
+                                 : attackPatternPathList[RandomMath.Random.Next(attackPatternPathList.Count)];
             for (var i = 0; i < pathAsNode.Count; i++)
             {
                 var attackPoint = pathAsNode[i];

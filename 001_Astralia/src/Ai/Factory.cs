@@ -303,7 +303,8 @@ namespace Astralia.Ai
                 this.Velocity.X = this.followPathBehavior.Reaction.X * this.steeringParameters.MaxSpeed;
                 this.Velocity.Y = this.followPathBehavior.Reaction.Y * this.steeringParameters.MaxSpeed;
             }
-            else if (this.followPathBehavior == null || this.followPathBehavior.Arrived)
+            // With no path, or once at its end, the factory turns in place.
+            if (this.followPathBehavior == null || this.followPathBehavior.Arrived)
             {
                 this.Item.Rotation += this.rotationSpeed * elapsedTime;
             }

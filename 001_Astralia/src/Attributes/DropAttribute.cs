@@ -46,10 +46,9 @@ namespace Astralia.Attributes
                 var itm = ItemPool.FetchItem(proto, null);
                 if (itm != null)
                 {
-                    // Offsets are only positive, placing drops in a square of side 2×Radius below
-                    // and right of the item's position.
-                    itm.Position.X = item.Position.X + RandomMath.RandomBetween(0, 2 * item.Radius);
-                    itm.Position.Y = item.Position.Y + RandomMath.RandomBetween(0, 2 * item.Radius);
+                    // Drops land in a square of side 2×Radius centred on the item's position.
+                    itm.Position.X = item.Position.X + RandomMath.RandomBetween(-item.Radius, item.Radius);
+                    itm.Position.Y = item.Position.Y + RandomMath.RandomBetween(-item.Radius, item.Radius);
 
                     // Drops are added to the Bullets collection, so they are updated alongside
                     // bullets.

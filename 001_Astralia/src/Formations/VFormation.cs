@@ -29,10 +29,12 @@ namespace Astralia.Formations
             if (currentTotalCount == Count)
                 throw new System.Exception("Formation already complete. Reset?");
 
-            // With includeCenter, the first slot is the leader's own position. It does not add to
-            // the count, so the next call returns it again.
+            // With includeCenter, the first slot is the leader's own position and counts as one.
             if (includeCenter && currentTotalCount == 0)
-                return new FormationPositionInfo(Vector2.Zero, 0.0f); 
+            {
+                currentTotalCount++;
+                return new FormationPositionInfo(Vector2.Zero, 0.0f);
+            }
 
             // Slots alternate between the two arms, each one step further out. For example, a
             // spacing of (50, 30) gives (50,30), (50,-30), (100,60) and so on.

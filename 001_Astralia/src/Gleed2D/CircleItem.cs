@@ -46,12 +46,11 @@ namespace Astralia.Gleed2D
         {
             get
             {
-                // Uses base.Radius, not the Radius property declared here, so the bounds can
-                // differ from the drawn circle.
-                _r.X = (int)(Position.X - base.Radius);
-                _r.Y = (int)(Position.Y - base.Radius);
-                _r.Width = (int)(base.Radius * 2);
-                _r.Height = (int)(base.Radius * 2);
+                // The bounds of the drawn circle.
+                _r.X = (int)(Position.X - Radius);
+                _r.Y = (int)(Position.Y - Radius);
+                _r.Width = (int)(Radius * 2);
+                _r.Height = (int)(Radius * 2);
                 return _r;
 
             }

@@ -101,10 +101,11 @@ namespace Astralia.Gleed2D
             tempItemController.Initialized = false;
             tempItemController.Position = new Vector2(Position.X, Position.Y);
             tempItemController.CustomProperties = new Gleed2DSerializableDictionary();
-            // The new dictionary holds the same value objects, so changing a shared value affects
-            // both items.
+            // Each property is a new object holding the same value, so a value changed on the copy
+            // leaves the original's property as it was.
             foreach (var pair in CustomProperties)
-                tempItemController.CustomProperties.Add(pair.Key, pair.Value);
+                tempItemController.CustomProperties.Add(pair.Key, new CustomProperty(pair.Value.name, pair.Value.value,
+                                                                                     pair.Value.type, pair.Value.description));
 
             return tempItemController;
         }
@@ -315,12 +316,11 @@ namespace Astralia.Gleed2D
         
         public Vector2 WorldToLocal(ref Vector2 v)
         {
-            // Applies the negated rotation before the negated translation, so for a nonzero
-            // rotation this is not the reverse order of LocalToWorld. At Rotation 0 and Position
-            // (10, 5), world (11, 7) becomes (1, 2).
+            // Undoes LocalToWorld: the negated translation first, then the negated rotation. At
+            // Rotation 0 and Position (10, 5), world (11, 7) becomes (1, 2).
             Matrix rotation = Matrix.CreateRotationZ(-Rotation);
             Matrix translation = Matrix.CreateTranslation(new Vector3(-Position, 0f));
-            Matrix matrix = rotation*translation;
+            Matrix matrix = translation*rotation;
             return Vector2.Transform(v, matrix);
         }
 

@@ -121,7 +121,7 @@ namespace Astralia.Gleed2D
                 Layer proto = (prototype == null || Level.Prototypes == null)
                                   ? null
                                   : Level.Prototypes.GetLayerByName(prototype);
-                if (prototype != null && proto == null)
+                if (prototype != null && proto == null && Level.Prototypes != null)
                     throw new ArgumentException("Prototype " + prototype + " not found.");
 
                 item.Initialize(proto, prototypeMode);

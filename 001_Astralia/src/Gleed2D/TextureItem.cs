@@ -155,15 +155,16 @@ namespace Astralia.Gleed2D
         /// </summary>
         internal override void Initialize(Layer prototypeLayer, bool prototypeMode)
         {
-            // Needs Layer and its level's sprite sheet set before it runs.
+            // Needs Layer set before it runs. Without a sprite sheet each item draws the whole
+            // texture that Load read for it.
             SpriteSheet spriteSheet = Layer.Level.SpriteSheet;
 
-            texture2D = spriteSheet.Texture;
+            texture2D = spriteSheet != null ? spriteSheet.Texture : texture;
             textureRectangle.X = 0;
             textureRectangle.Y = 0;
 
-            textureIndex = spriteSheet.GetIndex(asset_name);
-            TextureSourceRectangle = spriteSheet.SourceRectangle(textureIndex);
+            textureIndex = spriteSheet != null ? spriteSheet.GetIndex(asset_name) : -1;
+            TextureSourceRectangle = spriteSheet != null ? spriteSheet.SourceRectangle(textureIndex) : texture.Bounds;
             // Half the larger scaled side, e.g. a 64x32 source at scale 1 gives 32, and 28.8 after
             // the 0.9 shrink below.
             Radius = Math.Max((int)(TextureSourceRectangle.Width * Scale.X), (int)(TextureSourceRectangle.Height * Scale.Y)) / 2.0f;
@@ -188,8 +189,8 @@ namespace Astralia.Gleed2D
             {
                 // The cast throws if the property value is not a TextureItem.
                 Overlay = (TextureItem) property.value;
-                overlayIndex = spriteSheet.GetIndex(Overlay.asset_name);
-                overlaySourceRectangle = spriteSheet.SourceRectangle(overlayIndex);
+                overlayIndex = spriteSheet != null ? spriteSheet.GetIndex(Overlay.asset_name) : -1;
+                overlaySourceRectangle = spriteSheet != null ? spriteSheet.SourceRectangle(overlayIndex) : Overlay.texture.Bounds;
 
                 //New overlay
                 Overlay.Visible = false;
@@ -201,8 +202,8 @@ namespace Astralia.Gleed2D
             if (CustomProperties.TryGetValue("Underlay", out property2))
             {
                 Underlay = (TextureItem) property2.value;
-                int underlayIndex = spriteSheet.GetIndex(Underlay.asset_name);
-                underlaySourceRectangle = spriteSheet.SourceRectangle(underlayIndex);
+                int underlayIndex = spriteSheet != null ? spriteSheet.GetIndex(Underlay.asset_name) : -1;
+                underlaySourceRectangle = spriteSheet != null ? spriteSheet.SourceRectangle(underlayIndex) : Underlay.texture.Bounds;
 
                 //New Underlay
                 Underlay.Visible = false;
@@ -289,7 +290,7 @@ namespace Astralia.Gleed2D
                 Vector2.Transform(ref Underlay.Position, ref underlayTransform, out xvector);
                 // Layers are drawn with this item's rotation, scale and flips but their own
                 // origin, tint and source rectangle.
-                spriteBatch.Draw(texture2D, xvector, underlaySourceRectangle, Underlay.TintColor, Rotation, Underlay.Origin, Scale, effect, 0);
+                spriteBatch.Draw(Underlay.texture2D, xvector, underlaySourceRectangle, Underlay.TintColor, Rotation, Underlay.Origin, Scale, effect, 0);
                 #endregion
 
             }
@@ -357,7 +358,7 @@ namespace Astralia.Gleed2D
                 transformation.M44 = m1.M41 * m2.M14 + m1.M42 * m2.M24 + m1.M43 * m2.M34 + m1.M44 * m2.M44;
                 Vector2 postransform;
                 Vector2.Transform(ref Overlay.Position, ref transformation, out postransform);
-                spriteBatch.Draw(texture2D, postransform, overlaySourceRectangle, Overlay.TintColor, Rotation, Overlay.Origin, Scale, effect, 0);
+                spriteBatch.Draw(Overlay.texture2D, postransform, overlaySourceRectangle, Overlay.TintColor, Rotation, Overlay.Origin, Scale, effect, 0);
                 #endregion
             }
         }
@@ -376,8 +377,7 @@ namespace Astralia.Gleed2D
         /// </summary>
         public override void Load(ContentManager contentManager)
         {
-            // Loads a separate texture only when the level has no sprite sheet; Initialize still
-            // reads the sprite sheet.
+            // Loads a separate texture only when the level has no sprite sheet.
             if (Layer.Level.SpriteSheet != null) return;
             texture = contentManager.Load<Texture2D>("Textures\\" + asset_name);
         }

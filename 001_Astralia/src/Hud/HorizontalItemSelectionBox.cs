@@ -119,8 +119,6 @@ namespace Astralia.Hud
             if ((input.IsNewKeyPress(Keys.Space, controllingPlayer, out player)) ||
                 (input.IsNewButtonPress(Buttons.Y, controllingPlayer, out player)))
             {
-                Layer.Level.Gameplay.FocusedHudElement = this;
-
                 var v = Gameplay.Player.Position - BuilderItem.Position;
                 var r = BuilderItem.Radius;
 
@@ -137,6 +135,8 @@ namespace Astralia.Hud
                 if (((Player)Gameplay.Player.Controller).Cargo != null || v.LengthSquared() > r * r)
                     return;
 
+                // Only the box that opens or closes takes the focus.
+                Layer.Level.Gameplay.FocusedHudElement = this;
                 activeToggle = !activeToggle;
                 Layer.Visible = activeToggle;
             }

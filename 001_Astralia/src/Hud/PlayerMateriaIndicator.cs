@@ -29,9 +29,9 @@ namespace Astralia.Hud
             var rect = (RectangleItem)Item;
             textPosition = Item.Position;
             // Abs keeps the offset positive even when the font is taller than the rectangle. For
-            // example, height 40 and LineSpacing 20 give 10.
+            // example, height 40 and LineSpacing 20 give 10, which moves the text down to the middle.
             var heightDiff = (Math.Abs(rect.Height - font.LineSpacing)) / 2f; //offset to center it
-            textPosition.Y -= heightDiff;
+            textPosition.Y += heightDiff;
             textPosition.X += heightDiff;
             
             color = item.Color;

@@ -63,17 +63,16 @@ namespace Astralia.Misc
         {
             // This counts items created, not items held. Released items do not lower it, so the
             // pool never grows past the cap.
-            if (currentCacheSize == cacheSize) return null;
+            if (currentCacheSize >= cacheSize) return null;
             ++currentCacheSize;
             return Layer.CreateItemFromPrototype(prototype, faction, Vector2.Zero);
         }
 
         private void Preallocate(int count)
         {
-            // Replaces the cap with count. If items were already created, currentCacheSize may be
-            // above the new cap, and the equality test above then never matches.
+            // Replaces the cap with count and creates only the items still missing under it.
             cacheSize = count;
-            for (var i = 0; i < count; i++)
+            for (var i = currentCacheSize; i < count; i++)
                 Push(CreateItem(null));
         }
 

@@ -55,11 +55,12 @@ namespace Astralia.Particles
 				if (effect.Active)
 				{
 					effect.Update(elapsedTime);
+				}
 
-					if (!effect.Active)
-					{
-						activeParticleEffects.QueuePendingRemoval(effect);
-					}
+				// Also an effect that a caller stopped at once, before this update.
+				if (!effect.Active)
+				{
+					activeParticleEffects.QueuePendingRemoval(effect);
 				}
 			}
 

@@ -46,7 +46,7 @@ namespace Astralia.Physics
         /// <summary>
         /// Pair hashes already tested this step, so a pair sharing several cells is tested once.
         /// </summary>
-        private readonly Dictionary<int, bool> collidedHashes = new Dictionary<int, bool>(256);
+        private readonly Dictionary<long, bool> collidedHashes = new Dictionary<long, bool>(256);
         
         /// <summary>
         /// To avoid re-allocing every step.
@@ -177,9 +177,8 @@ namespace Astralia.Physics
                             hash2 = bodyHashcode;
                         }
 
-                        // Different pairs can give the same key, in which case the later pair is
-                        // skipped this step.
-                        int pairHashcode = hash1 * 397 ^ hash2;
+                        // Both hashes side by side, so different pairs give different keys.
+                        long pairHashcode = ((long) hash1 << 32) | (uint) hash2;
 
                         // Not efficient. Better check AABB of both colliders.
                         if (collidedHashes.ContainsKey(pairHashcode))
@@ -229,10 +228,9 @@ namespace Astralia.Physics
                 }
                 else if (circle2 != null && wall1 != null)
                 {
-                    // This branch assigns rather than adds, so it replaces any earlier correction
-                    // of body2 this step.
-                    body2.Correction.X = normal.X * distance;
-                    body2.Correction.Y = normal.Y * distance;
+                    // The normal points towards body1, the wall, so the circle moves against it.
+                    body2.Correction.X -= normal.X * distance;
+                    body2.Correction.Y -= normal.Y * distance;
                 }
                 else if (circle1 != null && circle2 != null)
                 {

@@ -75,11 +75,14 @@ namespace Astralia.Screens
                 e2.Response = SaveDeviceEventResponse.Force;
             };
             // DeviceSelected is hooked after the prompt starts. This works because the prompt does
-            // not finish within this call.
+            // not finish within this call. The handler unhooks itself, so a device chosen again
+            // after a disconnect does not reload the menus over a running game.
             sharedSaveDevice.PromptForDevice();
 
-            sharedSaveDevice.DeviceSelected += (s, e3) =>
+            EventHandler selected = null;
+            sharedSaveDevice.DeviceSelected += selected = (s, e3) =>
             {
+                sharedSaveDevice.DeviceSelected -= selected;
                 var ssd = (SaveDevice)s;
                 // Old services are removed before the new ones are added, so choosing a device a
                 // second time replaces them instead of adding duplicates.

@@ -43,7 +43,7 @@ namespace Astralia.Steering
             float distance = toTarget.Length();
 
             if (distance < steeringParameters.FleeDistance && 
-                Vector2.Dot(Body.Item.Position, Target.Value) >= -Math.PI / 2)
+                Vector2.Dot(Vector2Ext.CreateVector2(Body.Item.Rotation, 1f), toTarget / distance) >= -Math.PI / 2)
             {
                 Vector2.Normalize(ref toTarget, out toTarget);
                 // Closer threats give a smaller push: distance is mapped from the range 0 to

@@ -205,16 +205,16 @@ namespace Astralia.Steering
                     newForward.X = (float)Math.Cos(rot2);
                     newForward.Y = (float)Math.Sin(rot2);
                     // When rotating, the force points along the body's actual facing after the
-                    // capped turn, not straight at the target. Its size is |weightedDirection| ×
-                    // SeekWeight, the same size as in the non-rotating branch.
-                    float weightedMagnitude = weightedDirection.Length() * steeringParameters.SeekWeight;
+                    // capped turn, not straight at the target. Its size is |weightedDirection|,
+                    // which already holds SeekWeight, the same size as in the non-rotating branch.
+                    float weightedMagnitude = weightedDirection.Length();
                     Reaction.X = newForward.X * weightedMagnitude;
                     Reaction.Y = newForward.Y * weightedMagnitude;
                 }
                 else
                 {
-                    Reaction.X = weightedDirection.X * steeringParameters.SeekWeight;
-                    Reaction.Y = weightedDirection.Y * steeringParameters.SeekWeight;
+                    Reaction.X = weightedDirection.X;
+                    Reaction.Y = weightedDirection.Y;
                 }
             }
             else

@@ -127,8 +127,8 @@ namespace Astralia.Steering
                     }
                 }
 
-                // SeekWeight is applied a second time here, so the thrust scales with its square.
-                float length = weightedDirection.Length() * steeringParameters.SeekWeight;
+                // weightedDirection already holds SeekWeight, so the thrust scales with it once.
+                float length = weightedDirection.Length();
 
                 {                                        
                     Reaction.X = newForward.X * length;

@@ -52,9 +52,9 @@ namespace Astralia.Steering
                 if (distance < steeringParameters.SeparationDistance)
                 {
                     float toNeighbourProduct = (toNeighbour.X * toNeighbour.X + toNeighbour.Y * toNeighbour.Y);
-                    // Normalizes the offset vector; positions that coincide exactly make the
-                    // square root zero.
-                    float invertedDirectionProduct = 1f / (float) Math.Sqrt(toNeighbourProduct);
+                    // Normalizes the offset vector; positions that coincide exactly give no
+                    // direction and so no push.
+                    float invertedDirectionProduct = toNeighbourProduct > 0 ? 1f / (float) Math.Sqrt(toNeighbourProduct) : 0f;
                     toNeighbour.X *= invertedDirectionProduct;
                     toNeighbour.Y *= invertedDirectionProduct;
 
@@ -71,8 +71,9 @@ namespace Astralia.Steering
                     // 1 - 0.25 = 0.75 of the weight.
                     float c = 1f - remapped;
 
-                    Reaction.X = toNeighbour.X * c * steeringParameters.SeparationWeight;
-                    Reaction.Y = toNeighbour.Y * c * steeringParameters.SeparationWeight;
+                    // Each close neighbour adds its own push.
+                    Reaction.X += toNeighbour.X * c * steeringParameters.SeparationWeight;
+                    Reaction.Y += toNeighbour.Y * c * steeringParameters.SeparationWeight;
                 }
             }
         }

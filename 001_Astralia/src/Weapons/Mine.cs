@@ -176,8 +176,12 @@ namespace Astralia.Weapons
                     
                     if (distSquared < damageRangeSquared)
                     {
+                        // The weapon's multiplier and the target's armour against the hit type
+                        // apply as to a projectile.
                         float damageTaken = damage - ((damage / damageRange) * (float)Math.Sqrt(distSquared));
-                        ((IHpAware)neighbour).HpAttribute.Amount -= damageTaken;
+                        float armor;
+                        other.ArmorAttribute.Armor.TryGetValue(armorHitType, out armor);
+                        ((IHpAware)neighbour).HpAttribute.Amount -= damageTaken * DamageMultiplier * (1 - armor);
                     }
                 }
             }

@@ -77,15 +77,17 @@ namespace Astralia.Weapons
             {
                 // allies don't take damage
                 var armorAware = otherBody as IArmorAware;
-                if (armorAware != null)
+                var hpAware = otherBody as IHpAware;
+                if (hpAware != null)
                 {
-                    float damageReduction;
-                    // An unknown hit type leaves the reduction at 0, so the target takes full
-                    // damage; a reduction of 0.25 lets 75% of the damage through.
-                    armorAware.ArmorAttribute.Armor.TryGetValue(this.armorHitType, out damageReduction);
+                    // No armour, or an unknown hit type, leaves the reduction at 0, so the target
+                    // takes full damage; a reduction of 0.25 lets 75% of the damage through.
+                    float damageReduction = 0;
+                    if (armorAware != null)
+                        armorAware.ArmorAttribute.Armor.TryGetValue(this.armorHitType, out damageReduction);
 
                     // interpolate between no damage and full damage according to (1 - armor)
-                    ((IHpAware)otherBody).HpAttribute.Amount -=
+                    hpAware.HpAttribute.Amount -=
                         this.damage * this.DamageMultiplier * (1f - damageReduction);
                 }
 

@@ -123,9 +123,11 @@ namespace Astralia.Weapons
                 if (dist < damageRange)
                 {
                     // Linear falloff: with damage 100 and range 200, a target 50 away takes 75,
-                    // and one at the edge takes about 0.
+                    // and one at the edge takes about 0; armour against the hit type takes its share.
                     float temp = damage - (damage/damageRange)*dist;
-                    ((IHpAware) neighbour).HpAttribute.Amount -= temp;
+                    float armor;
+                    armorAware.ArmorAttribute.Armor.TryGetValue(armorHitType, out armor);
+                    ((IHpAware) neighbour).HpAttribute.Amount -= temp * (1 - armor);
                 }
             }
 

@@ -47,6 +47,10 @@ namespace Astralia.Tests.Formations
             delta.Reset(2);
             Assert.Equal(MathHelper.PiOver4, delta.NextPosition().Rotation, 4);
             Assert.Equal(-MathHelper.PiOver4, delta.NextPosition().Rotation, 4);
+
+            // The centre slot is the first of the count, handed out once.
+            var withCentre = new VFormation(20, 20, true);
+            Assert.Equal(new[] { Vector2.Zero, new Vector2(20, 20), new Vector2(20, -20) }, Slots(withCentre, 3));
         }
     }
 }

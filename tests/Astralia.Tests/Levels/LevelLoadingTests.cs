@@ -195,6 +195,35 @@ namespace Astralia.Tests.Levels
             Assert.Same(first, ItemPool.FetchItem(blaster, faction));
             Assert.Same(faction, ((ProjectileWeapon) first.Controller).FactionAttribute.Faction);
             Assert.Equal(Vector2.One, ((TextureItem) first).Scale);
+
+            // A larger preallocation after two items were made adds only the items still missing.
+            ItemPool.Preallocate(blaster, 4);
+            Assert.NotNull(ItemPool.FetchItem(blaster, null));
+            Assert.NotNull(ItemPool.FetchItem(blaster, null));
+            Assert.Null(ItemPool.FetchItem(blaster, null));
+        }
+
+        [Fact]
+        public void ALevelReadWithoutAPrototypeSetLoadsAndItsItemsKeepTheirShapes()
+        {
+            string file = Path.Combine(folder, "Level.xml");
+            File.WriteAllText(file, LevelXml);
+            Level level = Level.FromFile(file, LevelFiles.Content, LevelFiles.SpriteSheet());
+            level.Initialize();
+
+            // The gun's prototype name is ignored, as no set holds it.
+            Item gun = level.GetItemByName("Gun");
+            Assert.Null(gun.Controller);
+            // A circle's bounds are those of its radius.
+            Assert.Equal(new Rectangle(-10, -10, 20, 20), level.GetItemByName("HumanFaction").Rect);
+
+            // Back from world to local on a turned item.
+            gun.Rotation = MathHelper.PiOver2;
+            Vector2 local = new Vector2(12, 3), world;
+            gun.LocalToWorld(ref local, out world);
+            Vector2 back = gun.WorldToLocal(ref world);
+            Assert.Equal(12, back.X, 3);
+            Assert.Equal(3, back.Y, 3);
         }
     }
 }
