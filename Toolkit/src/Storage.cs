@@ -22,13 +22,13 @@ namespace Toolkit
             // entries below.
             EasyStorageSettings.SetSupportedLanguages(new Language[]
             {
-                (Language)5
+                Language.English
             });
             SharedSaveDevice sharedSaveDevice = new SharedSaveDevice();
             game.Components.Add(sharedSaveDevice);
             this.SaveDevice = sharedSaveDevice;
-            sharedSaveDevice.DeviceSelectorCanceled += (s, e) => e.Response = (SaveDeviceEventResponse)2;
-            sharedSaveDevice.DeviceDisconnected += (s, e) => e.Response = (SaveDeviceEventResponse)2;
+            sharedSaveDevice.DeviceSelectorCanceled += (s, e) => e.Response = SaveDeviceEventResponse.Force;
+            sharedSaveDevice.DeviceDisconnected += (s, e) => e.Response = SaveDeviceEventResponse.Force;
             sharedSaveDevice.PromptForDevice();
             sharedSaveDevice.DeviceSelected += (s, e) =>
             {
