@@ -79,9 +79,7 @@ namespace Astralia.Ai
         {
             base.Initialize(item);
 
-            // The explicit cast is there because this overload of GetCustomProperty returns an
-            // untyped value.
-            var recolor = (bool) Item.GetCustomProperty<bool>("Recolor", false);
+            var recolor = Item.GetCustomProperty<bool>("Recolor", false);
 
             FactionAttribute = new FactionAttribute(Item, recolor);
             HpAttribute = new HpAttribute(Item);
@@ -102,7 +100,7 @@ namespace Astralia.Ai
             patrolPathBehavior = new FollowPathBehavior(this);
             offsetPursuitBehavior = new PursuitBehavior(this, true);
 
-            var t = (float)Item.GetCustomProperty<float>("ThinkingTimeSlice");
+            var t = Item.GetCustomProperty<float>("ThinkingTimeSlice");
             thinkTimer = new Timer(t);
             // Target search runs at a third of the thinking rate. With a slice of 0.2 the fighter
             // decides whether to fire every 0.2 s and looks for targets every 0.6 s.
