@@ -282,13 +282,12 @@ namespace Astralia.Ai
             var dAngle = targetRelativeAngle - (Item.Rotation + shipWeaponsOrientation);
             while (dAngle < -MathHelper.Pi) dAngle += MathHelper.TwoPi;
             while (dAngle > MathHelper.Pi) dAngle -= MathHelper.TwoPi;
-            var angleDiff = dAngle;
 
             var distanceSq = tempVector1.LengthSquared();
 
             // The target must be inside the firing range and within half the FOV on either side of
             // where the weapons point.
-            var shouldFire = distanceSq < firingRangeSquared && Math.Abs(angleDiff) < fovAngle / 2.0f;
+            var shouldFire = distanceSq < firingRangeSquared && Math.Abs(dAngle) < fovAngle / 2.0f;
             if (shouldFire)
             {
                 weaponSystem.StartFiring(null);

@@ -209,11 +209,10 @@ namespace Astralia.Ai
                     while (bearing > (float)Math.PI)
                         bearing -= MathHelper.TwoPi;
 
-                    var newBearing = bearing;
                     var newDistance = toEnemy.LengthSquared();
 
                     // fovAngle is the full cone width, so each side allows half of it.
-                    if (newDistance < fovRangeSquared && Math.Abs(newBearing) < fovAngle / 2f)
+                    if (newDistance < fovRangeSquared && Math.Abs(bearing) < fovAngle / 2f)
                     {
                         // The first target found in the cone starts firing, and no target is
                         // passed to the weapons.

@@ -142,8 +142,7 @@ namespace Astralia.Ai
 
         public Item CreateItem(Layer prototype)
         {
-            var item = ItemPool.FetchItem(prototype, FactionAttribute.Faction);
-            return item;
+            return ItemPool.FetchItem(prototype, FactionAttribute.Faction);
         }
 
         public void Restart()
