@@ -130,10 +130,10 @@ namespace Astralia.Ai
                 if (Item.CustomProperties.ContainsKey("AttackPatternPath" + i))
                 {
                     var patternPath = new List<Vector2>(64);
-                    var att = Item.CustomProperties.GetCustomProperty<PathItem>("AttackPatternPath" + i);
-                    for (var j = 0; j < att.LocalPoints.Length; j++)
+                    var patternPathItem = Item.CustomProperties.GetCustomProperty<PathItem>("AttackPatternPath" + i);
+                    for (var j = 0; j < patternPathItem.LocalPoints.Length; j++)
                     {
-                        var worldPathPoint = att.WorldPoints[j];
+                        var worldPathPoint = patternPathItem.WorldPoints[j];
                         patternPath.Add(attackPatternReference.WorldToLocal(ref worldPathPoint));
                     }
                     attackPatternPathList.Add(patternPath);
@@ -386,22 +386,22 @@ namespace Astralia.Ai
 
             attackPath.Add(Item.Position);
             //intersect trajectories: calculate when and where they intersect
-            var esp = target;
+            var enemy = target;
             // Intercept estimate: time equals distance divided by the sum of both speeds, and the
             // target is assumed to keep its velocity for that long. For example, a distance of 600
             // with speeds of 200 and 100 gives t = 2, so the path moves by twice the target's
             // velocity.
-            var p = esp.Item.Position - Item.Position;
-            var esv = esp.Velocity.Length();
+            var p = enemy.Item.Position - Item.Position;
+            var enemySpeed = enemy.Velocity.Length();
             var posOffset = Vector2.Zero;
-            if (esv > 0)
+            if (enemySpeed > 0)
             {
-                float t = p.Length()/(Velocity.Length() + esv);
-                posOffset = esp.Velocity*t;
+                float t = p.Length()/(Velocity.Length() + enemySpeed);
+                posOffset = enemy.Velocity*t;
             }
 
             var currentTrajektoryAngle = p.GetAngle();
-            var ip = esp.Item.Position;
+            var enemyPosition = enemy.Item.Position;
 
             var pathAsNode = attackPatternPathList.Count == 0
                                  ? new List<Vector2>()
@@ -412,7 +412,7 @@ namespace Astralia.Ai
 
                 // Pattern points are rotated to the approach angle and centred on the target's
                 // current position, then shifted by the predicted movement.
-                attackPoint = attackPoint.LocalToWorld(ip, currentTrajektoryAngle) + posOffset;
+                attackPoint = attackPoint.LocalToWorld(enemyPosition, currentTrajektoryAngle) + posOffset;
                 attackPath.Add(attackPoint);
             }
 
