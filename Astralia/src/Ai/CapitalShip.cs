@@ -75,11 +75,11 @@ namespace Astralia.Ai
             // With nothing in production this returns 0 and changes no state.
             if (ProductionLine.CurrentPrototype != null)
             {
-                var plane = ProductionLine.CurrentPrototype.GetCustomProperty<float>("MateriaCost");
+                var cost = ProductionLine.CurrentPrototype.GetCustomProperty<float>("MateriaCost");
                 // Read the cost before cancelling, since cancelling clears the current prototype
                 // and its property could no longer be reached.
                 ProductionLine.CancelCurrent();
-                return plane;
+                return cost;
             }
 
             return 0;
