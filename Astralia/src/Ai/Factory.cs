@@ -246,14 +246,14 @@ namespace Astralia.Ai
             aiFighter.FormationMemberAttribute.PatrolPath = this.patrolPath;
             aiFighter.FormationMemberAttribute.PatrolReferenceItem = this.Item;
 
-            foreach (IFormationMemberAware newFormationMember in this.currentFormation)
+            foreach (IFormationMemberAware existingMember in this.currentFormation)
             {
-                newFormationMember.FormationMemberAttribute.AddFormationMember(aiFighter);
+                existingMember.FormationMemberAttribute.AddFormationMember(aiFighter);
             }
 
             this.currentFormation.Add(aiFighter);
             // A dead fighter only leaves the active count at the next ApplyPendingRemovals.
-            aiFighter.OnFighterDead += aiFighter1 => this.currentActiveUnits.QueuePendingRemoval(aiFighter1);
+            aiFighter.OnFighterDead += deadFighter => this.currentActiveUnits.QueuePendingRemoval(deadFighter);
 
             foreach (IFormationMemberAware newFormationMember in this.currentFormation)
             {
