@@ -31,9 +31,7 @@ namespace Astralia.Attributes
 
                 // A name that matches no layer adds whatever GetLayerByName returns, which
                 // FetchItem later receives.
-                var it = item.Layer.Level.Prototypes.GetLayerByName(drop);
-
-                dropPrototypes.Add(it);
+                dropPrototypes.Add(item.Layer.Level.Prototypes.GetLayerByName(drop));
             }
         }
 
