@@ -50,9 +50,9 @@ namespace Astralia.Controllers
             Type t = Type.GetType("Astralia." + type, true);
             // The type must be a LevelController with a public parameterless constructor, or the
             // cast or creation throws.
-            LevelController o = (LevelController)Activator.CreateInstance(t);
-            o.Initialize(level);
-            return o;
+            LevelController controller = (LevelController)Activator.CreateInstance(t);
+            controller.Initialize(level);
+            return controller;
         }
         #endregion
 
