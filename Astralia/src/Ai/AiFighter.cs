@@ -386,22 +386,21 @@ namespace Astralia.Ai
 
             attackPath.Add(Item.Position);
             //intersect trajectories: calculate when and where they intersect
-            var enemy = target;
             // Intercept estimate: time equals distance divided by the sum of both speeds, and the
             // target is assumed to keep its velocity for that long. For example, a distance of 600
             // with speeds of 200 and 100 gives t = 2, so the path moves by twice the target's
             // velocity.
-            var p = enemy.Item.Position - Item.Position;
-            var enemySpeed = enemy.Velocity.Length();
+            var p = target.Item.Position - Item.Position;
+            var targetSpeed = target.Velocity.Length();
             var posOffset = Vector2.Zero;
-            if (enemySpeed > 0)
+            if (targetSpeed > 0)
             {
-                float t = p.Length()/(Velocity.Length() + enemySpeed);
-                posOffset = enemy.Velocity*t;
+                float t = p.Length()/(Velocity.Length() + targetSpeed);
+                posOffset = target.Velocity*t;
             }
 
             var currentTrajektoryAngle = p.GetAngle();
-            var enemyPosition = enemy.Item.Position;
+            var targetPosition = target.Item.Position;
 
             var pathAsNode = attackPatternPathList.Count == 0
                                  ? new List<Vector2>()
@@ -412,7 +411,7 @@ namespace Astralia.Ai
 
                 // Pattern points are rotated to the approach angle and centred on the target's
                 // current position, then shifted by the predicted movement.
-                attackPoint = attackPoint.LocalToWorld(enemyPosition, currentTrajektoryAngle) + posOffset;
+                attackPoint = attackPoint.LocalToWorld(targetPosition, currentTrajektoryAngle) + posOffset;
                 attackPath.Add(attackPoint);
             }
 
