@@ -95,10 +95,9 @@ namespace Astralia
 			hpRecoveryRate = Item.CustomProperties.GetCustomProperty<float>("HpRecoveryRate");
 			hpRecoveryCost = Item.CustomProperties.GetCustomProperty<float>("HpRecoveryCost");
 
-			// Despite the name, the timer is 3 seconds long; repair runs six times faster once
-			// this much time has passed since the last hit.
-			const float oneSecond = 3;
-			lastHitTimer = new Timer(oneSecond);
+			// Repair runs six times faster once this much time has passed since the last hit.
+			const float fastRepairDelay = 3;
+			lastHitTimer = new Timer(fastRepairDelay);
 
 			TextureItem ctfov = Item.CustomProperties.GetCustomProperty<TextureItem>("ManualTargetingFov");
 			TextureItem tfov = Item.CustomProperties.GetCustomProperty<TextureItem>("TargetingFov");
