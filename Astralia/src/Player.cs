@@ -602,15 +602,15 @@ namespace Astralia
 				engineCue = null;
 			}
 
-			// Example: at half HP, ccc is 127.5 and casts to 127, so the underlay turns red as HP
-			// falls.
-			float ccc = (HpAttribute.Amount/HpAttribute.FullAmount)*255;
+			// Example: at half HP, hpShade is 127.5 and casts to 127, so the underlay turns red
+			// as HP falls.
+			float hpShade = (HpAttribute.Amount/HpAttribute.FullAmount)*255;
 
 			TextureItem underlay = ((TextureItem) Item).Underlay;
 			if (underlay != null)
 			{
-				underlay.TintColor.G = (byte) ccc;
-				underlay.TintColor.B = (byte) ccc;
+				underlay.TintColor.G = (byte) hpShade;
+				underlay.TintColor.B = (byte) hpShade;
 			}
 
 			BuildingUpdate(elapsedTime);
