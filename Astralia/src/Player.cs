@@ -99,12 +99,12 @@ namespace Astralia
 			const float fastRepairDelay = 3;
 			lastHitTimer = new Timer(fastRepairDelay);
 
-			TextureItem ctfov = Item.CustomProperties.GetCustomProperty<TextureItem>("ManualTargetingFov");
-			TextureItem tfov = Item.CustomProperties.GetCustomProperty<TextureItem>("TargetingFov");
+			TextureItem manualTargetingFov = Item.CustomProperties.GetCustomProperty<TextureItem>("ManualTargetingFov");
+			TextureItem targetingFov = Item.CustomProperties.GetCustomProperty<TextureItem>("TargetingFov");
 			TextureItem marker = Item.CustomProperties.GetCustomProperty<TextureItem>("TargetMarker");
 			// The manual-targeting and targeting textures pass their own positions, so the cones
 			// are placed where they sit in the level.
-			targetingSystem = new PlayerTargetingSystem(this, ctfov, ctfov.Position, tfov, tfov.Position, marker);
+			targetingSystem = new PlayerTargetingSystem(this, manualTargetingFov, manualTargetingFov.Position, targetingFov, targetingFov.Position, marker);
 
 			switch (gameplay.Options.Data.ControllerMode)
 			{
