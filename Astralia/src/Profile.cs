@@ -27,7 +27,7 @@ namespace Astralia
     public class Profile
     {
         private const string ContainerName = "AstraliaData";
-        private const string FileNameOptions = "Profile";
+        private const string FileNameProfile = "Profile";
 
         private readonly XmlStoreable<ProfileData> storeableData;
         public ProfileData Data;
@@ -40,7 +40,7 @@ namespace Astralia
             Data.PlayingHistory =
                 new SerializableCfSortedDictionary<int, HistoryEntry>();
 
-            storeableData = new XmlStoreable<ProfileData>(FileNameOptions);
+            storeableData = new XmlStoreable<ProfileData>(FileNameProfile);
 
         }
 
@@ -53,7 +53,7 @@ namespace Astralia
                     storeableData.Data = Data;
                     // Asynchronous like Options.Save; failures and an unready device leave the
                     // data unsaved without notice.
-                    saveDevice.SaveAsync(ContainerName, FileNameOptions, stream =>
+                    saveDevice.SaveAsync(ContainerName, FileNameProfile, stream =>
                     {
                         storeableData.Save(stream);
                     });
@@ -69,9 +69,9 @@ namespace Astralia
             try
             {
                 if (saveDevice.IsReady &&
-                    saveDevice.FileExists(ContainerName, FileNameOptions))
+                    saveDevice.FileExists(ContainerName, FileNameProfile))
                 {
-                    saveDevice.Load(ContainerName, FileNameOptions, stream =>
+                    saveDevice.Load(ContainerName, FileNameProfile, stream =>
                     {
                         storeableData.Load(stream);
                         Data = storeableData.Data;
