@@ -28,9 +28,9 @@ namespace Astralia.GameStates
             this.TransitionOnTime = TimeSpan.FromSeconds(0.0);
             this.TransitionOffTime = TimeSpan.FromSeconds(0.0);
 
-            var worldComplete = new AstraliaMenuEntry("Continue");
-            worldComplete.Selected += OnCancel;
-            MenuEntries.Add(worldComplete);
+            var continueEntry = new AstraliaMenuEntry("Continue");
+            continueEntry.Selected += OnCancel;
+            MenuEntries.Add(continueEntry);
             this.drawInstructions = drawInstructions;
             IsPopup = popup;
         }
