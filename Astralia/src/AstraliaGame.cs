@@ -25,7 +25,6 @@ namespace Astralia
 		SpriteFont                       debugFont;
 		ParticleEffectManager            particleEffectManager;
         TrialModeObserverComponent       _trial;
-        Texture2D ss;
         SpriteSheetRuntime.SpriteSheet   spriteSheet;
 
         /// <summary>
