@@ -77,10 +77,9 @@ namespace Astralia
             // updates run at 60 Hz.
             TargetElapsedTime = TimeSpan.FromTicks(166667);
 
-            var options2 = Services.Get<Options>();
             // The cursor is shown only in mouse-and-keyboard mode; this is set once here, so a
             // later change of ControllerMode does not update it through this code.
-            IsMouseVisible    = options2.Data.ControllerMode == ControllerMode.MouseAndKeyboard;
+            IsMouseVisible    = Services.Get<Options>().Data.ControllerMode == ControllerMode.MouseAndKeyboard;
 
             Components.Add(_trial = new TrialModeObserverComponent(this));
 
