@@ -51,8 +51,7 @@ namespace Astralia.Screens
         {
             ContentManager content = ScreenManager.Game.Content;
             Profile profile = ScreenManager.Game.Services.Get<Profile>();
-            ref ProfileData data = ref profile.Data;
-            data.CurrentLevel++;
+            profile.Data.CurrentLevel++;
             profile.Save(ScreenManager.Game.Services.Get<EasyStorage.SaveDevice>());
 
             string filePath = content.RootDirectory + "/Levels/Level" + profile.Data.CurrentLevel + ".xml";
