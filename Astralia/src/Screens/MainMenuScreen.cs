@@ -84,10 +84,10 @@ namespace Astralia.Screens
             this.MouseEnabled = options.Data.ControllerMode == ControllerMode.MouseAndKeyboard;
 
             //now some music!
-            Xact3DAudioManager xa = ScreenManager.Game.Services.Get<Xact3DAudioManager>();
+            Xact3DAudioManager audioManager = ScreenManager.Game.Services.Get<Xact3DAudioManager>();
             // Music state is set from options before playback starts.
-            xa.IsMusicOn = options.Data.MusicToggle;
-            xa.PlayMusic("AstraliaLoop");
+            audioManager.IsMusicOn = options.Data.MusicToggle;
+            audioManager.PlayMusic("AstraliaLoop");
         }
 
         public override void UnloadContent()
