@@ -285,11 +285,6 @@ namespace Astralia
             var skyLayer2Scale = level.GetCustomProperty("SkyLayer2Scale", 0.4f);
             starfield = new Starfield(Vector2.Zero, gameScreen.ScreenManager.GraphicsDevice, Content, skyBackgroundColor, layer1Texture, skyLayer1Color, skyLayer1Scale, layer2Texture, skyLayer2Color, skyLayer2Scale);
             starfield.LoadContent();
-            var device = Game.GraphicsDevice;
-            PresentationParameters pp = device.PresentationParameters;
-            int width = pp.BackBufferWidth;
-            int height = pp.BackBufferHeight;
-            SurfaceFormat format = pp.BackBufferFormat;
             PostProcessComponent = new PostProcessComponent(Game);
             ShockwaveEffect.InitPool(8, PostProcessComponent);
             if (Options.Data.BloomToggle)
