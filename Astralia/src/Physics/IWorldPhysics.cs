@@ -29,8 +29,8 @@ namespace Astralia.Physics
         /// </summary>
         /// <param name="position">The position of the source rigidbody.</param>
         /// <param name="fovRange">The FOV range.</param>
-        /// <param name="predicate1">The entities predicate.</param>
+        /// <param name="filter">The entities predicate.</param>
         /// <param name="result">The resulting list.</param>
-        void GetNeighbours(Vector2 position, float fovRange, Predicate1<RigidBody> predicate1, List<RigidBody> result);
+        void GetNeighbours(Vector2 position, float fovRange, Predicate1<RigidBody> filter, List<RigidBody> result);
     }
 }
