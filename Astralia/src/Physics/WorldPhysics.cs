@@ -98,8 +98,7 @@ namespace Astralia.Physics
                 for (int y = 0; y <= height; y++)
                 {
                     long hash = PairID.GetHash(x, y);
-                    var elements2 = new List<RigidBody>(200);
-                    this.SpatialHash.Add(hash, elements2);
+                    this.SpatialHash.Add(hash, new List<RigidBody>(200));
                 }
             }
         }
@@ -129,9 +128,7 @@ namespace Astralia.Physics
                 if (!item.Active)
                     continue;
 
-                IItemController sprite = item.Controller;
-
-                var body = sprite as RigidBody;
+                var body = item.Controller as RigidBody;
                 if (body == null)
                     continue;
 
