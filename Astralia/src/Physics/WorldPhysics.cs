@@ -193,8 +193,8 @@ namespace Astralia.Physics
             {
                 Contact contact = contacts[i];
 
-                RigidBody body1 = (RigidBody)contact.Body1;
-                RigidBody body2 = (RigidBody)contact.Body2;
+                RigidBody body1 = contact.Body1;
+                RigidBody body2 = contact.Body2;
 
                 // Both bodies are touched even when collision response is disabled or both are
                 // walls.
