@@ -27,11 +27,9 @@ namespace Astralia.Physics
         /// </summary>
         internal override void GenerateContacts(RigidBody otherBody, List<Contact> result)
         {
-            var circleBody = otherBody as CircleBody;
-            if (circleBody != null)
+            var circle = otherBody as CircleBody;
+            if (circle != null)
             {
-                var circle = circleBody;
-
                 var path = (PathItem)Item;
 
                 // One result struct is reused for every segment; each branch sets Collision before
