@@ -51,10 +51,10 @@ namespace Astralia.Physics
                     pr.X = p2.X - p1.X;
                     pr.Y = p2.Y - p1.Y;
 
-                    var len = pr.LengthSquared();
+                    var lenSq = pr.LengthSquared();
                     // A zero-length segment has no direction, and dividing by its squared length
                     // below would give NaN.
-                    if (len <= 0) //pretty much impossible, but still
+                    if (lenSq <= 0) //pretty much impossible, but still
                     {
                         rc.Collision = false;
                     }
@@ -65,31 +65,31 @@ namespace Astralia.Physics
                         Vector2.Dot(ref pq, ref pr, out d);
                         // Projection of the circle centre onto the segment as a fraction of its
                         // length, e.g. centre (5,3) on segment (0,0)-(10,0): 50/100 = 0.5.
-                        var len2 = d / len;
+                        var t = d / lenSq;
 
                         // Clamping to [0,1] keeps the closest point on the segment itself, so past
                         // the ends it becomes the nearest endpoint.
-                        if (len2 < 0)
+                        if (t < 0)
                         {
-                            len2 = 0;
+                            t = 0;
                         }
-                        else if (len2 > 1)
+                        else if (t > 1)
                         {
-                            len2 = 1;
+                            t = 1;
                         }
 
-                        rc.Point.X = p1.X + len2 * pr.X;
-                        rc.Point.Y = p1.Y + len2 * pr.Y;
+                        rc.Point.X = p1.X + t * pr.X;
+                        rc.Point.Y = p1.Y + t * pr.Y;
 
                         rc.Normal.X = circle.Item.Position.X - rc.Point.X;
                         rc.Normal.Y = circle.Item.Position.Y - rc.Point.Y;
 
-                        var dist = rc.Normal.LengthSquared();
+                        var distSq = rc.Normal.LengthSquared();
                         var radSq = r * r;
 
                         // Squared distances are compared to avoid a square root for the common
                         // no-contact case.
-                        if (dist > radSq)
+                        if (distSq > radSq)
                         {
                             rc.Collision = false;
                         }
@@ -130,8 +130,8 @@ namespace Astralia.Physics
                     pr.X = p2.X - p1.X;
                     pr.Y = p2.Y - p1.Y;
 
-                    var len = pr.LengthSquared();
-                    if (len <= 0) //pretty much impossible, but still
+                    var lenSq = pr.LengthSquared();
+                    if (lenSq <= 0) //pretty much impossible, but still
                     {
                         rc.Collision = false;
                     }
@@ -140,27 +140,27 @@ namespace Astralia.Physics
                         float d;
 
                         Vector2.Dot(ref pq, ref pr, out d);
-                        var len2 = d / len;
+                        var t = d / lenSq;
 
-                        if (len2 < 0)
+                        if (t < 0)
                         {
-                            len2 = 0;
+                            t = 0;
                         }
-                        else if (len2 > 1)
+                        else if (t > 1)
                         {
-                            len2 = 1;
+                            t = 1;
                         }
 
-                        rc.Point.X = p1.X + len2 * pr.X;
-                        rc.Point.Y = p1.Y + len2 * pr.Y;
+                        rc.Point.X = p1.X + t * pr.X;
+                        rc.Point.Y = p1.Y + t * pr.Y;
 
                         rc.Normal.X = circle.Item.Position.X - rc.Point.X;
                         rc.Normal.Y = circle.Item.Position.Y - rc.Point.Y;
 
-                        var dist = rc.Normal.LengthSquared();
+                        var distSq = rc.Normal.LengthSquared();
                         var radSq = r * r;
 
-                        if (dist > radSq)
+                        if (distSq > radSq)
                         {
                             rc.Collision = false;
                         }
