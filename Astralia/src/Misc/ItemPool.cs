@@ -31,8 +31,7 @@ namespace Astralia.Misc
             if (Count > 0)
             {
                 item = Pop();
-                var ic = item.Controller as IItemController;
-                if (ic != null)
+                if (item.Controller != null)
                 {
                     var ia = item.Controller as IFactionAware;
                     // Reused items take the requested faction, while new ones get it at creation.
