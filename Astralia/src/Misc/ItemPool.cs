@@ -33,11 +33,11 @@ namespace Astralia.Misc
                 item = Pop();
                 if (item.Controller != null)
                 {
-                    var ia = item.Controller as IFactionAware;
+                    var factionAware = item.Controller as IFactionAware;
                     // Reused items take the requested faction, while new ones get it at creation.
                     // Either way it is set before OnFetch runs.
-                    if (ia != null) 
-                        ia.FactionAttribute.Faction = faction;
+                    if (factionAware != null) 
+                        factionAware.FactionAttribute.Faction = faction;
                 }
             }
             else
@@ -80,9 +80,9 @@ namespace Astralia.Misc
             if (item.Controller != null)
             {
                 item.Controller.OnRelease();
-                var ia = item.Controller as IFactionAware;
-                if (ia != null) 
-                    ia.FactionAttribute.Faction = null;
+                var factionAware = item.Controller as IFactionAware;
+                if (factionAware != null) 
+                    factionAware.FactionAttribute.Faction = null;
             }
           
             // Items past the cap are simply dropped, not kept in the pool.
