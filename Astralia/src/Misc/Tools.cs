@@ -22,10 +22,7 @@ namespace Astralia.Misc
                 if (target == null)
                 {
                     target = other;
-                    Vector2 targetPosition = target.Item.Position;
-                    Vector2 origin = position;
-                    Vector2 lengthSquaredVector = targetPosition - origin;
-                    distance = lengthSquaredVector.LengthSquared();
+                    distance = (target.Item.Position - position).LengthSquared();
                 }
                 else
                 {
