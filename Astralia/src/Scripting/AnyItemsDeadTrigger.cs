@@ -38,10 +38,9 @@ namespace Astralia.Scripting
             {
                 for (var i = 0; i < triggerItems.Count; i++)
                 {
-                    var ti = triggerItems[i];
                     // A null Layer counts as destroyed. Start may run more than once in this loop
                     // if several watched items are gone in the same frame.
-                    if (ti.Layer == null)
+                    if (triggerItems[i].Layer == null)
                     {
                         Start();
                     }

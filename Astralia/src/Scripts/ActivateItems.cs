@@ -26,8 +26,7 @@ namespace Astralia.Scripts
                     break;
                 }
 
-                var arrayElement = item.GetCustomProperty<Item>(elementName);
-                this.items.Add(arrayElement);
+                this.items.Add(item.GetCustomProperty<Item>(elementName));
             }
         }
 
