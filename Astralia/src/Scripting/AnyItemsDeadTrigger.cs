@@ -22,12 +22,12 @@ namespace Astralia.Scripting
             // first missing index.
             for (var i = 0;; ++i)
             {
-                var stri = "TriggerItem" + i;
-                if (Item.CustomProperties.ContainsKey(stri) == false)
+                var key = "TriggerItem" + i;
+                if (Item.CustomProperties.ContainsKey(key) == false)
                 {
                     break;
                 }
-                var itemInst = item.GetCustomProperty<Item>(stri);
+                var itemInst = item.GetCustomProperty<Item>(key);
                 triggerItems.Add(itemInst);
             }
         }

@@ -29,16 +29,16 @@ namespace Astralia.Scripts
                     break;
                 }
 
-                var arrayElement = item.GetCustomProperty<Item>(elementName);
+                var marker = item.GetCustomProperty<Item>(elementName);
 
                 // Hide my inner markers
-                CircleItem circle = arrayElement as CircleItem;
+                CircleItem circle = marker as CircleItem;
                 if (circle != null)
                 {
                     circle.Visible = false;
                 }
 
-                this.pois.Add(arrayElement);
+                this.pois.Add(marker);
             }
         }
 
