@@ -27,7 +27,7 @@ namespace Astralia.Scripts
         CircleItem rangeItem;
         float rangeSquared;
         List<string> texts;
-        Vector2 v;
+        Vector2 offset;
 
         protected override void Initialize(Item item)
         {
@@ -61,15 +61,15 @@ namespace Astralia.Scripts
         public override void Run(float elapsedTime)
         {
             if (Item.Layer == null) return;
-            v.X = checkItem.Position.X - rangeItem.Position.X;
-            v.Y = checkItem.Position.Y - rangeItem.Position.Y;
-            var squared = v.LengthSquared();
+            offset.X = checkItem.Position.X - rangeItem.Position.X;
+            offset.Y = checkItem.Position.Y - rangeItem.Position.Y;
+            var distanceSquared = offset.LengthSquared();
 
-            if (squared > rangeSquared)
+            if (distanceSquared > rangeSquared)
             {
                 // Puts the item on the circle edge along its direction from the centre. For
                 // example, radius 50 and an item at (80, 0) from the centre moves it to (50, 0).
-                var angle = (float)Math.Atan2(v.Y, v.X);
+                var angle = (float)Math.Atan2(offset.Y, offset.X);
                 checkItem.Position = rangeItem.Position + new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * rangeItem.Radius;
                 // The messages are shown again on every frame the item is out of range.
                 quickMessage.DisplayTexts(texts, 2);
