@@ -34,10 +34,10 @@ namespace Astralia.Scripts
             {
                 // Requires the target's controller to be a RigidBody, otherwise the cast throws.
                 // SpawnEffect may return null, for example when no instance is free.
-                var particle = Item.Gameplay.ParticleEffectManager.SpawnEffect(ParticleEffectType.MediumSpawn, (RigidBody)inactiveItem.Controller, Vector2.Zero);
-                if (particle != null)
+                var effect = Item.Gameplay.ParticleEffectManager.SpawnEffect(ParticleEffectType.MediumSpawn, (RigidBody)inactiveItem.Controller, Vector2.Zero);
+                if (effect != null)
                 {
-                    particle.GenerateForStaticObjects = true;
+                    effect.GenerateForStaticObjects = true;
                 }
                 Item.Gameplay.AudioManager.PlayCue("mediumSpawn");
             }
