@@ -259,7 +259,7 @@ namespace Astralia.Physics
         }
 
         /// <summary>
-        /// Same ordered pair key as built inline in Update.
+        /// Orders the two hashes as Update does, and mixes them into an int.
         /// </summary>
         private static int GetBodyPairHashCode(RigidBody body1, RigidBody body2)
         {
