@@ -78,12 +78,6 @@ namespace Astralia.Gleed2D
 
         #region Private Fields
         private Rectangle _computedRect;
-        private Matrix _r1;
-        private Matrix _t;
-        private Matrix _m1;
-        private Matrix _m2;
-        private Matrix _m3;
-        private Vector2 _v1;
         private Rectangle overlaySourceRectangle;
         private Rectangle rect;
         private int textureIndex;
