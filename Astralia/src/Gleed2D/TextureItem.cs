@@ -191,11 +191,11 @@ namespace Astralia.Gleed2D
             }
             
             //Check for underlay item
-            CustomProperty property2;
+            CustomProperty underlayProperty;
 
-            if (CustomProperties.TryGetValue("Underlay", out property2))
+            if (CustomProperties.TryGetValue("Underlay", out underlayProperty))
             {
-                Underlay = (TextureItem) property2.value;
+                Underlay = (TextureItem) underlayProperty.value;
                 int underlayIndex = spriteSheet != null ? spriteSheet.GetIndex(Underlay.asset_name) : -1;
                 underlaySourceRectangle = spriteSheet != null ? spriteSheet.SourceRectangle(underlayIndex) : Underlay.texture.Bounds;
 
@@ -225,14 +225,14 @@ namespace Astralia.Gleed2D
                 Matrix underlayTranslation;
                 // A rotation followed by a translation to this item's position, so the underlay's
                 // Position is read as an offset in this item's local space.
-                float num = (float)FastTrig.Cos(Rotation);
-                float num2 = (float)FastTrig.Sin(Rotation);
-                underlayRotation.M11 = num;
-                underlayRotation.M12 = num2;
+                float cos = (float)FastTrig.Cos(Rotation);
+                float sin = (float)FastTrig.Sin(Rotation);
+                underlayRotation.M11 = cos;
+                underlayRotation.M12 = sin;
                 underlayRotation.M13 = 0f;
                 underlayRotation.M14 = 0f;
-                underlayRotation.M21 = -num2;
-                underlayRotation.M22 = num;
+                underlayRotation.M21 = -sin;
+                underlayRotation.M22 = cos;
                 underlayRotation.M23 = 0f;
                 underlayRotation.M24 = 0f;
                 underlayRotation.M31 = 0f;
@@ -280,11 +280,11 @@ namespace Astralia.Gleed2D
                 underlayTransform.M43 = underlayRotation.M41 * underlayTranslation.M13 + underlayRotation.M42 * underlayTranslation.M23 + underlayRotation.M43 * underlayTranslation.M33 + underlayRotation.M44 * underlayTranslation.M43;
                 underlayTransform.M44 = underlayRotation.M41 * underlayTranslation.M14 + underlayRotation.M42 * underlayTranslation.M24 + underlayRotation.M43 * underlayTranslation.M34 + underlayRotation.M44 * underlayTranslation.M44;
 
-                Vector2 xvector;
-                Vector2.Transform(ref Underlay.Position, ref underlayTransform, out xvector);
+                Vector2 underlayPosition;
+                Vector2.Transform(ref Underlay.Position, ref underlayTransform, out underlayPosition);
                 // Layers are drawn with this item's rotation, scale and flips but their own
                 // origin, tint and source rectangle.
-                spriteBatch.Draw(Underlay.texture2D, xvector, underlaySourceRectangle, Underlay.TintColor, Rotation, Underlay.Origin, Scale, effect, 0);
+                spriteBatch.Draw(Underlay.texture2D, underlayPosition, underlaySourceRectangle, Underlay.TintColor, Rotation, Underlay.Origin, Scale, effect, 0);
                 #endregion
 
             }
@@ -297,59 +297,59 @@ namespace Astralia.Gleed2D
                 #region Transform and Draw Overlay.Position
                 // Same local-to-world transform as the underlay, built with Math rather than
                 // FastTrig.
-                Matrix m1;
-                Matrix m2;
+                Matrix overlayRotation;
+                Matrix overlayTranslation;
                 float cos = (float)Math.Cos(Rotation);
                 float sin = (float)Math.Sin(Rotation);
-                m1.M11 = cos;
-                m1.M12 = sin;
-                m1.M13 = 0;
-                m1.M14 = 0;
-                m1.M21 = -sin;
-                m1.M22 = cos;
-                m1.M23 = 0;
-                m1.M24 = 0;
-                m1.M31 = 0;
-                m1.M32 = 0;
-                m1.M33 = 1;
-                m1.M34 = 0;
-                m1.M41 = 0;
-                m1.M42 = 0;
-                m1.M43 = 0;
-                m1.M44 = 1;
-                m2.M11 = 1;
-                m2.M12 = 0;
-                m2.M13 = 0;
-                m2.M14 = 0;
-                m2.M21 = 0;
-                m2.M22 = 1;
-                m2.M23 = 0;
-                m2.M24 = 0;
-                m2.M31 = 0;
-                m2.M32 = 0;
-                m2.M33 = 1;
-                m2.M34 = 0;
-                m2.M41 = (float)this.Position.X;
-                m2.M42 = (float)this.Position.Y;
-                m2.M43 = 0;
-                m2.M44 = 1;
+                overlayRotation.M11 = cos;
+                overlayRotation.M12 = sin;
+                overlayRotation.M13 = 0;
+                overlayRotation.M14 = 0;
+                overlayRotation.M21 = -sin;
+                overlayRotation.M22 = cos;
+                overlayRotation.M23 = 0;
+                overlayRotation.M24 = 0;
+                overlayRotation.M31 = 0;
+                overlayRotation.M32 = 0;
+                overlayRotation.M33 = 1;
+                overlayRotation.M34 = 0;
+                overlayRotation.M41 = 0;
+                overlayRotation.M42 = 0;
+                overlayRotation.M43 = 0;
+                overlayRotation.M44 = 1;
+                overlayTranslation.M11 = 1;
+                overlayTranslation.M12 = 0;
+                overlayTranslation.M13 = 0;
+                overlayTranslation.M14 = 0;
+                overlayTranslation.M21 = 0;
+                overlayTranslation.M22 = 1;
+                overlayTranslation.M23 = 0;
+                overlayTranslation.M24 = 0;
+                overlayTranslation.M31 = 0;
+                overlayTranslation.M32 = 0;
+                overlayTranslation.M33 = 1;
+                overlayTranslation.M34 = 0;
+                overlayTranslation.M41 = (float)this.Position.X;
+                overlayTranslation.M42 = (float)this.Position.Y;
+                overlayTranslation.M43 = 0;
+                overlayTranslation.M44 = 1;
                 Matrix transformation = Matrix.Identity;
-                transformation.M11 = m1.M11 * m2.M11 + m1.M12 * m2.M21 + m1.M13 * m2.M31 + m1.M14 * m2.M41;
-                transformation.M12 = m1.M11 * m2.M12 + m1.M12 * m2.M22 + m1.M13 * m2.M32 + m1.M14 * m2.M42;
-                transformation.M13 = m1.M11 * m2.M13 + m1.M12 * m2.M23 + m1.M13 * m2.M33 + m1.M14 * m2.M43;
-                transformation.M14 = m1.M11 * m2.M14 + m1.M12 * m2.M24 + m1.M13 * m2.M34 + m1.M14 * m2.M44;
-                transformation.M21 = m1.M21 * m2.M11 + m1.M22 * m2.M21 + m1.M23 * m2.M31 + m1.M24 * m2.M41;
-                transformation.M22 = m1.M21 * m2.M12 + m1.M22 * m2.M22 + m1.M23 * m2.M32 + m1.M24 * m2.M42;
-                transformation.M23 = m1.M21 * m2.M13 + m1.M22 * m2.M23 + m1.M23 * m2.M33 + m1.M24 * m2.M43;
-                transformation.M24 = m1.M21 * m2.M14 + m1.M22 * m2.M24 + m1.M23 * m2.M34 + m1.M24 * m2.M44;
-                transformation.M31 = m1.M31 * m2.M11 + m1.M32 * m2.M21 + m1.M33 * m2.M31 + m1.M34 * m2.M41;
-                transformation.M32 = m1.M31 * m2.M12 + m1.M32 * m2.M22 + m1.M33 * m2.M32 + m1.M34 * m2.M42;
-                transformation.M33 = m1.M31 * m2.M13 + m1.M32 * m2.M23 + m1.M33 * m2.M33 + m1.M34 * m2.M43;
-                transformation.M34 = m1.M31 * m2.M14 + m1.M32 * m2.M24 + m1.M33 * m2.M34 + m1.M34 * m2.M44;
-                transformation.M41 = m1.M41 * m2.M11 + m1.M42 * m2.M21 + m1.M43 * m2.M31 + m1.M44 * m2.M41;
-                transformation.M42 = m1.M41 * m2.M12 + m1.M42 * m2.M22 + m1.M43 * m2.M32 + m1.M44 * m2.M42;
-                transformation.M43 = m1.M41 * m2.M13 + m1.M42 * m2.M23 + m1.M43 * m2.M33 + m1.M44 * m2.M43;
-                transformation.M44 = m1.M41 * m2.M14 + m1.M42 * m2.M24 + m1.M43 * m2.M34 + m1.M44 * m2.M44;
+                transformation.M11 = overlayRotation.M11 * overlayTranslation.M11 + overlayRotation.M12 * overlayTranslation.M21 + overlayRotation.M13 * overlayTranslation.M31 + overlayRotation.M14 * overlayTranslation.M41;
+                transformation.M12 = overlayRotation.M11 * overlayTranslation.M12 + overlayRotation.M12 * overlayTranslation.M22 + overlayRotation.M13 * overlayTranslation.M32 + overlayRotation.M14 * overlayTranslation.M42;
+                transformation.M13 = overlayRotation.M11 * overlayTranslation.M13 + overlayRotation.M12 * overlayTranslation.M23 + overlayRotation.M13 * overlayTranslation.M33 + overlayRotation.M14 * overlayTranslation.M43;
+                transformation.M14 = overlayRotation.M11 * overlayTranslation.M14 + overlayRotation.M12 * overlayTranslation.M24 + overlayRotation.M13 * overlayTranslation.M34 + overlayRotation.M14 * overlayTranslation.M44;
+                transformation.M21 = overlayRotation.M21 * overlayTranslation.M11 + overlayRotation.M22 * overlayTranslation.M21 + overlayRotation.M23 * overlayTranslation.M31 + overlayRotation.M24 * overlayTranslation.M41;
+                transformation.M22 = overlayRotation.M21 * overlayTranslation.M12 + overlayRotation.M22 * overlayTranslation.M22 + overlayRotation.M23 * overlayTranslation.M32 + overlayRotation.M24 * overlayTranslation.M42;
+                transformation.M23 = overlayRotation.M21 * overlayTranslation.M13 + overlayRotation.M22 * overlayTranslation.M23 + overlayRotation.M23 * overlayTranslation.M33 + overlayRotation.M24 * overlayTranslation.M43;
+                transformation.M24 = overlayRotation.M21 * overlayTranslation.M14 + overlayRotation.M22 * overlayTranslation.M24 + overlayRotation.M23 * overlayTranslation.M34 + overlayRotation.M24 * overlayTranslation.M44;
+                transformation.M31 = overlayRotation.M31 * overlayTranslation.M11 + overlayRotation.M32 * overlayTranslation.M21 + overlayRotation.M33 * overlayTranslation.M31 + overlayRotation.M34 * overlayTranslation.M41;
+                transformation.M32 = overlayRotation.M31 * overlayTranslation.M12 + overlayRotation.M32 * overlayTranslation.M22 + overlayRotation.M33 * overlayTranslation.M32 + overlayRotation.M34 * overlayTranslation.M42;
+                transformation.M33 = overlayRotation.M31 * overlayTranslation.M13 + overlayRotation.M32 * overlayTranslation.M23 + overlayRotation.M33 * overlayTranslation.M33 + overlayRotation.M34 * overlayTranslation.M43;
+                transformation.M34 = overlayRotation.M31 * overlayTranslation.M14 + overlayRotation.M32 * overlayTranslation.M24 + overlayRotation.M33 * overlayTranslation.M34 + overlayRotation.M34 * overlayTranslation.M44;
+                transformation.M41 = overlayRotation.M41 * overlayTranslation.M11 + overlayRotation.M42 * overlayTranslation.M21 + overlayRotation.M43 * overlayTranslation.M31 + overlayRotation.M44 * overlayTranslation.M41;
+                transformation.M42 = overlayRotation.M41 * overlayTranslation.M12 + overlayRotation.M42 * overlayTranslation.M22 + overlayRotation.M43 * overlayTranslation.M32 + overlayRotation.M44 * overlayTranslation.M42;
+                transformation.M43 = overlayRotation.M41 * overlayTranslation.M13 + overlayRotation.M42 * overlayTranslation.M23 + overlayRotation.M43 * overlayTranslation.M33 + overlayRotation.M44 * overlayTranslation.M43;
+                transformation.M44 = overlayRotation.M41 * overlayTranslation.M14 + overlayRotation.M42 * overlayTranslation.M24 + overlayRotation.M43 * overlayTranslation.M34 + overlayRotation.M44 * overlayTranslation.M44;
                 Vector2 postransform;
                 Vector2.Transform(ref Overlay.Position, ref transformation, out postransform);
                 spriteBatch.Draw(Overlay.texture2D, postransform, overlaySourceRectangle, Overlay.TintColor, Rotation, Overlay.Origin, Scale, effect, 0);
