@@ -329,8 +329,8 @@ namespace Astralia.Gleed2D
                 overlayTranslation.M32 = 0;
                 overlayTranslation.M33 = 1;
                 overlayTranslation.M34 = 0;
-                overlayTranslation.M41 = (float)this.Position.X;
-                overlayTranslation.M42 = (float)this.Position.Y;
+                overlayTranslation.M41 = this.Position.X;
+                overlayTranslation.M42 = this.Position.Y;
                 overlayTranslation.M43 = 0;
                 overlayTranslation.M44 = 1;
                 Matrix transformation = Matrix.Identity;
