@@ -96,18 +96,18 @@ namespace Astralia.Gleed2D
         {
             // MemberwiseClone shares reference fields such as Controller and event handlers; only
             // Position and the property dictionary are rebuilt below.
-            var tempItemController = (Item) MemberwiseClone();
+            var copy = (Item) MemberwiseClone();
             // A copy must run Initialize again before use.
-            tempItemController.Initialized = false;
-            tempItemController.Position = new Vector2(Position.X, Position.Y);
-            tempItemController.CustomProperties = new Gleed2DSerializableDictionary();
+            copy.Initialized = false;
+            copy.Position = new Vector2(Position.X, Position.Y);
+            copy.CustomProperties = new Gleed2DSerializableDictionary();
             // Each property is a new object holding the same value, so a value changed on the copy
             // leaves the original's property as it was.
             foreach (var pair in CustomProperties)
-                tempItemController.CustomProperties.Add(pair.Key, new CustomProperty(pair.Value.name, pair.Value.value,
+                copy.CustomProperties.Add(pair.Key, new CustomProperty(pair.Value.name, pair.Value.value,
                                                                                      pair.Value.type, pair.Value.description));
 
-            return tempItemController;
+            return copy;
         }
 
         public event AddedToLayer OnAddedToLayer;
@@ -171,22 +171,22 @@ namespace Astralia.Gleed2D
                     if (pair.Key.Equals("Item"))
                         continue;
 
-                    var propertySetValue = pair.Value;
+                    var property = pair.Value;
 
-                    if (propertySetValue.value is PathItem)
+                    if (property.value is PathItem)
                     {
-                        var propertyValue = (PathItem) propertySetValue.value;
+                        var propertyValue = (PathItem) property.value;
                         for (var i = 0; i < propertyValue.WorldPoints.Length; i++)
                             propertyValue.WorldPoints[i] = WorldToLocal(ref propertyValue.WorldPoints[i]);
                     }
-                    else if (propertySetValue.value is CircleItem)
+                    else if (property.value is CircleItem)
                     {
-                        var propertyValue = propertySetValue.value as CircleItem;
+                        var propertyValue = property.value as CircleItem;
                         propertyValue.Position = WorldToLocal(ref propertyValue.Position);
                     }
-                    else if (propertySetValue.value is TextureItem)
+                    else if (property.value is TextureItem)
                     {
-                        var propertyValue = propertySetValue.value as TextureItem;
+                        var propertyValue = property.value as TextureItem;
                         propertyValue.Position = WorldToLocal(ref propertyValue.Position);
                     }
                 }
@@ -278,40 +278,40 @@ namespace Astralia.Gleed2D
 
             // Written-out product of rotation times translation; with these inputs it equals a
             // rotation matrix whose last row holds Position.
-            var result2 = Matrix.Identity;
-            result2.M11 = rotation.M11*translation.M11 + rotation.M12*translation.M21 + rotation.M13*translation.M31 +
+            var transform = Matrix.Identity;
+            transform.M11 = rotation.M11*translation.M11 + rotation.M12*translation.M21 + rotation.M13*translation.M31 +
                           rotation.M14*translation.M41;
-            result2.M12 = rotation.M11*translation.M12 + rotation.M12*translation.M22 + rotation.M13*translation.M32 +
+            transform.M12 = rotation.M11*translation.M12 + rotation.M12*translation.M22 + rotation.M13*translation.M32 +
                           rotation.M14*translation.M42;
-            result2.M13 = rotation.M11*translation.M13 + rotation.M12*translation.M23 + rotation.M13*translation.M33 +
+            transform.M13 = rotation.M11*translation.M13 + rotation.M12*translation.M23 + rotation.M13*translation.M33 +
                           rotation.M14*translation.M43;
-            result2.M14 = rotation.M11*translation.M14 + rotation.M12*translation.M24 + rotation.M13*translation.M34 +
+            transform.M14 = rotation.M11*translation.M14 + rotation.M12*translation.M24 + rotation.M13*translation.M34 +
                           rotation.M14*translation.M44;
-            result2.M21 = rotation.M21*translation.M11 + rotation.M22*translation.M21 + rotation.M23*translation.M31 +
+            transform.M21 = rotation.M21*translation.M11 + rotation.M22*translation.M21 + rotation.M23*translation.M31 +
                           rotation.M24*translation.M41;
-            result2.M22 = rotation.M21*translation.M12 + rotation.M22*translation.M22 + rotation.M23*translation.M32 +
+            transform.M22 = rotation.M21*translation.M12 + rotation.M22*translation.M22 + rotation.M23*translation.M32 +
                           rotation.M24*translation.M42;
-            result2.M23 = rotation.M21*translation.M13 + rotation.M22*translation.M23 + rotation.M23*translation.M33 +
+            transform.M23 = rotation.M21*translation.M13 + rotation.M22*translation.M23 + rotation.M23*translation.M33 +
                           rotation.M24*translation.M43;
-            result2.M24 = rotation.M21*translation.M14 + rotation.M22*translation.M24 + rotation.M23*translation.M34 +
+            transform.M24 = rotation.M21*translation.M14 + rotation.M22*translation.M24 + rotation.M23*translation.M34 +
                           rotation.M24*translation.M44;
-            result2.M31 = rotation.M31*translation.M11 + rotation.M32*translation.M21 + rotation.M33*translation.M31 +
+            transform.M31 = rotation.M31*translation.M11 + rotation.M32*translation.M21 + rotation.M33*translation.M31 +
                           rotation.M34*translation.M41;
-            result2.M32 = rotation.M31*translation.M12 + rotation.M32*translation.M22 + rotation.M33*translation.M32 +
+            transform.M32 = rotation.M31*translation.M12 + rotation.M32*translation.M22 + rotation.M33*translation.M32 +
                           rotation.M34*translation.M42;
-            result2.M33 = rotation.M31*translation.M13 + rotation.M32*translation.M23 + rotation.M33*translation.M33 +
+            transform.M33 = rotation.M31*translation.M13 + rotation.M32*translation.M23 + rotation.M33*translation.M33 +
                           rotation.M34*translation.M43;
-            result2.M34 = rotation.M31*translation.M14 + rotation.M32*translation.M24 + rotation.M33*translation.M34 +
+            transform.M34 = rotation.M31*translation.M14 + rotation.M32*translation.M24 + rotation.M33*translation.M34 +
                           rotation.M34*translation.M44;
-            result2.M41 = rotation.M41*translation.M11 + rotation.M42*translation.M21 + rotation.M43*translation.M31 +
+            transform.M41 = rotation.M41*translation.M11 + rotation.M42*translation.M21 + rotation.M43*translation.M31 +
                           rotation.M44*translation.M41;
-            result2.M42 = rotation.M41*translation.M12 + rotation.M42*translation.M22 + rotation.M43*translation.M32 +
+            transform.M42 = rotation.M41*translation.M12 + rotation.M42*translation.M22 + rotation.M43*translation.M32 +
                           rotation.M44*translation.M42;
-            result2.M43 = rotation.M41*translation.M13 + rotation.M42*translation.M23 + rotation.M43*translation.M33 +
+            transform.M43 = rotation.M41*translation.M13 + rotation.M42*translation.M23 + rotation.M43*translation.M33 +
                           rotation.M44*translation.M43;
-            result2.M44 = rotation.M41*translation.M14 + rotation.M42*translation.M24 + rotation.M43*translation.M34 +
+            transform.M44 = rotation.M41*translation.M14 + rotation.M42*translation.M24 + rotation.M43*translation.M34 +
                           rotation.M44*translation.M44;
-            Vector2.Transform(ref v, ref result2, out result);
+            Vector2.Transform(ref v, ref transform, out result);
         }
         
         public Vector2 WorldToLocal(ref Vector2 v)
