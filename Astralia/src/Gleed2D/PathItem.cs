@@ -43,8 +43,7 @@ namespace Astralia.Gleed2D
                     max = Vector2.Max(max, p);
                 }
 
-                var rect = new Rectangle((int) min.X, (int) min.Y, (int) (max.X - min.X), (int) (max.Y - min.Y));
-                return rect;
+                return new Rectangle((int) min.X, (int) min.Y, (int) (max.X - min.X), (int) (max.Y - min.Y));
             }
         }
 
