@@ -12,10 +12,10 @@ namespace Astralia.Hud
             base.Initialize(layer);
 
             // Subscribed after the base has loaded the selections.
-            SelectionChanged += YardBuildSelectionChanged;
+            SelectionChanged += CapitalShipBuildSelectionChanged;
         }
 
-        private void YardBuildSelectionChanged(object sender, EventArgs e)
+        private void CapitalShipBuildSelectionChanged(object sender, EventArgs e)
         {
             var productionAware = (IProductionLineAware) BuilderItem.Controller;
 
@@ -37,13 +37,13 @@ namespace Astralia.Hud
 
                         // The selection value must be a key of ProductionLinePrototypes.
                         Layer producerLayer = productionAware.ProductionLinePrototypes[CurrentSelectedValue];
-                        var proto = producerLayer.GetCustomProperty<float>("MateriaCost");
+                        var materiaCost = producerLayer.GetCustomProperty<float>("MateriaCost");
 
                         // Take materia from player.
-                        if (((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount >= proto)
+                        if (((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount >= materiaCost)
                         {
-                            ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount -= proto;
-                            ((IMateriaAware)BuilderItem.Controller).MateriaAttribute.Amount += proto;
+                            ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount -= materiaCost;
+                            ((IMateriaAware)BuilderItem.Controller).MateriaAttribute.Amount += materiaCost;
 
                             productionAware.AddToProductionLine(CurrentSelectedValue);
                         }
