@@ -34,16 +34,16 @@ namespace Astralia.Hud
             if (CurrentSelectedValue == "Stop")
             {
                 // Materia returned by stopping goes back to the player.
-                var unused = yard.StopProduction();
-                ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount += unused;
+                var refund = yard.StopProduction();
+                ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount += refund;
                 Gameplay.AudioManager.PlayCue("uiClick");
                 return;
             }
 
             if (CurrentSelectedValue == "Recycle")
             {
-                var unused = yard.Recycle();
-                ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount += unused;
+                var refund = yard.Recycle();
+                ((IMateriaAware)Gameplay.Player.Controller).MateriaAttribute.Amount += refund;
                 Gameplay.AudioManager.PlayCue("uiClick");
                 return;
             }
@@ -55,8 +55,8 @@ namespace Astralia.Hud
                 Layer.Level.Gameplay.AudioManager.PlayCue("uiClick");
                 // Selection values other than "Stop" and "Recycle" must be keys of
                 // ProductionLinePrototypes.
-                var item = yard.ProductionLinePrototypes[CurrentSelectedValue];
-                var materia = item.GetCustomProperty<float>("MateriaCost");
+                var prototype = yard.ProductionLinePrototypes[CurrentSelectedValue];
+                var materia = prototype.GetCustomProperty<float>("MateriaCost");
 
                 // The cost moves from player to yard only when the player can afford it; otherwise
                 // only the click cue plays.
