@@ -40,13 +40,13 @@ namespace Astralia.Hud
             font = gameplay.Content.Load<SpriteFont>(item.GetCustomProperty<string>("Font"));
             legendColor = item.GetCustomProperty<Color>("TextColor");
             legendString = "HP";
-            Vector2 legendOrigin = font.MeasureString(legendString);
-            origin = new Vector2(0f, (legendOrigin.Y/2f));
+            Vector2 legendSize = font.MeasureString(legendString);
+            origin = new Vector2(0f, (legendSize.Y/2f));
             legendPosition = hpIndicator.Position;
             legendPosition.Y += hpIndicator.Rect.Height/2f;
             // The label sits 10 px left of the bar, vertically centred on it by the half-height
             // origin.
-            legendPosition.X -= (legendOrigin.X + 10);
+            legendPosition.X -= (legendSize.X + 10);
         }
 
         public override void Update(float elapsedTime)

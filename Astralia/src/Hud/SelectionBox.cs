@@ -263,12 +263,12 @@ namespace Astralia.Hud
                 // First, draw the text shortcut above the selectionActiveIndicator.
                 string shortcutText = keyShortcut.ToString();
                 Vector2 shortcutPos = selectionActiveIndicator.Position;
-                Vector2 shortcutOrigin = font.MeasureString(shortcutText);
-                shortcutPos.X -= shortcutOrigin.X/2;
+                Vector2 shortcutSize = font.MeasureString(shortcutText);
+                shortcutPos.X -= shortcutSize.X/2;
                 // Centres the label horizontally over the indicator and places it a full text
                 // height plus 10 px above the indicator's upper half. DrawString anchors at the
                 // text's top-left.
-                shortcutPos.Y -= selectionActiveIndicator.Rect.Height / 2f + shortcutOrigin.Y + 10;
+                shortcutPos.Y -= selectionActiveIndicator.Rect.Height / 2f + shortcutSize.Y + 10;
 
                 // The black copy offset by (3, 2) is drawn first so it shows as a drop shadow.
                 spriteBatch.DrawString(font, shortcutText, shortcutPos + new Vector2(3, 2), Color.Black);
@@ -320,14 +320,14 @@ namespace Astralia.Hud
             {
                 // Host a legend item for any action.
                 string legend = CurrentSelectedItem.GetCustomProperty("Legend", "");
-                var legendOrigin = font.MeasureString(legend);
+                var legendSize = font.MeasureString(legend);
 
                 string legendAlign = legendItem.GetCustomProperty<string>("Align");
 
                 var legendPos = Vector2.Zero;
                 // A half-text-height origin centres the legend vertically on the legend item's
                 // midline.
-                var relativeOrigin = new Vector2(0, legendOrigin.Y/2f);
+                var relativeOrigin = new Vector2(0, legendSize.Y/2f);
                 // Any Align other than "Left" or "Right" leaves legendPos at (0, 0).
                 switch (legendAlign)
                 {
@@ -337,7 +337,7 @@ namespace Astralia.Hud
                     case "Right":
                         // Subtracting the text width makes the legend end at the item's right
                         // edge.
-                        legendPos = new Vector2(legendItem.Position.X + legendItem.Rect.Width - legendOrigin.X, legendItem.Position.Y + legendItem.Rect.Height/2f);
+                        legendPos = new Vector2(legendItem.Position.X + legendItem.Rect.Width - legendSize.X, legendItem.Position.Y + legendItem.Rect.Height/2f);
                         break;
                     default:
                         break;
