@@ -166,7 +166,7 @@ namespace Astralia.Hud
             PlayerIndex playerIndex;
             int originalIndex = currentIndex;
 
-            bool soundChange = false;
+            bool selectionPressed = false;
 
             // Reset every frame. Draw shows the gamepad button images only while this is true.
             triggerPressed = false;
@@ -184,7 +184,7 @@ namespace Astralia.Hud
                         if (input.IsNewButtonPress(shortcut, controllingPlayer, out playerIndex))
                         {
                             currentIndex = i;
-                            soundChange = true;
+                            selectionPressed = true;
                             break;
                         }
                     }
@@ -202,7 +202,7 @@ namespace Astralia.Hud
                         if (currentIndex < 0)
                             currentIndex = selections.Count - 1;
 
-                        soundChange = true;
+                        selectionPressed = true;
                     }
                     if (input.IsNewButtonPress(Buttons.DPadDown, controllingPlayer, out playerIndex)
                         || input.IsNewButtonPress(Buttons.LeftThumbstickDown, controllingPlayer, out playerIndex)
@@ -213,7 +213,7 @@ namespace Astralia.Hud
                         // Wraps to the start: with 3 items, going down from 2 gives 3 % 3 = 0.
                         currentIndex = currentIndex % selections.Count;
 
-                        soundChange = true;
+                        selectionPressed = true;
                     }
                 }
             }
@@ -226,7 +226,7 @@ namespace Astralia.Hud
                 if (input.IsNewKeyPress(shortcut, controllingPlayer, out playerIndex))
                 {
                     currentIndex = i;
-                    soundChange = true;
+                    selectionPressed = true;
                     break;
                 }
             }
@@ -244,7 +244,7 @@ namespace Astralia.Hud
             // Fires whenever a shortcut or step was pressed, even if the index ends unchanged,
             // e.g. re-pressing the current item's shortcut or pressing Up and Down together.
             // Listeners react to every such press.
-            if (soundChange)
+            if (selectionPressed)
             {
                 InvokeSelectionChanged(null);
 
