@@ -80,15 +80,15 @@ namespace Astralia.Hud
             while ((selectionItem = Layer.CustomProperties.GetCustomProperty<Item>("Selection" + i)) != null)
             {
                 displayShortcuts = !Layer.Level.Gameplay.Options.Data.HideShortcutsToggle; // Just In Case
-                var keyS = selectionItem.CustomProperties.GetCustomProperty<string>("KeyShortcut");
+                var shortcutText = selectionItem.CustomProperties.GetCustomProperty<string>("KeyShortcut");
                 selectionItem.CustomProperties.Remove("KeyShortcut");
                 // The shortcut is stored as text and replaced by the parsed Keys value, so
                 // HandleInput can test it directly. A name that is not a Keys member throws here.
-                var key = (Keys)Enum.Parse(typeof(Keys), keyS);
+                var key = (Keys)Enum.Parse(typeof(Keys), shortcutText);
                 selectionItem.CustomProperties.SetCustomProperty("KeyShortcut", key); // Restore Proper Key
                 // Digit keys are named like "D3", so only the digit is kept for display.
-                if (keyS.Length == 2 && keyS.First() == 'D') keyS = keyS.Substring(1, 1); // Parse Num
-                selectionItem.CustomProperties.SetCustomProperty("ShortcutString", keyS); // Restore Proper Key ShortCut
+                if (shortcutText.Length == 2 && shortcutText.First() == 'D') shortcutText = shortcutText.Substring(1, 1); // Parse Num
+                selectionItem.CustomProperties.SetCustomProperty("ShortcutString", shortcutText); // Restore Proper Key ShortCut
                 selections.Add(selectionItem);
 
                 ++i;

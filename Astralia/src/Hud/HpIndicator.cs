@@ -79,18 +79,18 @@ namespace Astralia.Hud
             var controller = hpItem.Controller;
             // A negative ratio would draw a backwards bar, so it is clamped to zero below; values
             // above one are not clamped.
-            var pc = controller.Hp()/controller.FullHp();
+            var hpRatio = controller.Hp()/controller.FullHp();
 
-            if (pc < 0)
+            if (hpRatio < 0)
             {
-                pc = 0;
+                hpRatio = 0;
             }
 
             //full hp indicator
             Primitives2D.DrawLine(spriteBatch, hpIndicator.Position, hpIndicator.Width, 0, hpIndicator.FillColor,
                 hpIndicator.Height);
 
-            Primitives2D.DrawLine(spriteBatch, hpIndicator.Position, pc*hpIndicator.Width, 0, Color.Green,
+            Primitives2D.DrawLine(spriteBatch, hpIndicator.Position, hpRatio*hpIndicator.Width, 0, Color.Green,
                 hpIndicator.Height);
         }
     }
