@@ -36,9 +36,9 @@ namespace Astralia.Hud
             ttlTimer = new Timer();
         }
 
-        public void DisplayTexts(List<string> t, float ttl)
+        public void DisplayTexts(List<string> messages, float ttl)
         {
-            texts = t;
+            texts = messages;
             // Index -1 plus ForceReady makes the first Update show the first text at once.
             currentIndex = -1;
             Item.Visible = true;

@@ -56,9 +56,9 @@ namespace Astralia.Hud
         /// Index starts at -1 and the timer is forced ready so the first Update advances straight
         /// to page 0 instead of waiting one full ttl.
         /// </summary>
-        public void DisplayTexts(List<string> t, float ttl)
+        public void DisplayTexts(List<string> messages, float ttl)
         {
-            texts = t;
+            texts = messages;
             currentIndex = -1;
             Item.Visible = true;
             ttlTimer.Start(ttl);
