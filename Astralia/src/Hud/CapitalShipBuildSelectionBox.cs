@@ -19,8 +19,7 @@ namespace Astralia.Hud
         {
             var productionAware = (IProductionLineAware) BuilderItem.Controller;
 
-            string selectedValue = CurrentSelectedValue;
-            switch (selectedValue)
+            switch (CurrentSelectedValue)
             {
                 case "Stop":
                     // Stopping returns the materia held for the stopped item to the player.

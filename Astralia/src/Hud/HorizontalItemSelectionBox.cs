@@ -242,8 +242,7 @@ namespace Astralia.Hud
                     // Drawn first in black at an offset of (3, 2), as a shadow under the yellow
                     // text.
                     spriteBatch.DrawString(font, keyShortcut, pos + new Vector2(3, 2), Color.Black);
-                    var color = Color.Yellow;
-                    spriteBatch.DrawString(font, keyShortcut, pos, color);
+                    spriteBatch.DrawString(font, keyShortcut, pos, Color.Yellow);
                 }
             }
 

@@ -50,9 +50,7 @@ namespace Astralia.Hud
             {
                 font = gameplay.Content.Load<SpriteFont>(item.GetCustomProperty<string>("Font"));
                 legendColor = item.GetCustomProperty<Color>("TextColor");
-                var ownerName = hpItem.CustomProperties.GetCustomProperty<string>("Name");
-
-                legendString = ownerName;
+                legendString = hpItem.CustomProperties.GetCustomProperty<string>("Name");
 
                 var sz = font.MeasureString(legendString);
                 // Vertical origin at half the text height centres the caption on the bar's mid
