@@ -43,9 +43,8 @@ namespace Astralia.Hud
         public override void Draw(SpriteBatch spriteBatch)
         {
             var p = (Player)gameplay.Player.Controller;
-            MateriaAttribute attrib = p.MateriaAttribute;
             // The amount is truncated toward zero for display.
-            spriteBatch.DrawInteger(font, (int)attrib.Amount, textPosition, color);
+            spriteBatch.DrawInteger(font, (int)p.MateriaAttribute.Amount, textPosition, color);
         }
     }
 }
