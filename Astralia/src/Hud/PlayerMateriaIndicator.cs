@@ -42,9 +42,9 @@ namespace Astralia.Hud
 
         public override void Draw(SpriteBatch spriteBatch)
         {
-            var p = (Player)gameplay.Player.Controller;
+            var player = (Player)gameplay.Player.Controller;
             // The amount is truncated toward zero for display.
-            spriteBatch.DrawInteger(font, (int)p.MateriaAttribute.Amount, textPosition, color);
+            spriteBatch.DrawInteger(font, (int)player.MateriaAttribute.Amount, textPosition, color);
         }
     }
 }
