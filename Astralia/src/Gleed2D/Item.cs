@@ -105,7 +105,7 @@ namespace Astralia.Gleed2D
             // leaves the original's property as it was.
             foreach (var pair in CustomProperties)
                 copy.CustomProperties.Add(pair.Key, new CustomProperty(pair.Value.name, pair.Value.value,
-                                                                                     pair.Value.type, pair.Value.description));
+                                                                       pair.Value.type, pair.Value.description));
 
             return copy;
         }
