@@ -67,56 +67,56 @@ namespace Astralia.Steering
 
             // Determine target offset
             Matrix rot;
-            Item ti = TargetBody.Item;
-            float cosine = (float)FastTrig.Cos(ti.Rotation);
-            float sine = (float)FastTrig.Sin(ti.Rotation);
+            Item targetItem = TargetBody.Item;
+            float cosine = (float)FastTrig.Cos(targetItem.Rotation);
+            float sine = (float)FastTrig.Sin(targetItem.Rotation);
             rot.M11 = cosine; rot.M12 = sine; rot.M13 = 0; rot.M14 = 0;
             rot.M21 = -sine; rot.M22 = cosine; rot.M23 = 0; rot.M24 = 0;
             rot.M31 = 0; rot.M32 = 0; rot.M33 = 1; rot.M34 = 0;
             rot.M41 = 0; rot.M42 = 0; rot.M43 = 0; rot.M44 = 1;
 
-            Matrix trfm;
+            Matrix translation;
 
-            trfm.M11 = 1; trfm.M12 = 0; trfm.M13 = 0; trfm.M14 = 0;
-            trfm.M21 = 0; trfm.M22 = 1; trfm.M23 = 0; trfm.M24 = 0;
-            trfm.M31 = 0; trfm.M32 = 0; trfm.M33 = 1; trfm.M34 = 0;
-            trfm.M41 = ti.Position.X; trfm.M42 = ti.Position.Y; trfm.M43 = 0; trfm.M44 = 1;
+            translation.M11 = 1; translation.M12 = 0; translation.M13 = 0; translation.M14 = 0;
+            translation.M21 = 0; translation.M22 = 1; translation.M23 = 0; translation.M24 = 0;
+            translation.M31 = 0; translation.M32 = 0; translation.M33 = 1; translation.M34 = 0;
+            translation.M41 = targetItem.Position.X; translation.M42 = targetItem.Position.Y; translation.M43 = 0; translation.M44 = 1;
 
             Matrix worldMatrix = Matrix.Identity;
-            // worldMatrix is rot × trfm: the offset is rotated by the target's rotation, then
+            // worldMatrix is rot × translation: the offset is rotated by the target's rotation, then
             // moved to its position. For example, offset (10,0) on a target at (5,5) rotated by
             // π/2 lands at (5,15).
-            worldMatrix.M11 = rot.M11 * trfm.M11 + rot.M12 * trfm.M21 + rot.M13 * trfm.M31 + rot.M14 * trfm.M41;
-            worldMatrix.M12 = rot.M11 * trfm.M12 + rot.M12 * trfm.M22 + rot.M13 * trfm.M32 + rot.M14 * trfm.M42;
-            worldMatrix.M13 = rot.M11 * trfm.M13 + rot.M12 * trfm.M23 + rot.M13 * trfm.M33 + rot.M14 * trfm.M43;
-            worldMatrix.M14 = rot.M11 * trfm.M14 + rot.M12 * trfm.M24 + rot.M13 * trfm.M34 + rot.M14 * trfm.M44;
-            worldMatrix.M21 = rot.M21 * trfm.M11 + rot.M22 * trfm.M21 + rot.M23 * trfm.M31 + rot.M24 * trfm.M41;
-            worldMatrix.M22 = rot.M21 * trfm.M12 + rot.M22 * trfm.M22 + rot.M23 * trfm.M32 + rot.M24 * trfm.M42;
-            worldMatrix.M23 = rot.M21 * trfm.M13 + rot.M22 * trfm.M23 + rot.M23 * trfm.M33 + rot.M24 * trfm.M43;
-            worldMatrix.M24 = rot.M21 * trfm.M14 + rot.M22 * trfm.M24 + rot.M23 * trfm.M34 + rot.M24 * trfm.M44;
-            worldMatrix.M31 = rot.M31 * trfm.M11 + rot.M32 * trfm.M21 + rot.M33 * trfm.M31 + rot.M34 * trfm.M41;
-            worldMatrix.M32 = rot.M31 * trfm.M12 + rot.M32 * trfm.M22 + rot.M33 * trfm.M32 + rot.M34 * trfm.M42;
-            worldMatrix.M33 = rot.M31 * trfm.M13 + rot.M32 * trfm.M23 + rot.M33 * trfm.M33 + rot.M34 * trfm.M43;
-            worldMatrix.M34 = rot.M31 * trfm.M14 + rot.M32 * trfm.M24 + rot.M33 * trfm.M34 + rot.M34 * trfm.M44;
-            worldMatrix.M41 = rot.M41 * trfm.M11 + rot.M42 * trfm.M21 + rot.M43 * trfm.M31 + rot.M44 * trfm.M41;
-            worldMatrix.M42 = rot.M41 * trfm.M12 + rot.M42 * trfm.M22 + rot.M43 * trfm.M32 + rot.M44 * trfm.M42;
-            worldMatrix.M43 = rot.M41 * trfm.M13 + rot.M42 * trfm.M23 + rot.M43 * trfm.M33 + rot.M44 * trfm.M43;
-            worldMatrix.M44 = rot.M41 * trfm.M14 + rot.M42 * trfm.M24 + rot.M43 * trfm.M34 + rot.M44 * trfm.M44;
+            worldMatrix.M11 = rot.M11 * translation.M11 + rot.M12 * translation.M21 + rot.M13 * translation.M31 + rot.M14 * translation.M41;
+            worldMatrix.M12 = rot.M11 * translation.M12 + rot.M12 * translation.M22 + rot.M13 * translation.M32 + rot.M14 * translation.M42;
+            worldMatrix.M13 = rot.M11 * translation.M13 + rot.M12 * translation.M23 + rot.M13 * translation.M33 + rot.M14 * translation.M43;
+            worldMatrix.M14 = rot.M11 * translation.M14 + rot.M12 * translation.M24 + rot.M13 * translation.M34 + rot.M14 * translation.M44;
+            worldMatrix.M21 = rot.M21 * translation.M11 + rot.M22 * translation.M21 + rot.M23 * translation.M31 + rot.M24 * translation.M41;
+            worldMatrix.M22 = rot.M21 * translation.M12 + rot.M22 * translation.M22 + rot.M23 * translation.M32 + rot.M24 * translation.M42;
+            worldMatrix.M23 = rot.M21 * translation.M13 + rot.M22 * translation.M23 + rot.M23 * translation.M33 + rot.M24 * translation.M43;
+            worldMatrix.M24 = rot.M21 * translation.M14 + rot.M22 * translation.M24 + rot.M23 * translation.M34 + rot.M24 * translation.M44;
+            worldMatrix.M31 = rot.M31 * translation.M11 + rot.M32 * translation.M21 + rot.M33 * translation.M31 + rot.M34 * translation.M41;
+            worldMatrix.M32 = rot.M31 * translation.M12 + rot.M32 * translation.M22 + rot.M33 * translation.M32 + rot.M34 * translation.M42;
+            worldMatrix.M33 = rot.M31 * translation.M13 + rot.M32 * translation.M23 + rot.M33 * translation.M33 + rot.M34 * translation.M43;
+            worldMatrix.M34 = rot.M31 * translation.M14 + rot.M32 * translation.M24 + rot.M33 * translation.M34 + rot.M34 * translation.M44;
+            worldMatrix.M41 = rot.M41 * translation.M11 + rot.M42 * translation.M21 + rot.M43 * translation.M31 + rot.M44 * translation.M41;
+            worldMatrix.M42 = rot.M41 * translation.M12 + rot.M42 * translation.M22 + rot.M43 * translation.M32 + rot.M44 * translation.M42;
+            worldMatrix.M43 = rot.M41 * translation.M13 + rot.M42 * translation.M23 + rot.M43 * translation.M33 + rot.M44 * translation.M43;
+            worldMatrix.M44 = rot.M41 * translation.M14 + rot.M42 * translation.M24 + rot.M43 * translation.M34 + rot.M44 * translation.M44;
 
             Vector2 result;
 
             Vector2.Transform(ref TargetOffset, ref worldMatrix, out result);
 
-            Item bi = Body.Item;
-            Vector2 bp = bi.Position;
-            toOffset.X = result.X - bp.X;
-            toOffset.Y = result.Y - bp.Y;
+            Item bodyItem = Body.Item;
+            Vector2 bodyPosition = bodyItem.Position;
+            toOffset.X = result.X - bodyPosition.X;
+            toOffset.Y = result.Y - bodyPosition.Y;
 
             target = result;
 
             // Adjust target based on relative position and speed
-            Vector2 tv = TargetBody.Velocity;
-            float targetSpeed = tv.Length();
+            Vector2 targetVelocity = TargetBody.Velocity;
+            float targetSpeed = targetVelocity.Length();
             if (targetSpeed > 0)
             {
                 float lookAheadTime;
@@ -134,13 +134,13 @@ namespace Astralia.Steering
                     lookAheadTime = steeringParameters.LookAheadTime;
                 }
 
-                target.X += tv.X * lookAheadTime;
-                target.Y += tv.Y * lookAheadTime;
+                target.X += targetVelocity.X * lookAheadTime;
+                target.Y += targetVelocity.Y * lookAheadTime;
             }
 
             // Determine movement vector
-            direction.X = target.X - bp.X;
-            direction.Y = target.Y - bp.Y;
+            direction.X = target.X - bodyPosition.X;
+            direction.Y = target.Y - bodyPosition.Y;
             distance = direction.Length();
             if (distance > steeringParameters.ArriveTolerance)
             {
@@ -186,7 +186,7 @@ namespace Astralia.Steering
 
                 if (Rotate)
                 {
-                    float old = bi.Rotation;
+                    float old = bodyItem.Rotation;
                     float maxTurn = elapsedTime * steeringParameters.MaxTurnRate;
                     float bearing = (float)FastTrig.Atan2(direction.Y, direction.X);
                     float change = bearing - old;
@@ -200,8 +200,8 @@ namespace Astralia.Steering
                     // Stored rotation is kept within [-π, π].
                     for (; newRot < -MathHelper.Pi; newRot += MathHelper.TwoPi) ;
                     for (; newRot > MathHelper.Pi; newRot -= MathHelper.TwoPi) ;
-                    bi.Rotation = newRot;
-                    float rot2 = bi.Rotation;
+                    bodyItem.Rotation = newRot;
+                    float rot2 = bodyItem.Rotation;
                     newForward.X = (float)Math.Cos(rot2);
                     newForward.Y = (float)Math.Sin(rot2);
                     // When rotating, the force points along the body's actual facing after the
@@ -223,7 +223,7 @@ namespace Astralia.Steering
                 // body still turns toward the aim point whatever Rotate is, but no force is
                 // produced.
                 Arrived = true;
-                float old = bi.Rotation;
+                float old = bodyItem.Rotation;
                 float maxTurn = elapsedTime * steeringParameters.MaxTurnRate;
                 float bearing = (float)FastTrig.Atan2(direction.Y, direction.X);
                 float change = bearing - old;
@@ -233,7 +233,7 @@ namespace Astralia.Steering
                 float newRot = old + change;
                 for (; newRot < -MathHelper.Pi; newRot += MathHelper.TwoPi) ;
                 for (; newRot > MathHelper.Pi; newRot -= MathHelper.TwoPi) ;
-                bi.Rotation = newRot;
+                bodyItem.Rotation = newRot;
             }
         }
 
