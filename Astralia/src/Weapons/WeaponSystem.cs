@@ -211,13 +211,13 @@ namespace Astralia.Weapons
             for (int i = 0; i < activeWeapons.Count; i++)
             {
                 IWeapon weapon = activeWeapons[i];
-                Vector2 mp = weapon.MountPoint;
+                Vector2 mountPoint = weapon.MountPoint;
 
                 Item wpnItem = weapon.Item;
                 Item ownerItem = owner.Item;
 
                 // Rotation by the owner's angle, laid out for XNA's row-vector convention.
-                Matrix mat1 = new Matrix
+                Matrix rotation = new Matrix
                 {
                     M11 = (float) FastTrig.Cos(ownerItem.Rotation),
                     M12 = (float) FastTrig.Sin(ownerItem.Rotation),
@@ -238,7 +238,7 @@ namespace Astralia.Weapons
                 };
 
                 // Translation to the owner's position.
-                Matrix mat2 = new Matrix
+                Matrix translation = new Matrix
                 {
                     M11 = 1,
                     M12 = 0,
@@ -258,29 +258,29 @@ namespace Astralia.Weapons
                     M44 = 1,
                 };
 
-                Matrix mat3 = Matrix.Identity;
+                Matrix worldMatrix = Matrix.Identity;
 
-                // mat1 times mat2 written out in full, so the mount point is rotated first and
-                // then moved: with rotation 0 and owner at (100, 50), mount (10, 0) ends at (110,
-                // 50).
-                mat3.M11 = mat1.M11*mat2.M11 + mat1.M12*mat2.M21 + mat1.M13*mat2.M31 + mat1.M14*mat2.M41;
-                mat3.M12 = mat1.M11*mat2.M12 + mat1.M12*mat2.M22 + mat1.M13*mat2.M32 + mat1.M14*mat2.M42;
-                mat3.M13 = mat1.M11*mat2.M13 + mat1.M12*mat2.M23 + mat1.M13*mat2.M33 + mat1.M14*mat2.M43;
-                mat3.M14 = mat1.M11*mat2.M14 + mat1.M12*mat2.M24 + mat1.M13*mat2.M34 + mat1.M14*mat2.M44;
-                mat3.M21 = mat1.M21*mat2.M11 + mat1.M22*mat2.M21 + mat1.M23*mat2.M31 + mat1.M24*mat2.M41;
-                mat3.M22 = mat1.M21*mat2.M12 + mat1.M22*mat2.M22 + mat1.M23*mat2.M32 + mat1.M24*mat2.M42;
-                mat3.M23 = mat1.M21*mat2.M13 + mat1.M22*mat2.M23 + mat1.M23*mat2.M33 + mat1.M24*mat2.M43;
-                mat3.M24 = mat1.M21*mat2.M14 + mat1.M22*mat2.M24 + mat1.M23*mat2.M34 + mat1.M24*mat2.M44;
-                mat3.M31 = mat1.M31*mat2.M11 + mat1.M32*mat2.M21 + mat1.M33*mat2.M31 + mat1.M34*mat2.M41;
-                mat3.M32 = mat1.M31*mat2.M12 + mat1.M32*mat2.M22 + mat1.M33*mat2.M32 + mat1.M34*mat2.M42;
-                mat3.M33 = mat1.M31*mat2.M13 + mat1.M32*mat2.M23 + mat1.M33*mat2.M33 + mat1.M34*mat2.M43;
-                mat3.M34 = mat1.M31*mat2.M14 + mat1.M32*mat2.M24 + mat1.M33*mat2.M34 + mat1.M34*mat2.M44;
-                mat3.M41 = mat1.M41*mat2.M11 + mat1.M42*mat2.M21 + mat1.M43*mat2.M31 + mat1.M44*mat2.M41;
-                mat3.M42 = mat1.M41*mat2.M12 + mat1.M42*mat2.M22 + mat1.M43*mat2.M32 + mat1.M44*mat2.M42;
-                mat3.M43 = mat1.M41*mat2.M13 + mat1.M42*mat2.M23 + mat1.M43*mat2.M33 + mat1.M44*mat2.M43;
-                mat3.M44 = mat1.M41*mat2.M14 + mat1.M42*mat2.M24 + mat1.M43*mat2.M34 + mat1.M44*mat2.M44;
+                // rotation times translation written out in full, so the mount point is rotated
+                // first and then moved: with rotation 0 and owner at (100, 50), mount (10, 0) ends
+                // at (110, 50).
+                worldMatrix.M11 = rotation.M11*translation.M11 + rotation.M12*translation.M21 + rotation.M13*translation.M31 + rotation.M14*translation.M41;
+                worldMatrix.M12 = rotation.M11*translation.M12 + rotation.M12*translation.M22 + rotation.M13*translation.M32 + rotation.M14*translation.M42;
+                worldMatrix.M13 = rotation.M11*translation.M13 + rotation.M12*translation.M23 + rotation.M13*translation.M33 + rotation.M14*translation.M43;
+                worldMatrix.M14 = rotation.M11*translation.M14 + rotation.M12*translation.M24 + rotation.M13*translation.M34 + rotation.M14*translation.M44;
+                worldMatrix.M21 = rotation.M21*translation.M11 + rotation.M22*translation.M21 + rotation.M23*translation.M31 + rotation.M24*translation.M41;
+                worldMatrix.M22 = rotation.M21*translation.M12 + rotation.M22*translation.M22 + rotation.M23*translation.M32 + rotation.M24*translation.M42;
+                worldMatrix.M23 = rotation.M21*translation.M13 + rotation.M22*translation.M23 + rotation.M23*translation.M33 + rotation.M24*translation.M43;
+                worldMatrix.M24 = rotation.M21*translation.M14 + rotation.M22*translation.M24 + rotation.M23*translation.M34 + rotation.M24*translation.M44;
+                worldMatrix.M31 = rotation.M31*translation.M11 + rotation.M32*translation.M21 + rotation.M33*translation.M31 + rotation.M34*translation.M41;
+                worldMatrix.M32 = rotation.M31*translation.M12 + rotation.M32*translation.M22 + rotation.M33*translation.M32 + rotation.M34*translation.M42;
+                worldMatrix.M33 = rotation.M31*translation.M13 + rotation.M32*translation.M23 + rotation.M33*translation.M33 + rotation.M34*translation.M43;
+                worldMatrix.M34 = rotation.M31*translation.M14 + rotation.M32*translation.M24 + rotation.M33*translation.M34 + rotation.M34*translation.M44;
+                worldMatrix.M41 = rotation.M41*translation.M11 + rotation.M42*translation.M21 + rotation.M43*translation.M31 + rotation.M44*translation.M41;
+                worldMatrix.M42 = rotation.M41*translation.M12 + rotation.M42*translation.M22 + rotation.M43*translation.M32 + rotation.M44*translation.M42;
+                worldMatrix.M43 = rotation.M41*translation.M13 + rotation.M42*translation.M23 + rotation.M43*translation.M33 + rotation.M44*translation.M43;
+                worldMatrix.M44 = rotation.M41*translation.M14 + rotation.M42*translation.M24 + rotation.M43*translation.M34 + rotation.M44*translation.M44;
 
-                Vector2.Transform(ref mp, ref mat3, out wpnItem.Position);
+                Vector2.Transform(ref mountPoint, ref worldMatrix, out wpnItem.Position);
                 // Every weapon shares the owner's rotation plus one offset common to the whole
                 // system.
                 wpnItem.Rotation = ownerItem.Rotation + WeaponSystemsOrientation;
