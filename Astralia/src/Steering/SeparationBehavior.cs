@@ -17,7 +17,7 @@ namespace Astralia.Steering
         public List<RigidBody> Flock;
 
         #region Fields
-        private Vector2 toNeighbour;
+        private Vector2 awayFromNeighbour;
         #endregion
 
         public SeparationBehavior(RigidBody body)
@@ -43,20 +43,20 @@ namespace Astralia.Steering
                 Vector2 bodyPosition = Body.Item.Position;
                 Vector2 neighbourPosition = neighbour.Item.Position;
 
-                toNeighbour.X = bodyPosition.X - neighbourPosition.X;
-                toNeighbour.Y = bodyPosition.Y - neighbourPosition.Y;
+                awayFromNeighbour.X = bodyPosition.X - neighbourPosition.X;
+                awayFromNeighbour.Y = bodyPosition.Y - neighbourPosition.Y;
 
                 // Edge-to-edge gap: centres 10 apart with radii 3 and 4 give a distance of 3, and
                 // overlap gives a negative value.
-                float distance = toNeighbour.Length() - (Body.Item.Radius + neighbour.Item.Radius);
+                float distance = awayFromNeighbour.Length() - (Body.Item.Radius + neighbour.Item.Radius);
                 if (distance < steeringParameters.SeparationDistance)
                 {
-                    float toNeighbourProduct = (toNeighbour.X * toNeighbour.X + toNeighbour.Y * toNeighbour.Y);
+                    float lengthSquared = (awayFromNeighbour.X * awayFromNeighbour.X + awayFromNeighbour.Y * awayFromNeighbour.Y);
                     // Normalizes the offset vector; positions that coincide exactly give no
                     // direction and so no push.
-                    float invertedDirectionProduct = toNeighbourProduct > 0 ? 1f / (float) Math.Sqrt(toNeighbourProduct) : 0f;
-                    toNeighbour.X *= invertedDirectionProduct;
-                    toNeighbour.Y *= invertedDirectionProduct;
+                    float inverseLength = lengthSquared > 0 ? 1f / (float) Math.Sqrt(lengthSquared) : 0f;
+                    awayFromNeighbour.X *= inverseLength;
+                    awayFromNeighbour.Y *= inverseLength;
 
                     // Clamp the distance into the 0..1 range of the separation distance
                     float remapped;
@@ -69,11 +69,11 @@ namespace Astralia.Steering
 
                     // Closer neighbours push harder: a gap of 5 with separation distance 20 gives
                     // 1 - 0.25 = 0.75 of the weight.
-                    float c = 1f - remapped;
+                    float closeness = 1f - remapped;
 
                     // Each close neighbour adds its own push.
-                    Reaction.X += toNeighbour.X * c * steeringParameters.SeparationWeight;
-                    Reaction.Y += toNeighbour.Y * c * steeringParameters.SeparationWeight;
+                    Reaction.X += awayFromNeighbour.X * closeness * steeringParameters.SeparationWeight;
+                    Reaction.Y += awayFromNeighbour.Y * closeness * steeringParameters.SeparationWeight;
                 }
             }
         }
