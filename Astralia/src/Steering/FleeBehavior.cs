@@ -39,20 +39,20 @@ namespace Astralia.Steering
 
             // Without a target the Reaction from earlier frames is kept.
             if (!this.Target.HasValue) return;
-            Vector2 toTarget = Body.Item.Position - Target.Value;
-            float distance = toTarget.Length();
+            Vector2 awayFromTarget = Body.Item.Position - Target.Value;
+            float distance = awayFromTarget.Length();
 
             if (distance < steeringParameters.FleeDistance && 
-                Vector2.Dot(Vector2Ext.CreateVector2(Body.Item.Rotation, 1f), toTarget / distance) >= -Math.PI / 2)
+                Vector2.Dot(Vector2Ext.CreateVector2(Body.Item.Rotation, 1f), awayFromTarget / distance) >= -Math.PI / 2)
             {
-                Vector2.Normalize(ref toTarget, out toTarget);
+                Vector2.Normalize(ref awayFromTarget, out awayFromTarget);
                 // Closer threats give a smaller push: distance is mapped from the range 0 to
                 // StoppingDistance onto 0 to 1.
                 var cappedDistance = ToolkitMath.Normalize(distance, 0f, steeringParameters.StoppingDistance, 0f, 1f);
-                Vector2 desiredReaction = steeringParameters.FleeWeight * toTarget * cappedDistance;
+                Vector2 desiredReaction = steeringParameters.FleeWeight * awayFromTarget * cappedDistance;
 
                 // get change in orientation
-                Body.Item.Rotation = ToolkitMath.ChangeAngle(Body.Item.Rotation, Vector2Ext.GetAngle(toTarget), elapsedTime * steeringParameters.MaxTurnRate);
+                Body.Item.Rotation = ToolkitMath.ChangeAngle(Body.Item.Rotation, Vector2Ext.GetAngle(awayFromTarget), elapsedTime * steeringParameters.MaxTurnRate);
 
                 // generate my forward vector
                 var forward = Vector2Ext.CreateVector2(Body.Item.Rotation, 1f);
