@@ -46,9 +46,9 @@ namespace Astralia.Steering
                 float magSquared = (direction.X * direction.X) + (direction.Y * direction.Y);                                        
                 // Safe from division by zero because distance exceeds ArriveTolerance here,
                 // assuming the tolerance is not negative.
-                float mag = 1f / (float)System.Math.Sqrt(magSquared);                   
-                direction.X *= mag;
-                direction.Y *= mag;
+                float inverseMagnitude = 1f / (float)System.Math.Sqrt(magSquared);                   
+                direction.X *= inverseMagnitude;
+                direction.Y *= inverseMagnitude;
                 
                 weightedDirection.X = steeringParameters.SeekWeight * direction.X;
                 weightedDirection.Y = steeringParameters.SeekWeight * direction.Y;
@@ -71,11 +71,11 @@ namespace Astralia.Steering
                     {
                         const float destMin = 0;
                         const float destMax = 1f;
-                        float quot = steeringParameters.StoppingDistance - 0;
+                        float sourceRange = steeringParameters.StoppingDistance - 0;
                         float diff = destMax - destMin;
-                        float div = diff / quot;
-                        float rem = (distance - 0) * div;
-                        scale = rem + destMin;
+                        float ratio = diff / sourceRange;
+                        float remapped = (distance - 0) * ratio;
+                        scale = remapped + destMin;
                     }
 
                     weightedDirection.X *= scale;
