@@ -65,17 +65,17 @@ namespace Astralia.Weapons
             // A missile already removed from its layer does nothing on further contacts in the
             // same step.
             if (Item.Layer == null) return;
-            var targetParameters = otherBody as IFactionAware;
-            if (targetParameters != null && targetParameters.FactionAttribute.Faction != FactionAttribute.Faction)
+            var factionAware = otherBody as IFactionAware;
+            if (factionAware != null && factionAware.FactionAttribute.Faction != FactionAttribute.Faction)
             {
-                var hit = otherBody as IArmorAware;
-                if (hit != null)
+                var armorAware = otherBody as IArmorAware;
+                if (armorAware != null)
                 {
-                    float m;
-                    // A missing armor entry leaves m at 0, meaning full damage; example: damage
+                    float armor;
+                    // A missing armor entry leaves armor at 0, meaning full damage; example: damage
                     // 10, multiplier 1.5, armor 0.2 deals 12.
-                    hit.ArmorAttribute.Armor.TryGetValue(armorHitType, out m);
-                    ((IHpAware) otherBody).HpAttribute.Amount -= damage*DamageMultiplier * (1 - m);
+                    armorAware.ArmorAttribute.Armor.TryGetValue(armorHitType, out armor);
+                    ((IHpAware) otherBody).HpAttribute.Amount -= damage*DamageMultiplier * (1 - armor);
                 }
 
                 explosionAttribute.StartEffect();
