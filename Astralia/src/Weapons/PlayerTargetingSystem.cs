@@ -151,9 +151,9 @@ namespace Astralia.Weapons
         /// </summary>
         private bool TargetsFilter(RigidBody n)
         {
-            var checker = n.Item.Controller as IFactionAware;
-            var checker2 = n.Item.Controller as IHpAware;
-            if (checker == null || checker2 == null)
+            var factionAware = n.Item.Controller as IFactionAware;
+            var hpAware = n.Item.Controller as IHpAware;
+            if (factionAware == null || hpAware == null)
                 return false;
             return FactionAttribute.Faction != n.Item.Controller.Faction();
         }
