@@ -219,10 +219,10 @@ namespace Astralia.Weapons
 
             public override bool Invoke(RigidBody n)
             {
-                IFactionAware factionAttribute = n as IFactionAware;
+                IFactionAware factionAware = n as IFactionAware;
                 IHpAware hpAware = n as IHpAware;
 
-                if (factionAttribute == null ||
+                if (factionAware == null ||
                     hpAware == null)
                 {
                     return false;
