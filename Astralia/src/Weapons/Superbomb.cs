@@ -124,10 +124,10 @@ namespace Astralia.Weapons
                 {
                     // Linear falloff: with damage 100 and range 200, a target 50 away takes 75,
                     // and one at the edge takes about 0; armour against the hit type takes its share.
-                    float temp = damage - (damage/damageRange)*dist;
+                    float damageTaken = damage - (damage/damageRange)*dist;
                     float armor;
                     armorAware.ArmorAttribute.Armor.TryGetValue(armorHitType, out armor);
-                    ((IHpAware) neighbour).HpAttribute.Amount -= temp * (1 - armor);
+                    ((IHpAware) neighbour).HpAttribute.Amount -= damageTaken * (1 - armor);
                 }
             }
 
