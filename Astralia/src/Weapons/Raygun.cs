@@ -212,7 +212,6 @@ namespace Astralia.Weapons
             #region Collision Detection
             float minDist = float.MaxValue;
             Contact? contact = null;
-            bool collision;
             List<Item> items = Owner.Item.Gameplay.World.Items;
 
             for (int i = 0, count = items.Count; i < count; i++)
@@ -300,10 +299,9 @@ namespace Astralia.Weapons
                     #endregion
                 }
 
-                collision = result.Collision;
                 #endregion
 
-                if (!collision) continue;
+                if (!result.Collision) continue;
 
                 // Approximate distance along the ray to the hit, e.g. centre 100 away with 15
                 // penetration gives 85; the smallest wins.
