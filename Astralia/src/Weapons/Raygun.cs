@@ -264,19 +264,17 @@ namespace Astralia.Weapons
                     float centerDotLineEnd;
                     float unitDot;
                     float distSquared;
-                    float ur;
                     Vector2 temp = Vector2.Zero;
 
                     Vector2.Dot(ref center, ref lineEnd, out centerDotLineEnd);
                     unitDot = centerDotLineEnd / lineMagnitudeSquared;
-                    ur = unitDot;
                     // Clamping the projection to 0..1 keeps the closest point on the ray segment
                     // rather than on the infinite line.
-                    if (ur < 0.0f) ur = 0;
-                    else if (ur > 1) ur = 1;
+                    if (unitDot < 0.0f) unitDot = 0;
+                    else if (unitDot > 1) unitDot = 1;
 
-                    result.Point.X = rayCurrentStartPosition.X + ur * lineEnd.X;
-                    result.Point.Y = rayCurrentStartPosition.Y + ur * lineEnd.Y;
+                    result.Point.X = rayCurrentStartPosition.X + unitDot * lineEnd.X;
+                    result.Point.Y = rayCurrentStartPosition.Y + unitDot * lineEnd.Y;
                     result.Normal.X = neighbourBody.Item.Position.X - result.Point.X;
                     result.Normal.Y = neighbourBody.Item.Position.Y - result.Point.Y;
 
