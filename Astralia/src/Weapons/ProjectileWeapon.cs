@@ -156,9 +156,8 @@ namespace Astralia.Weapons
             }
 
             // Spawn point
-            Item sp = Item.CustomProperties.GetCustomProperty<Item>("ProjectileSpawnPoint");
             // Kept in the weapon's local space and converted to world space on every shot.
-            bulletSpawnPoint = sp.Position;
+            bulletSpawnPoint = Item.CustomProperties.GetCustomProperty<Item>("ProjectileSpawnPoint").Position;
 
             // Mount point
             MountPoint = Item.CustomProperties.GetCustomProperty<Vector2>("MountPoint");
