@@ -38,9 +38,7 @@ namespace Astralia.Steering
             RigidBody body,
             params Behavior[] behavior)
         {
-            Vector2 reaction = Vector2.Zero;
-
-            return reaction;
+            return Vector2.Zero;
         }
     }
 }
