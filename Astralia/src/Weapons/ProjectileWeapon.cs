@@ -63,9 +63,9 @@ namespace Astralia.Weapons
         /// Only records the target and raises the firing flag; the shot itself is spawned in Update
         /// once the delay timer is ready.
         /// </summary>
-        public void StartFiring(RigidBody t)
+        public void StartFiring(RigidBody targetBody)
         {
-            target = t;
+            target = targetBody;
             firing = true;
         }
 

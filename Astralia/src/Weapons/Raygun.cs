@@ -54,10 +54,10 @@ namespace Astralia.Weapons
         #endregion
 
         #region Public Methods
-        public void StartFiring(RigidBody t)
+        public void StartFiring(RigidBody targetBody)
         {
             firing = true;
-            target = t;
+            target = targetBody;
 
             // A cue already playing is reused, so repeated StartFiring calls never stack sounds.
             if (soundEffectCue != null) return;
