@@ -37,7 +37,7 @@ namespace Astralia.Steering
         {
             base.Update(elapsedTime, steeringParameters);
 
-            // Without a target the Reaction from earlier frames is kept.
+            // Without a target the Reaction stays at the zero the base Update gave it.
             if (!this.Target.HasValue) return;
             Vector2 awayFromTarget = Body.Item.Position - Target.Value;
             float distance = awayFromTarget.Length();

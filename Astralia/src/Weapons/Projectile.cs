@@ -65,7 +65,7 @@ namespace Astralia.Weapons
 
         public override void Touch(RigidBody otherBody)
         {
-            //ms
+            // 50 ms
             if (this.age < 0.05) return;
 
             // A null layer means the projectile is already removed, which stops a second hit in
